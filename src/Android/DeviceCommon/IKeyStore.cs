@@ -1,0 +1,18 @@
+using GarlaVia.Model;
+using System.Threading.Tasks;
+
+namespace GarlaVia
+{
+    public interface IKeyStore
+    {
+        Task<bool> HasMasterKey(string deviceHandle);
+        Task<Key> CreateDeviceKey(string deviceHandle, byte[] secret, int? index = null);
+        Task<Key> LoadDeviceMasterKey(string devicehandle);
+        Task<Key> LoadDeviceKey(string devicehandle, int clientSerial = 0);
+        Task<Key> LoadKeyByDevice(string deviceHandle, string type, string keyHandle);
+        Task DeleteDeviceKeys(string deviceHandle);
+        Task<Key> UpdateKey(Key key);
+        Task DeleteKey(Key key);
+        Task<int> UpdateKeyCounter(Key key, int clientSerial = 0);
+    }
+}

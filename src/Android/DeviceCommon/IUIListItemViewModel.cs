@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace GarlaVia
+{
+    public interface IUIListItemViewModel
+    {
+        IList<IUIListItem> Items { get; }
+        event EventHandler<ModelChangedEventArgs> ModelChanged;
+    }
+}

@@ -1,0 +1,340 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using GarlaVia;
+using GarlaVia.Model;
+
+namespace PelraRio
+{
+    public class GatewayViewModel : UIModelBase
+    {
+        private string gatewayHandle;
+        private string plantHandle;
+
+        public List<GatewayRemoteItem> Items { get; private set; }
+        public UIGateway UIGateway { get; private set; }
+
+        public Command LoadDevicesCommand { get; }
+        public Command<GatewayRemoteItem> AssignDeviceToGateway { get; }
+        public Command AssignAllDevicesToGateway { get; }
+        public Command<GatewayRemoteItem> UnassignDeviceToGateway { get; }
+        public Command<string> LoadGateway { get; }
+        public Command<GatewayUpdateData> UpdateGateway { get; }
+
+
+        public GatewayViewModel(string gatewayHandle, string plantHandle)
+        {
+            this.gatewayHandle = gatewayHandle;
+            this.plantHandle = plantHandle;
+            this.Items = new List<GatewayRemoteItem>();
+
+            this.LoadGateway = new Command<string>(ExecuteLoadGateway);
+            this.UpdateGateway = new Command<GatewayUpdateData>(ExecuteUpdateGateway);
+            this.LoadDevicesCommand = new Command(ExecuteLoadDevices);
+            this.AssignDeviceToGateway = new Command<GatewayRemoteItem>(ExecuteAssignDevice);
+            this.UnassignDeviceToGateway = new Command<GatewayRemoteItem>(ExecuteUnassingDevice);
+            this.AssignAllDevicesToGateway = new Command(ExecuteAssignAllDevices);
+        }
+
+        public int DevicesCount { get => Items.Count((x) => x.ItemType == "REMOTE"); }
+        public int AssignedDevicesCount { get => Items.Count((x) => x.ItemType == "REMOTE" && x.Assigned == 1); }
+
+        private async Task ExecuteLoadGateway(string gatewayBleAddress = null)
+        {
+            var gw = await App.PlantStore.GetGateway(this.gatewayHandle);
+            this.UIGateway = new UIGateway(gw, gatewayBleAddress);
+        }
+
+        private async Task ExecuteUpdateGateway(GatewayUpdateData args)
+        {
+            await App.PlantStore.UpdateGateway(args);
+        }
+
+        private async Task ExecuteLoadDevices()
+        {
+
+
+            if (IsBusy)
+                return;
+
+            IsBusy = true;
+
+            var items = new List<GatewayRemoteItem>();
+            var uiRemotes = await App.PlantStore.GetUIRemotesAll(this.plantHandle);
+            try
+            {
+                
+                var assignedItems = await this.GetAssignedItems(uiRemotes);
+                var unassignedItems = await this.GetUnassignedItems(uiRemotes);
+                var otherGateways = (await App.PlantStore.GetGateways(this.plantHandle)).Where(x => x.Handle != this.gatewayHandle);
+
+                if (assignedItems.Count != 0)
+                {
+                    items.Add(new GatewayRemoteItem()
+                    {
+                        ItemType = "GATEWAY-MATCHED-DEVICES",
+                        GatewayName = "gateway_devices_list_header_assigned",
+                    });
+                    items.AddRange(assignedItems);
+                }
+
+                if (unassignedItems.Count != 0)
+                {
+                    items.Add(new GatewayRemoteItem()
+                    {
+                        ItemType = "GATEWAY-UNMATCHED-DEVICES",
+                        GatewayName = "gateway_devices_list_header_unassigned",
+                    });
+                    items.AddRange(unassignedItems);
+                }
+
+                foreach(var gateway in otherGateways)
+                {
+                    var otherGatewayItems = new List<GatewayRemoteItem>();
+
+                    otherGatewayItems = await this.GetOtherGatewaysItems(uiRemotes, gateway.Handle);
+                    if (otherGatewayItems.Count != 0)
+                    {
+                        items.Add(new GatewayRemoteItem()
+                        {
+                            ItemType = "OTHER-GATEWAY-DEVICES",
+                            GatewayName = gateway.Name,
+                        });
+                        items.AddRange(otherGatewayItems);
+                    }
+                }
+
+                this.Items = items;
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+            this.OnModelChanged();
+        }
+
+
+        private async Task<List<GatewayRemoteItem>> GetAssignedItems(IList<IUIRemote> uiRemotes)
+        {
+            var rrs = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, this.gatewayHandle);
+            return await this.BuildList(uiRemotes, rrs, this.gatewayHandle);
+        }
+
+
+        private async Task<List<GatewayRemoteItem>> GetUnassignedItems(IList<IUIRemote> uiRemotes)
+        {
+            var rrs = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, null);
+            return await this.BuildList(uiRemotes, rrs, null);
+        }
+
+        
+        private async Task<List<GatewayRemoteItem>> GetOtherGatewaysItems(IList<IUIRemote> uiRemotes, string otherGatewayHandle)
+        {
+            var rrs = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, otherGatewayHandle);
+            return await this.BuildList(uiRemotes, rrs, otherGatewayHandle);
+        }
+
+        private async Task<List<GatewayRemoteItem>> BuildList(IList<IUIRemote> uiRemotes, List<RoomRemote> rrs, string gwhandle)
+        {
+            var items = new List<GatewayRemoteItem>();
+            string oldHandle = null;
+            string deviceColor = "blue_grey";
+
+            foreach (var rr in rrs)
+            {
+                var uiRemote = uiRemotes.SingleOrDefault(x => x.Remote.Handle == rr.RemoteHandle);
+
+                if (uiRemote != null)
+                {
+                    var newHandle = rr.RoomHandle;
+                    if (oldHandle != newHandle || oldHandle == null)
+                    {
+                        Room room = await App.PlantStore.GetRoom(newHandle);
+
+                        items.Add(new GatewayRemoteItem()
+                        {
+                            ItemType = "ROOM",
+                            Room = room,
+                            Color = room.Color,
+                        });
+                        deviceColor = room.Color;
+                    }
+
+                    oldHandle = newHandle;
+
+                    items.Add(new GatewayRemoteItem()
+                    {
+                        ItemType = "REMOTE",
+                        Color = deviceColor,
+                        UIRemote = uiRemote,
+                        OutOfRange = false,
+                        Assigned = await this.CheckIfAssigned(uiRemote.Remote.DeviceHandle),
+                    });
+                }
+            }
+
+            var remotesWithoutRooms = await App.PlantStore.GetGatewayRemotesNotInRooms(this.plantHandle, gwhandle);
+            if (remotesWithoutRooms.Any(x => x.DeviceHandle != null))
+            {
+                items.Add(new GatewayRemoteItem()
+                {
+                    Room = new Room() { Name = "remotecustomization_unmatched" },
+                    ItemType = "L10N-HEADER",
+                });
+
+                foreach (var r in remotesWithoutRooms)
+                {
+                    var uiRemote = uiRemotes.SingleOrDefault(x => x.Remote.Handle == r.Handle);
+
+                    if(uiRemote != null)
+                    {
+                        items.Add(new GatewayRemoteItem()
+                        {
+                            UIRemote = uiRemote,
+                            ItemType = "REMOTE",
+                            Color = "blue_grey",
+                            Assigned = await this.CheckIfAssigned(r.DeviceHandle),
+                         });
+                     }
+                }
+            }
+            return items;
+        }
+
+
+        private async Task ExecuteUnassingDevice(GatewayRemoteItem item)
+        {
+            
+            if (IsBusy)
+                return;
+
+            IsBusy = true;
+
+            try
+            {
+                var devices = this.Items.Where((x) => x.Remote != null && x.Remote.Handle == item.Remote.Handle).ToList();
+                foreach (var gwRemoteItem in devices)
+                {
+                    gwRemoteItem.Assigned = 0;
+                    var device = await App.PlantStore.GetDevice(gwRemoteItem.Remote.DeviceHandle);
+                    device.GatewayHandle = null;
+                    await App.PlantStore.UpdateDevice(device);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+            await this.ExecuteLoadDevices();
+            this.OnModelChanged();
+
+        }
+
+        private async Task ExecuteAssignDevice(GatewayRemoteItem item)
+        {
+             
+            if (IsBusy)
+                return;
+
+            IsBusy = true;
+
+            try
+            {
+
+                var devices = this.Items.Where((x) => x.Remote != null && x.Remote.Handle == item.Remote.Handle).ToList();
+                foreach (var gwRemoteItem in devices)
+                {
+                    gwRemoteItem.Assigned = 1;
+                    var device = await App.PlantStore.GetDevice(gwRemoteItem.Remote.DeviceHandle);
+                    device.GatewayHandle = this.gatewayHandle;
+                    await App.PlantStore.UpdateDevice(device);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+            await this.ExecuteLoadDevices();
+            this.OnModelChanged();
+
+        }
+
+        private async Task ExecuteAssignAllDevices()
+        {
+
+            if (IsBusy)
+                return;
+
+            IsBusy = true;
+
+            try
+            {
+
+                var remotes = this.Items.Where((x) => x.Remote != null && x.Assigned==0).ToList();
+
+                foreach (var gwRemoteItem in remotes)
+                {
+                    gwRemoteItem.Assigned = 1;
+                    var device = await App.PlantStore.GetDevice(gwRemoteItem.Remote.DeviceHandle);
+                    device.GatewayHandle = this.gatewayHandle;
+                    await App.PlantStore.UpdateDevice(device);
+                }
+
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+
+
+
+            await this.ExecuteLoadDevices();
+            this.OnModelChanged();
+        }
+
+        private async Task<int> CheckIfAssigned(string deviceHandle)
+        {
+            var device = await App.PlantStore.GetDevice(deviceHandle);
+            if (device.GatewayHandle == null) return 0;
+            if (device.GatewayHandle == this.gatewayHandle) return 1;
+            return 2;
+
+        }
+
+    }
+
+    public class GatewayRemoteItem
+    {
+        public string GatewayName { get; set; }
+        public string ItemType { get; set; }
+        public Room Room { get; set; }
+        public IUIRemote UIRemote { get; set; }
+        public string Color { get; set; }
+        public int Assigned { get; set; }
+        public bool OutOfRange { get; set; }
+
+        public Remote Remote
+        {
+            get => this.UIRemote?.Remote;
+        }
+    }
+
+    public class GatewayUpdateData
+    {
+        public string Handle { get; set; }
+        public string Name { get; set; }
+    }
+}

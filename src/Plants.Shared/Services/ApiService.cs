@@ -1,0 +1,13 @@
+using GarlaVia.Model;
+using Newtonsoft.Json;
+using GarlaVia.Security;
+using System.Net.Http;
+
+namespace GarlaVia
+{
+    public interface IApiRequest
+    {
+        string ClientApplication { get; set; }
+        int ClientBuild { get; set; }
+    }
+}

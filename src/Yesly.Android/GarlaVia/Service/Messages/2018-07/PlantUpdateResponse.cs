@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace GarlaVia
+{
+    public class PlantUpdateResponse
+    {
+        [JsonProperty("plant")]
+        public ApiPlant Plant { get; set; }
+    }
+}

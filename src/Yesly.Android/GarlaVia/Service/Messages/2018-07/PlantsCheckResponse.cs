@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace GarlaVia
+{
+    public class PlantsCheckResponse
+    {
+        [JsonProperty("plants")]
+        public ApiPlant[] Plants { get; set; }
+    }
+}

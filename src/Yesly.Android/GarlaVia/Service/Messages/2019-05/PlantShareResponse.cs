@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace GarlaVia
+{
+    public class PlantShareResponse
+    {
+        [JsonProperty("plantShared")]
+        public ApiPlantShared PlantShared { get; set; }
+    }
+}

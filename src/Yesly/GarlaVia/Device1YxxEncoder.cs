@@ -1,0 +1,7 @@
+namespace GarlaVia {
+
+    public class Device1YxxEncoder : BleDeviceEncoder {
+
+    }
+
+}

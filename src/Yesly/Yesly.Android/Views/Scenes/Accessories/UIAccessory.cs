@@ -1,0 +1,10 @@
+namespace GarlaVia {
+
+    public class UIAccessory : UIListItem {
+
+        public bool NeedsSetup { get; set; }
+        public string UIActionText { get; set; }
+
+    }
+
+}

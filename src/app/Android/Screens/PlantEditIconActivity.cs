@@ -1,0 +1,199 @@
+using System;
+using Android.App;
+using Android.OS;
+using Android.Support.V7.Widget;
+using Android.Views;
+using Android.Widget;
+using GarlaVia;
+using GarlaVia.Model;
+using PelraRio.ViewModel;
+
+namespace PelraRio
+{
+    [Activity(Label = "PlantEditIconActivity", WindowSoftInputMode = SoftInput.StateAlwaysHidden,
+        ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
+    public class PlantEditIconActivity : BaseActivity
+    {
+        private string plantHandle;
+        private RecyclerView iconRecyclerView;
+        private GridLayoutManager iconGridLayoutMng;
+        private IconGridAdapter iconGridAdapter;
+        private PlantUpdateData plantData;
+
+        public PlantViewModel Plant { get; private set; }
+
+        public IconViewModel IconViewModel { get; private set; }
+
+        #region Lifecycle
+
+        protected override int LayoutResource => Resource.Layout.FragmentRecyclerView;
+
+        protected override async void OnResume()
+        {
+            base.OnResume();
+            await UpdateData();
+            UpdateUI();
+        }
+
+        public override bool OnOptionsItemSelected(IMenuItem item)
+        {
+            if (item.ItemId == Android.Resource.Id.Home)
+            {
+                Finish();
+                return true;
+            }
+
+            return base.OnOptionsItemSelected(item);
+        }
+
+        #endregion
+
+        #region Initial Data & UI
+
+        protected override void SetupData()
+        {
+            plantHandle = Intent.GetStringExtra("com.zentavik.PlantHandle");
+            Plant = new PlantViewModel();
+            IconViewModel = new IconViewModel("plant");
+            plantData = new PlantUpdateData(plantHandle);
+        }
+
+        protected override void SetupUI()
+        {
+            base.SetupUI();
+
+            SetTitle(Resource.String.CapIcon, true);
+            Toolbar.SetNavigationIcon(Resource.Drawable.ic_back);
+
+            // --- RecyclerView Setup ---
+            this.iconGridLayoutMng = new GridLayoutManager(this, 4);
+            this.iconGridAdapter = new IconGridAdapter(this, IconViewModel);
+            this.iconGridAdapter.ItemClick += (sender, e) =>
+            {
+                ExecuteIconSelectedAction(e.Item);
+            };
+
+            this.iconRecyclerView = FindViewById<RecyclerView>(Resource.Id.RecyclerView);
+            this.iconRecyclerView.SetLayoutManager(this.iconGridLayoutMng);
+            this.iconRecyclerView.SetAdapter(this.iconGridAdapter);
+        }
+
+        protected override async System.Threading.Tasks.Task UpdateData(bool isCreate = false)
+        {
+            // Initial update the data, then continue with UI update
+            await Plant.LoadPlantCommand.Execute(plantHandle);
+        }
+
+        protected override void UpdateUI(bool isResume = false)
+        {
+            base.UpdateUI(isResume);
+
+            // Set the active version of a device icon
+            IconViewModel.SetActive(new UIIconItem(Plant.Item.UIIcon, true));
+        }
+
+        #endregion
+
+        #region Actions
+
+        public async void ExecuteIconSelectedAction(UIIconItem menuItem)
+        {
+            IconViewModel.SetActive(menuItem);
+            plantData.Icon = IconViewModel.GetActiveIcon().Icon;
+
+            await Plant.UpdatePlantCommand.Execute(plantData);
+            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForDorriria(Plant.Item.Plant, null));
+
+            Finish();
+        }
+        #endregion
+
+        #region Internal adapters
+        private class IconGridAdapter : BaseRecycleViewAdapter<UIIconItem>
+        {
+            // internals
+            private readonly Activity activity;
+            private IconViewModel iconViewModel;
+
+            // Construction
+            public IconGridAdapter(Activity activity, IconViewModel iconViewModel)
+            {
+                this.activity = activity;
+                this.iconViewModel = iconViewModel;
+                this.iconViewModel.ModelChanged += (sender, args) =>
+                {
+                    this.activity?.RunOnUiThread(() => NotifyDataSetChanged());
+                };
+            }
+
+            // Adapter overrides
+            public override UIIconItem GetItem(int position)
+            {
+                if (position < 0 || position >= this.iconViewModel.Items.Count)
+                {
+                    return null;
+                }
+                return this.iconViewModel.Items[position];
+            }
+
+            public override int ItemCount => this.iconViewModel.Items.Count;
+
+            public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
+            {
+                var itemView = LayoutInflater.From(parent.Context).
+                    Inflate(Resource.Layout.HomeIconItem, parent, false);
+                var holder = new IconViewHolder(itemView, OnClick);
+                return holder;
+            }
+
+            public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
+            {
+                var item = this.iconViewModel.Items[position];
+                ((IconViewHolder)holder).Update(item);
+            }
+        }
+
+        // Internal icon view items in the recyclerview
+        private class IconViewHolder : RecyclerView.ViewHolder
+        {
+            // Internals
+            private ImageView icon;
+            private SquareConstraintLayout iconContainer;
+
+            // Construction
+            public IconViewHolder(View itemView, Action<int> onClick)
+                : base(itemView)
+            {
+                // Setup so that the item is clickable
+                itemView.Click += (sender, e) =>
+                {
+                    if (AdapterPosition >= 0)
+                    {
+                        onClick(AdapterPosition);
+                    }
+                };
+
+                // Get internals
+                this.iconContainer = itemView.FindViewById<SquareConstraintLayout>(Resource.Id.iconContainer);
+                this.icon = itemView.FindViewById<ImageView>(Resource.Id.icon);
+            }
+
+            public void Update(UIIconItem item)
+            {
+                // Setup the icons picture
+                this.icon.SetImageResource(UXSupport.GetDrawableResourceId(Application.Context, item.Icon + "_medium"));
+
+                // Setup the active state of the icon
+                if (item.IsActive)
+                {
+                    this.iconContainer.SetBackgroundResource(Resource.Drawable.selectedback);
+                }
+                else
+                {
+                    this.iconContainer.SetBackgroundResource(Android.Resource.Color.Transparent);
+                }
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,23 @@
+using Android.App;
+using Android.Runtime;
+using Java.Lang;
+
+namespace PelraRio
+{
+    [Application(Debuggable = false)]
+    public class MainApplication : Application
+    {
+        public MainApplication(System.IntPtr handle, JniHandleOwnership transer)
+          :base(handle, transer)
+        {
+        }
+
+        public override void OnCreate()
+        {
+            base.OnCreate();
+
+            Plugin.CurrentActivity.CrossCurrentActivity.Current.Init(this);
+            App.Initialize();
+        }
+    }
+}

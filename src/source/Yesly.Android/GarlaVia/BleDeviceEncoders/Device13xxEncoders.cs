@@ -1,0 +1,29 @@
+using System.Threading.Tasks;
+
+namespace GarlaVia
+{
+    public class Device13xxEncoder : BleDeviceEncoder
+    {
+        public async Task<byte[]> EncodeButton(int buttonIndex, bool isPressed)
+        {
+            await ServiceLocator.Instance.Get<IKeyStore>().UpdateKeyCounter(Key, 0);
+
+            byte[] iv = CreateIV();
+
+            byte value = (byte)(buttonIndex >= 0
+                ? (isPressed ? 1 : 0) | (1 << buttonIndex)
+                : 0);
+            byte[] ib = CreateInputBufferForAdv(iv, value);
+            return EncodeInputBufferForAdv(iv, ib);
+        }
+
+        public static byte[] CreateButtonAdv(int buttonIndex, bool isPressed)
+        {
+            byte value = (byte)(buttonIndex >= 0
+                ? (isPressed ? 1 : 0) | (1 << buttonIndex)
+                : 0);
+
+            return CreateInputBufferForAdv(null, value, null, 4);
+        }
+    }
+}
