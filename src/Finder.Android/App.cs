@@ -35,13 +35,12 @@ namespace PelraRio
                 {
                     Configuration = database.UpgradeSchema();
                     Database = database;
+                    tcs.SetResult(Configuration);
                 }
                 catch (Exception ex)
                 {
                     tcs.SetException(ex);
                 }
-
-                tcs.SetResult(Configuration);
             });
 
             return tcs.Task;

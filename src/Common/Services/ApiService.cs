@@ -6,13 +6,13 @@ using System.Text;
 using System.Threading.Tasks;
 using GarlaVia.Model;
 using Newtonsoft.Json;
+using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Digests;
 using Org.BouncyCastle.Crypto.Engines;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Modes;
 using Org.BouncyCastle.Crypto.Paddings;
 using Org.BouncyCastle.Security;
-using Yesly.Helpers;
 
 namespace GarlaVia
 {

@@ -1,10 +1,10 @@
 using GarlaVia;
 using GarlaVia.Model;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Exceptions;
-using MQTTnet.Serializer;
+using MQTTnet.Formatter;
 using System;
+using System.Buffers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -259,25 +259,25 @@ namespace PelraRio
                 if (connection == null)
                 {
                     App.Platform.Debug("MQTT: creating new connection to {0} (handle = {1})", address, gatewayHandle ?? "SERVER");
-                    var mqttClient = new MqttFactory().CreateMqttClient();
+                    var mqttClient = new MqttClientFactory().CreateMqttClient();
 
-                    mqttClient.ApplicationMessageReceived += (sender, args) => OnApplicationMessageReceived(connection, args);
+                    mqttClient.ApplicationMessageReceivedAsync += args => { OnApplicationMessageReceived(connection, args); return Task.CompletedTask; };
 
-                    mqttClient.Connected += async (sender, args) =>
+                    mqttClient.ConnectedAsync += async args =>
                     {
                         App.Platform.Debug("MQTT: connected to {0} (handle = {1})", connection.Address, gatewayHandle ?? "SERVER");
 
-                        var tsb = new MQTTnet.TopicFilterBuilder();
+                        var tsb = new MqttTopicFilterBuilder();
 
                         try
                         {
                             if (connection.IsToolboxServer)
                             {
-                                await mqttClient.SubscribeAsync(
-                                    tsb.WithTopic($"{PlantHandle}/+/ip").Build(),
-                                    tsb.WithTopic($"{PlantHandle}/+/version").Build(),
-                                    tsb.WithTopic($"{PlantHandle}/+/status/+/+").Build(),
-                                    tsb.WithTopic($"{PlantHandle}/+/upgrade/progress").Build());
+                                await mqttClient.SubscribeAsync(new MqttClientSubscribeOptionsBuilder()
+                                    .WithTopicFilter(tsb.WithTopic($"{PlantHandle}/+/ip").Build())
+                                    .WithTopicFilter(tsb.WithTopic($"{PlantHandle}/+/version").Build())
+                                    .WithTopicFilter(tsb.WithTopic($"{PlantHandle}/+/status/+/+").Build())
+                                    .WithTopicFilter(tsb.WithTopic($"{PlantHandle}/+/upgrade/progress").Build()).Build());
                             }
                             else
                             {
@@ -296,7 +296,7 @@ namespace PelraRio
                         }
                     };
 
-                    mqttClient.Disconnected += (sender, args) =>
+                    mqttClient.DisconnectedAsync += async args =>
                     {
                         App.Platform.Debug("MQTT: disconnected from {0} (handle = {1})", connection.Address, gatewayHandle ?? "SERVER");
                         ConnectionStateChanged?.Invoke(this, new MqttServiceConnectionStateChangedArgs(connection, MqttServiceConnectionStateChangedEvent.Disconnect));
@@ -364,7 +364,7 @@ namespace PelraRio
                 {
                     lock (connectionsLock)
                     {
-                        gatewayConnection.GatewayVersion = args.ApplicationMessage.Payload[0];
+                        gatewayConnection.GatewayVersion = args.ApplicationMessage.Payload.FirstSpan[0];
                     }
                 }
             }
@@ -376,18 +376,17 @@ namespace PelraRio
         {
             var clientCert = new X509Certificate2(userCertificate);
 
-            var tls = new MqttClientOptionsBuilderTlsParameters
-            {
-                UseTls = true,
-                CertificateValidationCallback = (X509Certificate arg1, X509Chain arg2, SslPolicyErrors arg3, IMqttClientOptions arg4) => ValidateServerCertificate(arg1, arg3),
-                Certificates = new[] { userCertificate, caCertificate }
-            };
+            var tls = new MqttClientTlsOptionsBuilder()
+                .UseTls(true)
+                .WithCertificateValidationHandler(args => ValidateServerCertificate(args.Certificate, args.SslPolicyErrors))
+                .WithClientCertificates(new[] { clientCert, new X509Certificate2(caCertificate) })
+                .Build();
 
-            IMqttClientOptions options = new MqttClientOptionsBuilder()
+            MqttClientOptions options = new MqttClientOptionsBuilder()
               .WithProtocolVersion(MqttProtocolVersion.V311)
               .WithClientId(connection.IsToolboxServer ? $"{PlantHandle}/{userHandle}/{clientId}" : userHandle)
               .WithTcpServer(connection.Address, 8883)
-              .WithTls(tls)
+              .WithTlsOptions(tls)
               .WithCleanSession(true)
               .Build();
 
@@ -598,7 +597,7 @@ namespace PelraRio
             }
 
             var message = new MqttApplicationMessageBuilder()
-                .WithAtLeastOnceQoS()
+                .WithQualityOfServiceLevel(MQTTnet.Protocol.MqttQualityOfServiceLevel.AtLeastOnce)
                 .WithTopic($"{PlantHandle}/{gatewayHandle}/{topic}")
                 .WithPayload(payload)
                 .Build();
@@ -608,7 +607,7 @@ namespace PelraRio
                 await client.PublishAsync(message);
                 App.Platform.Debug("MQTT: sent command to toolbox server");
             }
-            catch (MqttCommunicationClosedGracefullyException)
+            catch (MqttClientNotConnectedException)
             {
             }
             catch (Exception x)
@@ -646,7 +645,7 @@ namespace PelraRio
             }
 
             var message = new MqttApplicationMessageBuilder()
-                .WithAtLeastOnceQoS()
+                .WithQualityOfServiceLevel(MQTTnet.Protocol.MqttQualityOfServiceLevel.AtLeastOnce)
                 .WithTopic($"{PlantHandle}/{gatewayHandle}/commands")
                 .WithPayload(payload)
                 .Build();
@@ -659,7 +658,7 @@ namespace PelraRio
             var payload = CreatePayload();
 
             var messageBuilder = new MqttApplicationMessageBuilder()
-                .WithAtLeastOnceQoS()
+                .WithQualityOfServiceLevel(MQTTnet.Protocol.MqttQualityOfServiceLevel.AtLeastOnce)
                 .WithPayload(payload);
 
             MqttServiceConnection serverConnection;
@@ -723,9 +722,9 @@ namespace PelraRio
             try
             {
                 await client.PublishAsync(message);
-                App.Platform.Debug("MQTT: sent message to broker: {0} {1}", message.Topic, BitUtils.EncodeHexString(message.Payload, " "));
+                App.Platform.Debug("MQTT: sent message to broker: {0} {1}", message.Topic, BitUtils.EncodeHexString(message.Payload.ToArray(), " "));
             }
-            catch (MqttCommunicationClosedGracefullyException)
+            catch (MqttClientNotConnectedException)
             {
                 App.Platform.Debug("MQTT: connection was closed before publish; message lost");
             }
@@ -759,6 +758,15 @@ namespace PelraRio
         public bool IsConnectedToToolboxServer { get; set; }
 
         public bool IsToolboxServer => GatewayHandle == null;
+    }
+
+    // Record tags of the commands payload.
+    public enum CmdTag : byte
+    {
+        CmdDeviceValue = 1,
+        CmdScenarioValue = 2,
+        CmdSleep = 3,
+        CmdActivityMask = 4
     }
 
     public class MqttServiceConnectionStateChangedArgs : EventArgs

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using GarlaVia.Model;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using GarlaVia.Security;
 using System.Net.Http;
 
 namespace GarlaVia

@@ -1,6 +1,5 @@
 using GarlaVia.Model;
 using Newtonsoft.Json;
-using GarlaVia.Security;
 using System.Net.Http;
 
 namespace GarlaVia

@@ -1,4 +1,3 @@
-using GarlaVia.Enocean;
 using GarlaVia.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -45,13 +45,13 @@ namespace PelraRio
             if (remote.IsLinkedToDevice)
             {
                 Device device = await App.Database.LoadDevice(remote.DeviceHandle);
-                return new UIDeviceKey(device, remote);
+                return new UIDeviceKey(device, remote, null, null);
             }
 
             if (remote.IsLinkedToVirtualButton)
             {
                 VirtualButton vb = await App.Database.LoadVirtualButton(remote.VirtualButtonHandle);
-                return new UIVirtualButton(vb, remote);
+                return new UIVirtualButton(vb, remote, null);
             }
 
             return null;
@@ -292,7 +292,7 @@ namespace PelraRio
 
         public async Task<Room> CreateRoom(string plantHandle)
         {
-            return await App.Database.CreateRoom(plantHandle);
+            return await App.Database.CreateRoom(plantHandle, null);
         }
 
         public async Task<List<Room>> GetRooms(string plantHandle)
@@ -386,6 +386,14 @@ namespace PelraRio
             return await App.Database.ListGatewayRoomRemotes(plantHandle, gatewayHandle);
         }
 
+        public async Task<List<Remote>> GetGatewayMatchedRemotes(string gatewayHandle)
+        {
+            Device gateway = await App.Database.LoadGateway(gatewayHandle);
+            List<Device> devices = await App.Database.ListDevicesByPlant(gateway.PlantHandle);
+            List<Remote> remotes = await App.Database.ListRemotesByPlant(gateway.PlantHandle);
+            return remotes.Where(r => devices.Any(d => d.Handle == r.DeviceHandle && d.GatewayHandle == gatewayHandle)).ToList();
+        }
+
         public async Task<List<Remote>> GetGatewayRemotesNotInRooms(string plantHandle, string gatewayHandle)
         {
             return await App.Database.ListGatewayRemotesNotInRooms(plantHandle, gatewayHandle);
@@ -421,7 +429,7 @@ namespace PelraRio
         
         public Task<Key> CreateGatewayDeviceKey(string address)
         {
-            return App.Database.CreateRandomKey(address.ToLowerInvariant(), Key.TypeGateway);
+            return App.Database.CreateRandomKey(address.ToLowerInvariant(), Key.TypeGateway, null);
         }
     }
 }

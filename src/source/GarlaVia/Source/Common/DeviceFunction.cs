@@ -218,6 +218,23 @@ namespace GarlaVia
         /// <summary>Functions sorted in ascending order by position, without channel 1 functions.</summary>
         private static readonly IList<Device13xxFunction> byPosition2 = functions.Where(x => !x.IsChannel1Only).ToArray();
 
+        // Function codes by kind, from the table above: RM monostable, LE two-way, TP shutter,
+        // BE..MP bistable family, IT and FZ timers with a parameter, S02..S08 fixed timers.
+        public const int FnMonostable = 161;
+        public const int FnTwoWay = 163;
+        public const int FnBistable = 165;
+        public const int FnInterlocking = 168;
+        public const int FnTimer = 169;
+        public const int FnTimer30mins = 170;
+        public const int FnTimer1Min = 2;
+        public const int FnTimer3Min = 3;
+        public const int FnTimer5Min = 4;
+        public const int FnTimer10Min = 5;
+        public const int FnTimer30min = 6;
+        public const int FnTimer1Hour = 7;
+        public const int FnTimer4Hours = 8;
+        public const int FnShutter = 177;
+
         /// <summary>Functions keyed by code.</summary>
         public static readonly IDictionary<int, Device13xxFunction> ByCode = functions.ToDictionary(x => x.Code, x => x);
     }
