@@ -18,9 +18,9 @@ namespace GarlaVia
 {
     public class ApiService : IApiService
     {
-        public static readonly Uri AppsBase = new Uri("https://apps.iot.zentavik.com/");
-        public static readonly Uri AuthBase = new Uri("https://accounts.iot.zentavik.com/");
-        public static readonly string MqttBase = "mqtt.iot.zentavik.com";
+        public static readonly Uri AppsBase = new Uri(Environment.GetEnvironmentVariable("YESLY_APPS_BASE") ?? "https://apps.iot.zentavik.com/");
+        public static readonly Uri AuthBase = new Uri(Environment.GetEnvironmentVariable("YESLY_AUTH_BASE") ?? "https://accounts.iot.zentavik.com/");
+        public static readonly string MqttBase = Environment.GetEnvironmentVariable("YESLY_MQTT_BASE") ?? "mqtt.iot.zentavik.com";
 
         private static HttpClient _client = new HttpClient();
 
