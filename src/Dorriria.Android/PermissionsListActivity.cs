@@ -5,8 +5,6 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Android.Support.V7.Widget;
-using DatabaseAccess;
-using DatabaseAccess.Workflow;
 using Android.Graphics;
 using GarlaVia;
 

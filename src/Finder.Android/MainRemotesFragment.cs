@@ -395,7 +395,7 @@ namespace PelraRio
                 }
                 else if (remote.IsOff(1))
                 {
-                    icon1.BackgroundTintList = ViewHolderBase.BackgroundOffColorList.Value;
+                    icon1.BackgroundTintList = BackgroundOffColorList.Value;
                 }
                 else
                 {
@@ -455,7 +455,7 @@ namespace PelraRio
             }
         }
 
-        private abstract class ViewHolderBase : RecyclerView.ViewHolder, IUpdatableViewHolder
+        private abstract class ViewHolderBase : RecyclerView.ViewHolder, BaseRecycleViewAdapter<IUIListItem>.IUpdatableViewHolder
         {
             protected readonly ImageView icon1;
             protected readonly ImageView icon2;

@@ -318,6 +318,17 @@ namespace PelraRio
 
     public class GatewayRemoteItem
     {
+        // Assigned: 0 to no gateway, 1 to this gateway, 2 to another one
+        public static class AssignmentState
+        {
+            public const int Found = 0, Assigned = 1, Matched = 2;
+        }
+
+        public enum Assignment
+        {
+            NotAssigned, Assigned, RequiresAddAllChannels
+        }
+
         public string GatewayName { get; set; }
         public string ItemType { get; set; }
         public Room Room { get; set; }

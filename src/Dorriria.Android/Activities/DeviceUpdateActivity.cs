@@ -9,6 +9,8 @@ using Android.Views.Animations;
 using Android.Widget;
 using GarlaVia;
 using GarlaVia.Model;
+using IntentData = PelraRio.Constants;
+using DorririaDeviceData = GarlaVia.YeslyDeviceData;
 
 namespace PelraRio
 {

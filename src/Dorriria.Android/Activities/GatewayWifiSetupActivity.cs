@@ -14,6 +14,7 @@ using Android.Widget;
 using GarlaVia;
 using GarlaVia.Model;
 using Java.Util;
+using IntentData = PelraRio.Constants;
 
 namespace PelraRio
 {
@@ -200,7 +201,7 @@ namespace PelraRio
 
     void HandleScanResultReceived(object sender, ScanResultEventArgs e)
     {
-      if(e.Device.Tag == DeviceTags.Gateway && e.Device.Address == gatewayDeviceAddress && !e.IsRepeater && nextStep == StepReboot)
+      if(e.Device.Tag == DeviceInfo.FinderGateway && e.Device.Address == gatewayDeviceAddress && !e.IsRepeater && nextStep == StepReboot)
       {
         RunOnUiThread(() => 
         {

@@ -9,6 +9,10 @@ using GarlaVia;
 
 namespace GarlaVia
 {
+	public class BleService
+	{
+	}
+
 	public interface IBleConnectable
 	{
 		BleService Service { get; }

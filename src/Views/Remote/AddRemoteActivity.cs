@@ -5,9 +5,9 @@ using Android.Runtime;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using Core;
 using GarlaVia;
 using GarlaVia.Model;
+using Extras = PelraRio.Constants;
 
 namespace PelraRio
 {

@@ -11,7 +11,7 @@ using GarlaVia;
 using GarlaVia.Model;
 using Plugin.CurrentActivity;
 using System.Linq;
-using Core.UI;
+using Extras = PelraRio.Constants;
 
 namespace PelraRio
 {

@@ -9,6 +9,7 @@ using Android.Widget;
 using GarlaVia;
 using GarlaVia.Model;
 using Plugin.CurrentActivity;
+using Extras = PelraRio.Constants;
 
 namespace PelraRio
 {

@@ -9,6 +9,7 @@ using Android.Views;
 using Android.Widget;
 using GarlaVia;
 using GarlaVia.Model;
+using Extras = PelraRio.Constants;
 
 namespace PelraRio
 {

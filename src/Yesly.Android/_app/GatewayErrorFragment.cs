@@ -10,7 +10,6 @@ using Android.Widget;
 
 using GarlaVia;
 using PelraRio.ViewModel;
-using PelraRio.Interactor;
 
 namespace PelraRio
 {
@@ -42,16 +41,16 @@ namespace PelraRio
 
             switch (Arguments.GetInt(ArgState))
             {
-                case GatewaySetupState.Err_SSID:
+                case GatewaySetupActivity.StepErrorSsid:
                     SetupUISsidError();
                     break;
-                case GatewaySetupState.Err_WIFI:
+                case GatewaySetupActivity.StepErrorWifi:
                     SetupUIWifiError();
                     break;
-                case GatewaySetupState.Err_Server:
+                case GatewaySetupActivity.StepErrorServer:
                     SetupUIServerError();
                     break;
-                case GatewaySetupState.Err_Config:
+                case GatewaySetupActivity.StepErrorConfiguration:
                     SetupUIConfigurationError();
                     break;
                 default:

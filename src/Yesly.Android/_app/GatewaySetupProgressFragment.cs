@@ -10,7 +10,6 @@ using Android.Widget;
 
 using GarlaVia;
 using PelraRio.ViewModel;
-using PelraRio.Interactor;
 using Android.Graphics.Drawables;
 
 namespace PelraRio
@@ -87,7 +86,7 @@ namespace PelraRio
             UXSupport.SetVisible(progress2, false, ViewStates.Gone);
         }
 
-        public void SetRebootProgress(int? progress)
+        public void SetRebootProgress(int? progress = null)
         {
             UXSupport.SetVisible(progress3, true, ViewStates.Invisible);
             perc3.Text = progress.HasValue ? String.Format("{0}%", progress) : ""; 

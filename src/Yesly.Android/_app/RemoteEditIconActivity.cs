@@ -10,14 +10,9 @@ using Android.Views;
 using Android.Widget;
 
 using GarlaVia;
-using GarlaVia.Support;
 using GarlaVia.Model;
-using GarlaVia.Error;
 using PelraRio.ViewModel;
-using PelraRio.Interactor;
 using Android.Graphics;
-using PelraRio.Support;
-using MQTTnet.Server;
 
 namespace PelraRio
 {

@@ -8,7 +8,6 @@ using Android.Views;
 using GarlaVia;
 using GarlaVia.Model;
 using PelraRio.ViewModel;
-using MQTTnet.Server;
 
 namespace PelraRio
 {

@@ -12,10 +12,7 @@ using Android.Widget;
 using GarlaVia;
 using PelraRio.ViewModel;
 
-using GarlaVia.Support;
 using GarlaVia.Model;
-using GarlaVia.Error;
-using MQTTnet.Server;
 
 namespace PelraRio
 {

@@ -178,7 +178,7 @@ namespace GarlaVia
 
         public string GetClientModel()
         {
-            return DeviceInfo.Manufacturer + "/" + DeviceInfo.Model + " (" + DeviceInfo.Name + ")";
+            return Xamarin.Essentials.DeviceInfo.Manufacturer + "/" + Xamarin.Essentials.DeviceInfo.Model + " (" + Xamarin.Essentials.DeviceInfo.Name + ")";
         }
     }
 }

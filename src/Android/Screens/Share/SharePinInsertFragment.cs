@@ -4,6 +4,7 @@ using Android.Support.Design.Widget;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
+using GarlaVia;
 
 namespace PelraRio
 {

@@ -5,6 +5,7 @@ using Android.Support.Design.Widget;
 using Android.Views;
 using Android.Widget;
 using Android.Text;
+using GarlaVia;
 
 namespace PelraRio
 {

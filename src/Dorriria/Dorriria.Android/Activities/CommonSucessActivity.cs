@@ -3,7 +3,6 @@ using Android.Content.PM;
 using Android.Views;
 using GarlaVia;
 using Android.Widget;
-using GarlaVia.Services;
 
 namespace PelraRio
 {
@@ -11,6 +10,12 @@ namespace PelraRio
     public class CommonSuccessActivity : BaseActivity
     {
         // ------------------------------------------------------
+
+        protected override void SetupUI()
+        {
+            base.SetupUI();
+            FindViewById(Resource.Id.layoutSuccess).Touch += HandleScreenTouch;
+        }
 
         private void HandleScreenTouch(object sender, View.TouchEventArgs e)
         {

@@ -16,7 +16,7 @@ namespace PelraRio
             if (!App.Api.IsLoggedIn)
                 return sharedPlants;
 
-            PlantShared[] plantsShared = await App.Database.ListPlantsShared(App.Api.LoggedUserProfile.Id, null);
+            var plantsShared = await App.Database.ListPlantsShared(App.Api.LoggedUserProfile.Id, null);
             var q =
                 plantsShared
                 .Where(IsIncomingPlantShared)
@@ -32,7 +32,7 @@ namespace PelraRio
             if (!App.Api.IsLoggedIn)
                 return Enumerable.Empty<PlantShared>().ToList();
 
-            PlantShared[] plantsShared = await App.Database.ListPlantsShared(App.Api.LoggedUserProfile.Id, null);
+            var plantsShared = await App.Database.ListPlantsShared(App.Api.LoggedUserProfile.Id, null);
             return plantsShared.Where(IsOutgoingPlantShared).ToList();
         }
 

@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using GarlaVia;
 using GarlaVia.Model;
-using PelraRio.Helper;
 using PelraRio.ViewModel;
 using System;
 

@@ -13,6 +13,7 @@ using GarlaVia.Model;
 using System;
 using System.Diagnostics;
 using System.Collections.Generic;
+using Intents = PelraRio.Constants;
 
 namespace PelraRio
 {

@@ -7,11 +7,11 @@ using Android.Content;
 using Android.Support.V7.App;
 
 using GarlaVia;
-using GarlaVia.Bluetooth;
 using GarlaVia.Model;
 using Android.Support.V7.Widget;
 using Android.Views;
 using System;
+using Intents = PelraRio.Constants;
 
 namespace PelraRio
 {

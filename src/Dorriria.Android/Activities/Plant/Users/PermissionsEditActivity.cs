@@ -8,6 +8,7 @@ using Android.Views;
 using Android.Widget;
 using GarlaVia;
 using GarlaVia.Model;
+using Intents = PelraRio.Constants;
 
 namespace PelraRio
 {

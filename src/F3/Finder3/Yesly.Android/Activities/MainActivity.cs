@@ -1,4 +1,5 @@
 using System;
+using System.Buffers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -12,9 +13,8 @@ using Android.Views;
 using Android.Widget;
 using GarlaVia;
 using GarlaVia.Model;
-using GarlaVia.OkCancelDialogFragment;
+using static GarlaVia.OkCancelDialogFragment;
 using PelraRio;
-using HomeBase;
 using MQTTnet; 
 using Xamarin.Essentials;
 
@@ -393,7 +393,7 @@ namespace PelraRio
 
         private async Task<int> CheckLocalPlants()
         {
-            if (await App.PlantStore.HasPlants(ApplicationNames.Yesly))
+            if (await App.PlantStore.HasPlants())
             {
                 Plant = await App.PlantStore.GetActivePlant();
 
@@ -783,7 +783,7 @@ namespace PelraRio
             {
                 if (message.Topic.EndsWith("adv", StringComparison.Ordinal))
                 {
-                    var advertisment = message.Payload;
+                    var advertisment = message.Payload.ToArray();
 
                     var deviceHandle = message.Topic.Substring(81, 36);
 
@@ -797,7 +797,7 @@ namespace PelraRio
 
                 if (message.Topic.EndsWith("reachability", StringComparison.Ordinal))
                 {
-                    var reachable = message.Payload;
+                    var reachable = message.Payload.ToArray();
 
                     var deviceHandle = message.Topic.Substring(81, 36);
 

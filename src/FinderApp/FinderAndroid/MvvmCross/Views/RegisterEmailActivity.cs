@@ -5,8 +5,6 @@ using Android.Support.Design.Widget;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using FiAndroid;
-using FinderApp;
 using GarlaVia;
 using GarlaVia.Model;
 

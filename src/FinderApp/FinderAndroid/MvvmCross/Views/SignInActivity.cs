@@ -7,8 +7,6 @@ using Android.Support.V7.Widget;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using FiAndroid;
-using FinderApp;
 using GarlaVia;
 using System;
 using Xamarin.Facebook;

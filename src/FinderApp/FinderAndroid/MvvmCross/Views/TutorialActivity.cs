@@ -5,8 +5,6 @@ using Android.Support.V4.App;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using FiAndroid;
-using FinderApp;
 using System;
 using Fragment = Android.Support.V4.App.Fragment;
 

@@ -78,7 +78,7 @@ namespace PelraRio
                 e.Device.Address == this.gatewayDeviceAddress && 
                 e.IsRepeater == false)
             {
-                this.gatewayBleAddress = e.Result.Device.Address;
+                this.gatewayBleAddress = ((ScanResult)e.Result).Device.Address;
                 UpdateUI();
             }
         }
@@ -145,7 +145,7 @@ namespace PelraRio
 
         protected override async Task UpdateData(bool isCreate = false)
         {
-            bool res = await this.model.LoadGateway.Execute();
+            await this.model.LoadGateway.Execute(this.gatewayBleAddress);
         }
 
         protected override void UpdateUI(bool isResume = false)

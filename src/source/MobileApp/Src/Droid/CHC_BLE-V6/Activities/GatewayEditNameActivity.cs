@@ -57,7 +57,7 @@ namespace PelraRio
 
         protected override async Task UpdateData(bool isCreate = false)
         {
-            await this.gatewayVM.LoadGateway.Execute();
+            await this.gatewayVM.LoadGateway.Execute(null);
         }
 
         protected override void UpdateUI(bool isResume = false)

@@ -51,7 +51,7 @@ namespace PelraRio
             App.MqttService.MessageReceived += HandleMqttMessageReceived;
             App.MqttService.ConnectionStateChanged += HandleConnectionStateChanged;
             
-            await App.MqttService.Resume();
+            await App.MqttService.Resume(false);
             
             CheckGatewayState();
         }
@@ -76,7 +76,7 @@ namespace PelraRio
                 e.ApplicationMessage.Payload.Length > 0 && 
                 !this.isRebooting)
             {
-                int pro = e.ApplicationMessage.Payload[0];
+                int pro = e.ApplicationMessage.Payload.FirstSpan[0];
                 if (pro >= 100)
                 {
                     if (this.tsc != null)

@@ -1,0 +1,80 @@
+// Stand-in for Android.Bluetooth's manager, adapter and remote device (Mono.Android): one adapter per phone run, off until the app switches it on.
+using Android.Bluetooth.LE;
+using Android.Content;
+
+namespace Android.Bluetooth
+{
+    public enum State
+    {
+        Off = 10,
+        TurningOn = 11,
+        On = 12,
+        TurningOff = 13
+    }
+
+    public class BluetoothManager : Java.Lang.Object
+    {
+        public BluetoothAdapter Adapter => BluetoothAdapter.DefaultAdapter;
+    }
+
+    public sealed class BluetoothAdapter : Java.Lang.Object
+    {
+        public const string ActionStateChanged = "android.bluetooth.adapter.action.STATE_CHANGED";
+        public const string ExtraState = "android.bluetooth.adapter.extra.STATE";
+        public const string ExtraPreviousState = "android.bluetooth.adapter.extra.PREVIOUS_STATE";
+
+        readonly BluetoothLeScanner scanner = new BluetoothLeScanner();
+        readonly BluetoothLeAdvertiser advertiser = new BluetoothLeAdvertiser();
+
+        BluetoothAdapter()
+        {
+        }
+
+        public static BluetoothAdapter DefaultAdapter { get; } = new BluetoothAdapter();
+
+        public State State { get; private set; } = State.Off;
+
+        public bool IsEnabled => State == State.On;
+
+        // The LE scanner and advertiser are only handed out while the radio is on, as on Android.
+        public BluetoothLeScanner BluetoothLeScanner => IsEnabled ? scanner : null;
+
+        public BluetoothLeAdvertiser BluetoothLeAdvertiser => IsEnabled ? advertiser : null;
+
+        // Switches the radio on (the app's own call, as HardwareService.SwitchBluetoothOn makes it) and tells the receivers.
+        public bool Enable()
+        {
+            if (!IsEnabled)
+            {
+                State = State.On;
+                Android.App.Application.Context.SendBroadcast(new Intent(ActionStateChanged)
+                    .PutExtra(ExtraState, (int)State.On).PutExtra(ExtraPreviousState, (int)State.Off));
+            }
+            return true;
+        }
+
+        public BluetoothDevice GetRemoteDevice(string address) => new BluetoothDevice(address.ToUpperInvariant(), null);
+    }
+
+    public sealed class BluetoothDevice : Java.Lang.Object
+    {
+        internal BluetoothDevice(string address, string name)
+        {
+            Address = address;
+            Name = name;
+        }
+
+        public string Address { get; }
+
+        public string Name { get; }
+
+        public BluetoothGatt ConnectGatt(Context context, bool autoConnect, BluetoothGattCallback callback)
+        {
+            var gatt = new BluetoothGatt(this, callback);
+            gatt.Connect();
+            return gatt;
+        }
+
+        public override string ToString() => Address;
+    }
+}

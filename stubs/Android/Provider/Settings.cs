@@ -1,0 +1,8 @@
+// Stand-in for Android.Provider: BluetoothService.cs imports the namespace without using it; Settings keeps the name real.
+namespace Android.Provider
+{
+    public static class Settings
+    {
+        public const string ActionBluetoothSettings = "android.settings.BLUETOOTH_SETTINGS";
+    }
+}
