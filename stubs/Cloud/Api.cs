@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Cloud;
 
-static class Api
+static partial class Api
 {
     public static void Map(WebApplication app, State s)
     {

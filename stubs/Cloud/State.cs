@@ -36,7 +36,7 @@ public class Plant
     public static bool Same(string a, string b) => string.Equals(a?.Trim(), b?.Trim(), StringComparison.OrdinalIgnoreCase);
 }
 
-public class State
+public partial class State
 {
     public static readonly JsonSerializerSettings Json = new() { ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy() }, NullValueHandling = NullValueHandling.Ignore, DateParseHandling = DateParseHandling.None };
 

@@ -1,4 +1,4 @@
-// Stand-in for Android.Bluetooth's manager, adapter and remote device (Mono.Android): one adapter per phone run, off until the app switches it on.
+// Stand-in for Android.Bluetooth's manager, adapter and remote device (Mono.Android): one adapter per phone, off until the app switches it on; the phone keeps it on.
 using Android.Bluetooth.LE;
 using Android.Content;
 
@@ -30,9 +30,11 @@ namespace Android.Bluetooth
         {
         }
 
+        static readonly string OnFile = System.IO.Path.Combine(Android.App.AndroidHost.DataFolder, "bluetooth-on");
+
         public static BluetoothAdapter DefaultAdapter { get; } = new BluetoothAdapter();
 
-        public State State { get; private set; } = State.Off;
+        public State State { get; private set; } = System.IO.File.Exists(OnFile) ? State.On : State.Off;
 
         public bool IsEnabled => State == State.On;
 
@@ -47,6 +49,7 @@ namespace Android.Bluetooth
             if (!IsEnabled)
             {
                 State = State.On;
+                System.IO.File.WriteAllText(OnFile, "");
                 Android.App.Application.Context.SendBroadcast(new Intent(ActionStateChanged)
                     .PutExtra(ExtraState, (int)State.On).PutExtra(ExtraPreviousState, (int)State.Off));
             }
