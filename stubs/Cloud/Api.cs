@@ -11,6 +11,8 @@ static partial class Api
     {
         void Post(string path, Func<JObject, HttpContext, object> handler) => app.MapPost(path, c => Reply(c, s, handler));
 
+        MapGateways(app, s);
+
         object SignedIn(User u) => Ok(new { id = u.Id, handle = u.Handle, email = u.Email, givenName = u.GivenName, lastName = u.LastName, mobileToken = s.NewToken(u) });
 
         Post("/_api/v1/auth/mobile/register", (r, c) =>

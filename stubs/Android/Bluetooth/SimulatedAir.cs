@@ -65,7 +65,8 @@ namespace Android.Bluetooth
         public static event EventHandler<Advertisement> Advertised;
 
         static List<Advertiser> Load(string path) =>
-            string.IsNullOrEmpty(path) ? new List<Advertiser>() : JsonConvert.DeserializeObject<List<Advertiser>>(File.ReadAllText(path));
+            string.IsNullOrEmpty(path) ? new List<Advertiser>() : Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(path))
+                .Select(d => (Advertiser)d.ToObject((string)d["type"] == "gateway" ? typeof(SimulatedGateway) : typeof(Advertiser))).ToList();
 
         internal static void Send(int manufacturerId, byte[] data)
         {

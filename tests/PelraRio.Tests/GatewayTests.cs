@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace PelraRio.Tests
+{
+    // Gateways: scan, GATT setup, settings, and control over MQTT through the cloud's broker (port 8883, one test at a time).
+    public class GatewayTests
+    {
+        const string ToGateways = "item list 0\nwait 1000\ntap toolbar_action_settings\nitem list 4\n";
+
+        // From the gateways list through every setup step to the main screen.
+        const string Setup = ToGateways + "tap fabGateway\nwait 1500\ntap ButtonSetup\nwait 2000\ntype gateway_user_defined_name Hall gateway\ntap button_continue\n"
+            + "type wifi_password_input_include secret123\ntap button_continue\nwait 9000\ntap button_continue\ntap button_continue\nwait 2000\n";
+
+        // A phone near a gateway (Wi-Fi networks HomeNet and Neighbour around it) and the seed's relay.
+        static Dictionary<string, string> Near()
+        {
+            var folder = PhoneRun.NewDataFolder();
+            var devices = Path.Combine(folder, "devices.json");
+            File.WriteAllText(devices, @"[
+ {""type"": ""gateway"", ""address"": ""D0:5F:00:00:00:0A"", ""name"": ""Yesly Gateway"", ""wifi"": {""HomeNet"": ""secret123"", ""Neighbour"": ""n3ighbour""}},
+ {""type"": ""1372"", ""address"": ""D0:5F:13:72:00:01"", ""name"": ""Relay"", ""manufacturerData"": ""01 13 72 00 00 00 00 00 00 05 01""}
+]");
+            return new Dictionary<string, string> { ["YESLY_DEVICES"] = devices, ["YESLY_MQTT_BASE"] = "127.0.0.1", ["YESLY_WIFI_SSID"] = "HomeNet" };
+        }
+
+        [Fact]
+        public async Task TheGatewaysListIsEmptyUntilTheScanFindsAGatewayToSetUp()
+        {
+            await using var cloud = await Cloud.Server.StartAsync("http://127.0.0.1:0", PhoneRun.SeedPath);
+            var output = PhoneRun.Run(PhoneRun.SignIn + "wait 1500\n" + ToGateways + "tap fabGateway\nwait 1500\ntap ButtonSetup\nwait 2000", cloud.Url, null, Near());
+            Assert.Contains("== GatewaysListActivity", output);
+            Assert.Contains("title TextView \"No gateways\"", output);
+            Assert.Contains("> tap fabGateway\n== GatewayScanActivity", output);
+            Assert.Contains("[0] name=\"Yesly Gateway\" button_setup=\"Set up\"", output);
+            // connected, the Wi-Fi list read: the name step, whose Continue waits for a name
+            Assert.Contains("gateway_user_defined_name TextInputLayout \"\"", output);
+            Assert.Contains("button_continue Button \"Continue\" disabled", output);
+            Assert.DoesNotContain("CRASH", output);
+        }
+
+        [Fact]
+        public async Task SetupJoinsTheWifiRegistersConfiguresRebootsAndAssignsTheDevices()
+        {
+            await using var cloud = await Cloud.Server.StartAsync("http://127.0.0.1:0", PhoneRun.SeedPath);
+            var output = PhoneRun.Run(PhoneRun.SignIn + "wait 1500\n" + ToGateways + "tap fabGateway\nwait 1500\ntap ButtonSetup\nwait 2000\n"
+                + "type gateway_user_defined_name Hall gateway\ntap button_continue\ntap select_from_list_button\nitem list_wifi_ssids 1\n"
+                + "type wifi_password_input_include wrong\ntap button_continue\ntap button_back\ntap select_from_list_button\nitem list_wifi_ssids 0\n"
+                + "type wifi_password_input_include secret123\ntap button_continue\nwait 9000\ntap button_continue\ntap button_continue\nwait 2000", cloud.Url, null, Near());
+            Assert.Contains("[1] textview_title=\"Neighbour\"", output);
+            // a wrong password: the Wi-Fi error screen, and Back returns to the Wi-Fi step
+            Assert.Contains("Text TextView \"Cannot join Neighbour\"", output);
+            Assert.Contains("> tap button_back\n== GatewaySetupActivity", output);
+            Assert.Contains("BLE gateway D0:5F:00:00:00:0A joined Wi-Fi HomeNet", output);
+            // configured (certificates, handles, server, client name): after its reboot it reaches the broker
+            Assert.Contains("BLE gateway D0:5F:00:00:00:0A reboots", output);
+            Assert.Contains("MQTT gateway publishes ip 127.0.0.1", output);
+            Assert.Contains("perc3 TextView \"OK\"", output);
+            Assert.Contains("[3] Title=\"Ceiling\"", output);
+            Assert.Contains("MQTT gateway publishes status/0bc718bd-20ea-4685-aaec-19cb8ad6df34/adv 0113720000000000000501", output);
+            Assert.DoesNotContain("CRASH", output);
+
+            var gateway = Assert.Single(cloud.State.Gateways);
+            Assert.Equal(1, gateway.ClientKeyIndex);
+            var plant = cloud.State.Plants[0];
+            Assert.All(plant.Data["devices"].Where(d => (string)d["Tag"] != "GATEWAY"), d => Assert.Equal(gateway.Handle, (string)d["GatewayHandle"]));
+            Assert.Contains(plant.Data["devices"], d => (string)d["Tag"] == "GATEWAY" && (string)d["Name"] == "Hall gateway");
+        }
+    }
+}
