@@ -69,5 +69,45 @@ namespace PelraRio.Tests
             Assert.All(plant.Data["devices"].Where(d => (string)d["Tag"] != "GATEWAY"), d => Assert.Equal(gateway.Handle, (string)d["GatewayHandle"]));
             Assert.Contains(plant.Data["devices"], d => (string)d["Tag"] == "GATEWAY" && (string)d["Name"] == "Hall gateway");
         }
+
+        // A phone signed in whose gateway is set up, its data folder and settings.
+        static (string data, Dictionary<string, string> near) SetUp(Cloud.Server cloud)
+        {
+            var near = Near();
+            var data = PhoneRun.NewDataFolder();
+            var output = PhoneRun.Run(PhoneRun.SignIn + "wait 1500\n" + Setup, cloud.Url, data, near);
+            Assert.Contains("MQTT gateway publishes ip 127.0.0.1", output);
+            return (data, near);
+        }
+
+        [Fact]
+        public async Task GatewaySettingsRenameManageDevicesShowDetailsChangeWifiAndDelete()
+        {
+            await using var cloud = await Cloud.Server.StartAsync("http://127.0.0.1:0", PhoneRun.SeedPath);
+            var (data, near) = SetUp(cloud);
+            var plant = cloud.State.Plants[0];
+            var gateway = Assert.Single(cloud.State.Gateways);
+            var output = PhoneRun.Run("wait 1000\n" + ToGateways + "item vListGateways 0 button_edit\n"
+                + "item list 0\ntype gateway_name_input Garage gateway\ntap toolbar_action_settings\n"
+                + "item list 1\nitem List 2\nback\n", cloud.Url, data, near);
+            Assert.Contains("header_text2 TextView \"3 devices\"", output);
+            Assert.Contains("header_text1 TextView \"Garage gateway\"", output);
+            Assert.Contains("header_text2 TextView \"2 devices assigned\"", output);
+            Assert.Contains("header_text2 TextView \"2 devices\"", output);
+            Assert.Contains(plant.Data["devices"], d => (string)d["Tag"] == "GATEWAY" && (string)d["Name"] == "Garage gateway");
+            Assert.Contains(plant.Data["devices"], d => (string)d["Name"] == "Dimmer 15.71" && d["GatewayHandle"]?.Type is null or Newtonsoft.Json.Linq.JTokenType.Null);
+
+            // details: the gateway is heard, so its Wi-Fi can be changed; then it is removed
+            output = PhoneRun.Run("wait 1000\n" + ToGateways + "item vListGateways 0 button_edit\nitem list 2\nwait 1000\ntap button_wifi\nwait 1000\n"
+                + "tap select_from_list_button\nitem list_wifi_ssids 1\ntype wifi_password_input_include n3ighbour\ntap button_continue\nwait 5000\ntap button_continue\n"
+                + "back\nitem list 4\ndialog 0", cloud.Url, data, near);
+            Assert.Contains("== GatewayDetailsActivity", output);
+            Assert.Contains("BLE gateway D0:5F:00:00:00:0A joined Wi-Fi Neighbour", output);
+            Assert.Contains("perc3 TextView \"OK\"", output);
+            Assert.Contains("buttons: [0] Delete [1] Cancel", output);
+            Assert.Contains("> dialog 0\n== GatewaysListActivity", output);
+            Assert.DoesNotContain("CRASH", output);
+            Assert.DoesNotContain(plant.Data["devices"], d => (string)d["Tag"] == "GATEWAY" || (string)d["GatewayHandle"] == gateway.Handle);
+        }
     }
 }

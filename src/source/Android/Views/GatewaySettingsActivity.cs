@@ -151,6 +151,7 @@ namespace PelraRio
             await settingsViewModel.UpdateItems.Execute();
             plant = await App.PlantStore.GetPlant(Intent.GetStringExtra("com.zentavik.PlantHandle"));
             await gatewayVM.LoadGateway.Execute(null);
+            await gatewayVM.LoadDevicesCommand.Execute();
         }
 
         protected override void UpdateUI(bool isResume = false)

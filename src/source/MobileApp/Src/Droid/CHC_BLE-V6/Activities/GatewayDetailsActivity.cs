@@ -76,7 +76,7 @@ namespace PelraRio
         {
             if (e.Device.Tag == "GATEWAY" && 
                 e.Device.Address == this.gatewayDeviceAddress && 
-                e.IsRepeater == false)
+                e.IsRepeater == false && this.model.UIGateway != null)
             {
                 this.gatewayBleAddress = ((ScanResult)e.Result).Device.Address;
                 UpdateUI();
