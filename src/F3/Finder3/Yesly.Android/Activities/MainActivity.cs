@@ -75,7 +75,7 @@ namespace PelraRio
 
         protected override int LayoutResource => 0;
 
-        protected override void OnCreate(Bundle savedInstanceState)
+        protected override async void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
 
@@ -115,6 +115,11 @@ namespace PelraRio
 
             SetupData();
             SetupUI();
+
+            if (App.VersionCheck == null && await App.InitializeVersionCheck(App.Platform.ApplicationName, App.Platform.ApplicationBuild))
+            {
+                StartActivity(typeof(VersionCheckActivity));
+            }
         }
 
         protected override async void OnPause()
