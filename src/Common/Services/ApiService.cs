@@ -697,7 +697,6 @@ namespace GarlaVia
                 var updater = new PlantUpdaterV2(this.PlatformService, this.Database);
                 if (res.Data != null)
                 {
-                    await updater.UpdatePlantsStatus(this.Configuration.UserId, new[] { res.Data.Plant });
                     await updater.Update(res.Data.Plant, this.Configuration.UserId, this.Configuration.ClientId, res.Data.Plant.Data, res.Data.Plant.HomeSettings);
                 }
 

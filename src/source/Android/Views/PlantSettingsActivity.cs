@@ -118,7 +118,7 @@ namespace PelraRio
 					StartActivity(intent);
 					break;
 				case "action-delete":
-					OkCancelDialogFragment.Create(this, 0, Resource.String.dialog_delete_plant_message1, Resource.String.dialog_delete_plant_message2, Resource.String.dialog_button_cancel).Show(SupportFragmentManager, "DIALOG");
+					OkCancelDialogFragment.Create(this, 0, Resource.String.dialog_delete_plant_message1, Resource.String.dialog_delete_plant_message2, Resource.String.dialog_button_delete).Show(SupportFragmentManager, "DIALOG");
 					return;
 			}
 		}
@@ -127,7 +127,7 @@ namespace PelraRio
 		{
 			GarlaVia.Model.Plant p = await App.PlantStore.GetPlant(plantViewModel.Item.Id);
 			p.Status = "DELETED";
-			if ((await App.Api.UpdatePlant(PlantUpdateInfo.CreateForYesly(p))).IsOk)
+			if ((await App.Api.UpdatePlant(PlantUpdateInfo.CreateForYesly(p, p.Status))).IsOk)
 			{
 				await App.PlantStore.DeletePlant(p.Handle);
 			}

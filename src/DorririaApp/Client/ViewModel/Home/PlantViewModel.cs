@@ -60,6 +60,7 @@ namespace PelraRio  {
                 try {
                     // Update Plant
                     await App.PlantStore.UpdatePlantSettings(args.Handle, args.Name, args.Icon);
+                    IsBusy = false;
                     // Reload UI model
                     await ExecuteLoadData(args.Handle);
                 }

@@ -62,8 +62,8 @@ namespace PelraRio  {
                     
                     await App.PlantStore.UpdateRoomSettings(room);
                     
-                    var devices = await App.Database.RemoteDevicesCountByRoom(args.RoomHandle);
-                    var scenarios = await App.Database.RemoteScenariosCountByRoom(args.RoomHandle);
+                    var devices = await App.Database.RemoteDevicesCountByRoom(room.Handle);
+                    var scenarios = await App.Database.RemoteScenariosCountByRoom(room.Handle);
                     this.Item = new UIRoom(room, devices, scenarios);
                 }
                 catch (Exception) {}
