@@ -106,7 +106,7 @@ namespace PelraRio.Tests
         }
 
         [Fact]
-        public async Task TheOtherPlantSurvivesAnUpdateAndStaysOffline()
+        public async Task TheOtherPlantSurvivesAnUpdateAndOfflineNothingIsDeleted()
         {
             var phone = PhoneRun.NewDataFolder();
             string url;
@@ -116,10 +116,15 @@ namespace PelraRio.Tests
                 cloud.State.Plants.Add(new Plant { Name = "Cottage", Users = { new Member { Email = "anna@example.com" } } });
                 PhoneRun.Run(PhoneRun.SignIn + Settings + "item list 0\ntap button1\ntype TextField Casa\ntap toolbar_action_settings", url, phone);
             }
-            var output = PhoneRun.Run("menu menuChoosePlant", url, phone);
+            var output = PhoneRun.Run("menu menuChoosePlant\nitem list 1\ntap toolbar_action_settings\nitem list 7\ndialog 0\nmenu menuChoosePlant", url, phone);
             Assert.Contains("toast \"The server did not answer. Try later.\"", output);
-            Assert.Contains("header_text2 TextView \"2 homes\"", output);
-            Assert.Contains("[1] title=\"Cottage\"", output);
+            // the chosen plant stays active: the next start opens its grid
+            Assert.Contains("header_text1 TextView \"Casa\"", output.Split("> menu")[0]);
+            foreach (var chooser in output.Split("> menu menuChoosePlant").Skip(1))
+            {
+                Assert.Contains("header_text2 TextView \"2 homes\"", chooser);
+                Assert.Contains("[1] title=\"Cottage\"", chooser);
+            }
         }
     }
 }
