@@ -116,6 +116,8 @@ static partial class Api
             }
             return Ok(new { plant = View(plant, member) });
         });
+
+        MapSharing(app, s);
     }
 
     /// <summary>A member's rights: owners do everything; technicians within their access policy edit, manage gateways and play; users within it play.</summary>

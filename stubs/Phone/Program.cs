@@ -71,6 +71,7 @@ namespace Phone
                 case "back": AndroidHost.Back(); break;
                 case "dialog": AndroidHost.Run(() => AndroidHost.OpenDialogs.Last().Buttons[int.Parse(c[1])].Press()); break;
                 case "seek": Act(() => ((SeekBar)Find(c[1])).UserSeek(int.Parse(c[2]))); break;
+                case "date": Act(() => Roots().SelectMany(Walk).OfType<DatePicker>().First().UserPick(DateTime.ParseExact(c[1], "yyyy-MM-dd", null))); break;
                 case "wait": Thread.Sleep(int.Parse(c[1])); break;
                 case "screen": break;
                 default: throw new ArgumentException("unknown command " + c[0]);

@@ -35,6 +35,13 @@ namespace Android.Widget
             }
         }
 
+        // Stand-in only, for the phone program: the user picks a day (days before MinDate cannot be picked).
+        public bool UserPick(DateTime day)
+        {
+            UpdateDate(day.Year, day.Month - 1, day.Day);
+            return date == day.Date;
+        }
+
         public void UpdateDate(int year, int month, int dayOfMonth)
         {
             date = new DateTime(year, month + 1, dayOfMonth);
