@@ -62,7 +62,7 @@ static partial class Api
             return new
             {
                 handle = x.Handle, plantHandle = x.PlantHandle, plantName = plant?.Name, hasPin = x.HasPin,
-                senderFullName = $"{sender?.GivenName} {sender?.LastName}".Trim(), senderEmail = x.SenderEmail, senderRole = plant?.Member(sender)?.Role,
+                senderFullName = $"{sender?.GivenName} {sender?.LastName}".Trim(), senderEmail = x.SenderEmail, senderRole = plant?.Users.FirstOrDefault(m => Plant.Same(m.Email, x.SenderEmail))?.Role,
                 recipientGivenName = x.RecipientGivenName, recipientLastName = x.RecipientLastName, recipientEmail = x.RecipientEmail, recipientRole = "USER",
                 sharedOn = x.SharedOn, acceptedOn = x.AcceptedOn, rejectedOn = x.RejectedOn, status = x.Status,
             };
@@ -131,8 +131,9 @@ static partial class Api
                 return Ok(new { clientKeyIndex = member.ClientKeyIndex });
             });
 
+        // Only owners manage the plant's users (userCanManageTechs).
         Map("GET", "/_api/v1.2/plants/{plant}/users", (r, c, user) =>
-            MemberOf(c, user, out var plant) == null ? Error("NOT-FOUND")
+            MemberOf(c, user, out var plant) is not { } member ? Error("NOT-FOUND") : !Rights(member).owner ? Error("FORBIDDEN")
             : Ok(new { users = plant.Users.Where(m => s.FindUser(m.Email) != null).Select(UserView).ToList() }));
 
         Map("POST", "/_api/v1.2/plants/{plant}/users/{user}", (r, c, user) =>

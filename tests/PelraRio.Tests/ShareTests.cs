@@ -12,9 +12,11 @@ namespace PelraRio.Tests
     public class ShareTests
     {
         const string Plant = "ec2f9777-04db-47a8-a951-8cc20de2fb7d";
-        const string ShareList = "item list 0\ntap toolbar_action_settings\nitem list 3\n";
+        // A step that waits on the cloud is followed by a wait, so that the screen after it has settled.
+        const string Settle = "wait 1500\n";
+        const string ShareList = "item list 0\ntap toolbar_action_settings\nitem list 3\n" + Settle;
 
-        static string SignIn(string email, string password) => PhoneRun.FirstRun + $"tap buttonSignin\ntype textInputEmail {email}\ntype textInputPassword {password}\ntap buttonSignIn\n";
+        static string SignIn(string email, string password) => PhoneRun.FirstRun + $"tap buttonSignin\ntype textInputEmail {email}\ntype textInputPassword {password}\ntap buttonSignIn\n" + Settle;
 
         // The example seed plus bruno (no plant yet) and tom, a technician of anna's plant with access forever.
         static async Task<Cloud.Server> StartCloud()
@@ -69,13 +71,14 @@ tap button_next
 type share_pin 1234
 type share_pin 12345
 tap button_next
-tap button_next", cloud.Url);
+tap button_next
+" + Settle, cloud.Url);
             Assert.Contains("> tap shareEntirePlantItem\n== ShareNewActivity", output);
             // four digits are no PIN; the summary names the plant ShareNewActivity loaded from the extra
             Assert.Contains("share_pin TextInputLayout \"1234\"\n  button_prev Button \"Back\"\n  button_next Button \"Next\" disabled", output);
             Assert.Contains("summary_plant TextView \"Home: Home\"\n  summary_devices TextView \"All devices\"\n  summary_user TextView \"Bruno Bianchi - bruno@example.com\"\n  summary_pin TextView \"PIN: 12345\"", output);
-            Assert.Contains($"== ShareListActivity\n", output.Substring(output.LastIndexOf("> tap button_next")));
-            Assert.Contains($"[0] title=\"Bruno Bianchi - bruno@example.com\" text=\"Sent on {Day(0)}\"", output);
+            Assert.Contains("== ShareListActivity\n", Screen(output, "wait 1500"));
+            Assert.Contains($"[0] title=\"Bruno Bianchi - bruno@example.com\" text=\"Sent on {Day(0)}\"", Screen(output, "wait 1500"));
             var share = Assert.Single(cloud.State.Shares);
             Assert.True(share.HasPin && share.AccessData == null && share.Status == "PENDING" && share.PlantHandle == Plant);
             Assert.True(Cloud.State.Opens(share, "12345"));
@@ -98,7 +101,8 @@ type share_email carla@example
 type share_email carla@example.com
 tap button_next
 tap button_skip
-tap button_next", cloud.Url);
+tap button_next
+" + Settle, cloud.Url);
             Assert.Contains("[4] title=\"Worktop\"\n  empty_state ScrollView gone\n  button_prev Button \"Back\" invisible\n  button_next Button \"Next\" disabled", output);
             // ticking Worktop enables Next, unticking it disables it again
             var steps = output.Split("> item list 4\n");
@@ -142,7 +146,8 @@ tap okButton
 tap n9
 tap cancelButton
 tap n5
-tap okButton", cloud.Url, phone);
+tap okButton
+" + Settle, cloud.Url, phone);
             Assert.Contains("shareFoundText TextView \"1 homes shared with you\"", output);
             Assert.Contains("[0] title=\"Home\" subtitle=\"From Anna Rossi <anna@example.com> on", output);
             Assert.Contains("text TextView \"Anna Rossi shared a home with you. Add it?\"", output);
@@ -150,7 +155,7 @@ tap okButton", cloud.Url, phone);
             Assert.Contains("> tap okButton\n== AskPinActivity", output);
             Assert.Contains("digits_3 TextView \"●\"\n  digits_4 TextView \"●\"", Screen(output, "tap n9"));
             Assert.Contains("digits_3 TextView \"●\"\n  digits_4 TextView \"\"", Screen(output, "tap cancelButton"));
-            Assert.Contains("header_text2 TextView \"1 homes\"", output.Substring(output.LastIndexOf("> tap okButton")));
+            Assert.Contains("header_text2 TextView \"1 homes\"", Screen(output, "wait 1500"));
             var bruno = cloud.State.Plants[0].Users.Single(m => m.Email == "bruno@example.com");
             Assert.Equal(("USER", 2), (bruno.Role, bruno.ClientKeyIndex));
             Assert.Equal("ACCEPTED", cloud.State.Shares[0].Status);
@@ -175,11 +180,12 @@ tap n3
 tap n2
 tap n1
 tap okButton
-item list 0
-tap button_ignore", cloud.Url);
+" + Settle + @"item list 0
+tap button_ignore
+" + Settle, cloud.Url);
             Assert.Contains("> tap okButton\n== IncomingPlantSharedActivity", output);
             Assert.Contains("toast \"The shared home could not be added.\"", output);
-            Assert.Contains("> tap button_ignore\n== MainActivity", output);
+            Assert.Contains("== MainActivity", Screen(output, "wait 1500"));
             Assert.Equal("REJECTED", cloud.State.Shares[0].Status);
             Assert.Null(cloud.State.Plants[0].Member(cloud.State.FindUser("bruno@example.com")));
 
@@ -194,17 +200,20 @@ tap button_ignore", cloud.Url);
             var output = PhoneRun.Run(SignIn("anna@example.com", "yesly123") + @"item list 0
 tap toolbar_action_settings
 item list 5
-item ContactList 0
+" + Settle + @"item ContactList 0
 tap PolicyType
 dialog 2
-tap ButtonSave", cloud.Url);
+tap ButtonSave
+" + Settle, cloud.Url);
             Assert.Contains("header_text2 TextView \"1 technicians\"\n  header_dark LinearLayout gone\n  ContactList RecyclerView 1 items\n    [0] Name=\"Tom Verdi\" EMail=\"tom@example.com\" AccessPolicy=\"Always\"", output);
             Assert.Contains("buttons: [0] No access [1] Always [2] One day [3] Custom period", output);
-            Assert.Contains($"> tap ButtonSave\n== PermissionsListActivity", output);
-            Assert.Contains($"[0] Name=\"Tom Verdi\" EMail=\"tom@example.com\" AccessPolicy=\"On {Day(0)}\"", output);
+            Assert.Contains($"== PermissionsListActivity", Screen(output, "wait 1500"));
+            Assert.Contains($"[0] Name=\"Tom Verdi\" EMail=\"tom@example.com\" AccessPolicy=\"On {Day(0)}\"", Screen(output, "wait 1500"));
             var tom = cloud.State.Plants[0].Member(cloud.State.FindUser("tom@example.com"));
             Assert.Equal("one-day", tom.AccessPolicy);
             Assert.True(tom.AccessFrom <= DateTime.UtcNow && DateTime.UtcNow < tom.AccessTo);
+            // Save sent the plant too: its new version carries the policy to the technician's phone
+            Assert.Equal(2, cloud.State.Plants[0].Version);
         }
 
         [Fact]
@@ -214,7 +223,7 @@ tap ButtonSave", cloud.Url);
             var output = PhoneRun.Run(SignIn("anna@example.com", "yesly123") + $@"item list 0
 tap toolbar_action_settings
 item list 5
-item ContactList 0
+{Settle}item ContactList 0
 tap PolicyType
 dialog 3
 tap PeriodPolicyFrom
@@ -224,7 +233,8 @@ dialog 1
 tap PeriodPolicyTo
 date {DateTime.Today.AddDays(3):yyyy-MM-dd}
 dialog 1
-tap ButtonSave", cloud.Url);
+tap ButtonSave
+{Settle}", cloud.Url);
             string Period(int from, int to) => $"Title2 TextView \"Custom period\"\n  PeriodPolicy LinearLayout\n  PeriodPolicyFrom ConstraintLayout\n  Title1 TextView \"From\"\n  Title2 TextView \"{Day(from)}\"\n  PeriodPolicyTo ConstraintLayout\n  Title1 TextView \"To\"\n  Title2 TextView \"{Day(to)}\"";
             // custom starts today for two days; no day before today can be picked
             Assert.Contains("> dialog 3\n== PermissionsEditActivity", output);
@@ -233,7 +243,7 @@ tap ButtonSave", cloud.Url);
             // a start after the end moves the end to the next day; an end before the start moves the start to the day before
             Assert.Contains(Period(5, 6), output);
             Assert.Contains(Period(2, 3), output);
-            Assert.Contains($"AccessPolicy=\"From {Day(2)} to {Day(3)}\"", output);
+            Assert.Contains($"AccessPolicy=\"From {Day(2)} to {Day(3)}\"", Screen(output, "wait 1500"));
             var tom = cloud.State.Plants[0].Member(cloud.State.FindUser("tom@example.com"));
             Assert.Equal(("custom", (DateTime?)DateTime.Today.AddDays(2).ToUniversalTime(), (DateTime?)DateTime.Today.AddDays(4).AddSeconds(-1).ToUniversalTime()), (tom.AccessPolicy, tom.AccessFrom, tom.AccessTo));
         }
