@@ -13,7 +13,7 @@ namespace PelraRio.Tests
     {
         const string Plant = "ec2f9777-04db-47a8-a951-8cc20de2fb7d";
         // A step that waits on the cloud is followed by a wait, so that the screen after it has settled.
-        const string Settle = "wait 1500\n";
+        const string Settle = "wait 1000\n";
         const string ShareList = "item list 0\ntap toolbar_action_settings\nitem list 3\n" + Settle;
 
         static string SignIn(string email, string password) => PhoneRun.FirstRun + $"tap buttonSignin\ntype textInputEmail {email}\ntype textInputPassword {password}\ntap buttonSignIn\n" + Settle;
@@ -77,8 +77,8 @@ tap button_next
             // four digits are no PIN; the summary names the plant ShareNewActivity loaded from the extra
             Assert.Contains("share_pin TextInputLayout \"1234\"\n  button_prev Button \"Back\"\n  button_next Button \"Next\" disabled", output);
             Assert.Contains("summary_plant TextView \"Home: Home\"\n  summary_devices TextView \"All devices\"\n  summary_user TextView \"Bruno Bianchi - bruno@example.com\"\n  summary_pin TextView \"PIN: 12345\"", output);
-            Assert.Contains("== ShareListActivity\n", Screen(output, "wait 1500"));
-            Assert.Contains($"[0] title=\"Bruno Bianchi - bruno@example.com\" text=\"Sent on {Day(0)}\"", Screen(output, "wait 1500"));
+            Assert.Contains("== ShareListActivity\n", Screen(output, "wait 1000"));
+            Assert.Contains($"[0] title=\"Bruno Bianchi - bruno@example.com\" text=\"Sent on {Day(0)}\"", Screen(output, "wait 1000"));
             var share = Assert.Single(cloud.State.Shares);
             Assert.True(share.HasPin && share.AccessData == null && share.Status == "PENDING" && share.PlantHandle == Plant);
             Assert.True(Cloud.State.Opens(share, "12345"));
@@ -155,7 +155,7 @@ tap okButton
             Assert.Contains("> tap okButton\n== AskPinActivity", output);
             Assert.Contains("digits_3 TextView \"●\"\n  digits_4 TextView \"●\"", Screen(output, "tap n9"));
             Assert.Contains("digits_3 TextView \"●\"\n  digits_4 TextView \"\"", Screen(output, "tap cancelButton"));
-            Assert.Contains("header_text2 TextView \"1 homes\"", Screen(output, "wait 1500"));
+            Assert.Contains("header_text2 TextView \"1 homes\"", Screen(output, "wait 1000"));
             var bruno = cloud.State.Plants[0].Users.Single(m => m.Email == "bruno@example.com");
             Assert.Equal(("USER", 2), (bruno.Role, bruno.ClientKeyIndex));
             Assert.Equal("ACCEPTED", cloud.State.Shares[0].Status);
@@ -185,7 +185,7 @@ tap button_ignore
 " + Settle, cloud.Url);
             Assert.Contains("> tap okButton\n== IncomingPlantSharedActivity", output);
             Assert.Contains("toast \"The shared home could not be added.\"", output);
-            Assert.Contains("== MainActivity", Screen(output, "wait 1500"));
+            Assert.Contains("== MainActivity", Screen(output, "wait 1000"));
             Assert.Equal("REJECTED", cloud.State.Shares[0].Status);
             Assert.Null(cloud.State.Plants[0].Member(cloud.State.FindUser("bruno@example.com")));
 
@@ -207,8 +207,8 @@ tap ButtonSave
 " + Settle, cloud.Url);
             Assert.Contains("header_text2 TextView \"1 technicians\"\n  header_dark LinearLayout gone\n  ContactList RecyclerView 1 items\n    [0] Name=\"Tom Verdi\" EMail=\"tom@example.com\" AccessPolicy=\"Always\"", output);
             Assert.Contains("buttons: [0] No access [1] Always [2] One day [3] Custom period", output);
-            Assert.Contains($"== PermissionsListActivity", Screen(output, "wait 1500"));
-            Assert.Contains($"[0] Name=\"Tom Verdi\" EMail=\"tom@example.com\" AccessPolicy=\"On {Day(0)}\"", Screen(output, "wait 1500"));
+            Assert.Contains($"== PermissionsListActivity", Screen(output, "wait 1000"));
+            Assert.Contains($"[0] Name=\"Tom Verdi\" EMail=\"tom@example.com\" AccessPolicy=\"On {Day(0)}\"", Screen(output, "wait 1000"));
             var tom = cloud.State.Plants[0].Member(cloud.State.FindUser("tom@example.com"));
             Assert.Equal("one-day", tom.AccessPolicy);
             Assert.True(tom.AccessFrom <= DateTime.UtcNow && DateTime.UtcNow < tom.AccessTo);
@@ -239,11 +239,11 @@ tap ButtonSave
             // custom starts today for two days; no day before today can be picked
             Assert.Contains("> dialog 3\n== PermissionsEditActivity", output);
             Assert.Contains(Period(0, 1), output);
-            Assert.Contains("\n! nothing happened", output);
+            Assert.Contains($"> date {DateTime.Today.AddDays(-1):yyyy-MM-dd}\n! nothing happened", output);
             // a start after the end moves the end to the next day; an end before the start moves the start to the day before
             Assert.Contains(Period(5, 6), output);
             Assert.Contains(Period(2, 3), output);
-            Assert.Contains($"AccessPolicy=\"From {Day(2)} to {Day(3)}\"", Screen(output, "wait 1500"));
+            Assert.Contains($"AccessPolicy=\"From {Day(2)} to {Day(3)}\"", Screen(output, "wait 1000"));
             var tom = cloud.State.Plants[0].Member(cloud.State.FindUser("tom@example.com"));
             Assert.Equal(("custom", (DateTime?)DateTime.Today.AddDays(2).ToUniversalTime(), (DateTime?)DateTime.Today.AddDays(4).AddSeconds(-1).ToUniversalTime()), (tom.AccessPolicy, tom.AccessFrom, tom.AccessTo));
         }
