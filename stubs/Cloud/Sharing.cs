@@ -121,7 +121,7 @@ static partial class Api
                 var member = plant.Member(user);
                 if (member == null)
                 {
-                    member = new Member { Email = user.Email, Role = "USER", ShowInHome = true, ClientKeyIndex = State.FreeIndex(plant) };
+                    member = new Member { Email = user.Email, Role = "USER", ClientKeyIndex = State.FreeIndex(plant) };
                     if (member.ClientKeyIndex == null)
                         return Error("TOO-MANY-CLIENTS");
                     plant.Users.Add(member);

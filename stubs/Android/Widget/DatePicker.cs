@@ -38,7 +38,9 @@ namespace Android.Widget
         // Stand-in only, for the phone program: the user picks a day (days before MinDate cannot be picked).
         public bool UserPick(DateTime day)
         {
+            var before = date;
             UpdateDate(day.Year, day.Month - 1, day.Day);
+            date = date == day.Date ? date : before;
             return date == day.Date;
         }
 
