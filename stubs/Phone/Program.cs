@@ -121,10 +121,11 @@ namespace Phone
 
         static EditText Input(View view) => view as EditText ?? Walk(view).OfType<EditText>().First();
 
+        // LIST names the list, or a view holding it (the remotes grid has no id of its own).
         static View Item(string[] c)
         {
             var parts = c.Skip(2).SelectMany(p => p.Split(' ')).ToArray();
-            var holder = ((RecyclerView)Find(c[1])).FindViewHolderForAdapterPosition(int.Parse(parts[0]))
+            var holder = Walk(Find(c[1])).OfType<RecyclerView>().First().FindViewHolderForAdapterPosition(int.Parse(parts[0]))
                 ?? throw new ArgumentException("no item " + parts[0]);
             return parts.Length > 1 ? Find(new[] { holder.ItemView }, parts[1]) : holder.ItemView;
         }

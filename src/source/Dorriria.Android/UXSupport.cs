@@ -84,7 +84,7 @@ namespace GarlaVia
 
         public static string GetFormatedText(this Context context, int resourceId, int count, params object[] args)
         {
-            var textOptions = context.Resources.GetString(resourceId).Split('|');
+            var textOptions = (context.Resources.GetResourceTypeName(resourceId) == "plurals" ? context.Resources.GetQuantityString(resourceId, count) : context.Resources.GetString(resourceId)).Split('|');
             string format = textOptions[0];
             if (textOptions.Length == 2 && count > 1)
             {

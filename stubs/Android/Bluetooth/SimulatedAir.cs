@@ -6,10 +6,21 @@ using System.Linq;
 using System.Threading;
 using Android.Bluetooth.LE;
 using Android.OS;
+using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Android.Bluetooth
 {
+    // Names the device types (the devices file's "type") an Advertiser subclass simulates.
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class SimulatesAttribute : Attribute
+    {
+        public SimulatesAttribute(params string[] types) => Types = types;
+
+        public string[] Types { get; }
+    }
+
     public static class SimulatedAir
     {
         const int IntervalMs = 500;
@@ -64,8 +75,12 @@ namespace Android.Bluetooth
         // Raised for each advertisement the app sends (simulated devices hear it); each is also logged as one line.
         public static event EventHandler<Advertisement> Advertised;
 
+        // Each entry becomes the Advertiser subclass whose [Simulates] names its type, else a plain advertiser.
         static List<Advertiser> Load(string path) =>
-            string.IsNullOrEmpty(path) ? new List<Advertiser>() : JsonConvert.DeserializeObject<List<Advertiser>>(File.ReadAllText(path));
+            string.IsNullOrEmpty(path) ? new List<Advertiser>() : JArray.Parse(File.ReadAllText(path)).Select(j => (Advertiser)j.ToObject(KindOf((string)j["type"]))).ToList();
+
+        static Type KindOf(string type) => typeof(Advertiser).Assembly.GetTypes()
+            .FirstOrDefault(t => t.GetCustomAttribute<SimulatesAttribute>()?.Types.Contains(type) == true) ?? typeof(Advertiser);
 
         internal static void Send(int manufacturerId, byte[] data)
         {

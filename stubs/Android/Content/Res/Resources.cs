@@ -164,6 +164,8 @@ namespace Android.Content.Res
 
         public string GetResourceEntryName(int id) => Name(id).name.Replace("android:", "");
 
+        public string GetResourceTypeName(int id) => Name(id).type;
+
         private (string type, string name) Name(int id)
         {
             Load();
