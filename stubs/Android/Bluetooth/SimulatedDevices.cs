@@ -38,6 +38,9 @@ namespace Android.Bluetooth
 
         public int Brightness { get; set; }
 
+        // The counter of the last command the device took (from any phone), below which commands are replays.
+        public int LastCommandCounter { get; set; }
+
         // Seconds a timer function or a shutter's travel lasts.
         public int RunSeconds { get; set; } = 60;
 
@@ -99,7 +102,7 @@ namespace Android.Bluetooth
             if (!tag.SequenceEqual(data.Skip(5)))
                 return null;
             int value = BitConverter.ToInt32(data, 0), client = (value >> 24) & 0xFF;
-            if (counters.TryGetValue((key, client), out var last) && (value & 0xFFFFFF) <= last)
+            if ((value & 0xFFFFFF) <= (counters.TryGetValue((key, client), out var last) ? last : LastCommandCounter))
                 return false;
             counters[(key, client)] = value & 0xFFFFFF;
             return true;
