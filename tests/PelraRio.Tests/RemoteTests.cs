@@ -111,10 +111,16 @@ namespace PelraRio.Tests
         }
 
         [Fact]
-        public async Task ShutterTileRunsTheShutterAndAPressOnTheRunningDirectionStopsIt()
+        public async Task TwoChannelAndShutterTilesDriveTheRelay()
         {
+            // a channel-1 timer: either half of the two-channel tile presses channel 1
+            await using var cloud = await StartCloud(TwoChannels);
+            var output = Run(cloud, Home + Awake + LivingRoom + "item layoutContent 0 bg2\nwait 1500", d => d[0]["functions"] = new JArray(2, 162));
+            Assert.Matches("BLE advertisement 0561 8100000003[0-9A-F]{8}\nBLE advertisement 0561 8200000002", output);
+            Assert.Contains("[0] title1=\"Ceiling\" title2=\"Worktop\" text1=\"On\" text2=\"Off\"", Screen(output, "wait 1500"));
+
             await using var shutterCloud = await StartCloud(Shutter);
-            var             output = Run(shutterCloud, Home + Awake + LivingRoom + "item layoutContent 0 bg1\nwait 1500\nitem layoutContent 0 bg1\nwait 1500",
+            output = Run(shutterCloud, Home + Awake + LivingRoom + "item layoutContent 0 bg1\nwait 1500\nitem layoutContent 0 bg1\nwait 1500",
                 d => d[0]["functions"] = new JArray(177, 177));
             Assert.Matches("BLE advertisement 0561 8100000003[0-9A-F]{8}\nBLE advertisement 0561 8200000002", output);
             Assert.Contains("[0] title1=\"Ceiling\" text=\"Opening\"", Screen(output, "wait 1500", 0));
