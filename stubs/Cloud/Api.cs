@@ -9,6 +9,7 @@ static partial class Api
 {
     public static void Map(WebApplication app, State s)
     {
+        MapFirmware(app, s);
         void Post(string path, Func<JObject, HttpContext, object> handler) => app.MapPost(path, c => Reply(c, s, handler));
 
         object SignedIn(User u) => Ok(new { id = u.Id, handle = u.Handle, email = u.Email, givenName = u.GivenName, lastName = u.LastName, mobileToken = s.NewToken(u) });

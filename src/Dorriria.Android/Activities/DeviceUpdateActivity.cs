@@ -94,6 +94,7 @@ namespace PelraRio
 
           if (isReboot)
           {
+            deviceVersion = e.Device.FirmwareVersion;
             ShowUpdateDoneFragment();
             // We could just call ShowUpdateCheckFragment(), but I'd like
             // the user to know theys been updated and that they can 

@@ -12,7 +12,7 @@ namespace Android.Bluetooth
     // {"type", "address" (05:61:TT:xx:xx:xx), "name", "firmware", "keys" (base64 AES keys the device knows), "scenarios" ([{"key", "channel1", "channel2"}]),
     // relays: "functions" ([ch1, ch2] function codes), "channels" ([on, on]); dimmers: "brightness" (percent, 0 = off)}
     [Simulates("1372", "1322", "13S2", "1571", "1521", "1521LED")]
-    public class SimulatedFinderDevice : SimulatedAir.Advertiser
+    public partial class SimulatedFinderDevice : SimulatedAir.Advertiser
     {
         static readonly Dictionary<string, byte> TypeCodes = new Dictionary<string, byte>
         {
