@@ -9,6 +9,7 @@ static partial class Api
 {
     public static void Map(WebApplication app, State s)
     {
+        MapFirmware(app, s);
         void Post(string path, Func<JObject, HttpContext, object> handler) => app.MapPost(path, c => Reply(c, s, handler));
 
         MapGateways(app, s);
@@ -118,6 +119,8 @@ static partial class Api
             }
             return Ok(new { plant = View(plant, member) });
         });
+
+        MapSharing(app, s);
     }
 
     /// <summary>A member's rights: owners do everything; technicians within their access policy edit, manage gateways and play; users within it play.</summary>

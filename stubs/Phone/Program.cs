@@ -71,6 +71,7 @@ namespace Phone
                 case "back": AndroidHost.Back(); break;
                 case "dialog": AndroidHost.Run(() => AndroidHost.OpenDialogs.Last().Buttons[int.Parse(c[1])].Press()); break;
                 case "seek": Act(() => ((SeekBar)Find(c[1])).UserSeek(int.Parse(c[2]))); break;
+                case "date": Act(() => Roots().SelectMany(Walk).OfType<DatePicker>().First().UserPick(DateTime.ParseExact(c[1], "yyyy-MM-dd", null))); break;
                 case "wait": Thread.Sleep(int.Parse(c[1])); break;
                 case "screen": break;
                 default: throw new ArgumentException("unknown command " + c[0]);
@@ -121,10 +122,11 @@ namespace Phone
 
         static EditText Input(View view) => view as EditText ?? Walk(view).OfType<EditText>().First();
 
+        // LIST names the list, or a view holding it (the remotes grid has no id of its own).
         static View Item(string[] c)
         {
             var parts = c.Skip(2).SelectMany(p => p.Split(' ')).ToArray();
-            var holder = ((RecyclerView)Find(c[1])).FindViewHolderForAdapterPosition(int.Parse(parts[0]))
+            var holder = Walk(Find(c[1])).OfType<RecyclerView>().First().FindViewHolderForAdapterPosition(int.Parse(parts[0]))
                 ?? throw new ArgumentException("no item " + parts[0]);
             return parts.Length > 1 ? Find(new[] { holder.ItemView }, parts[1]) : holder.ItemView;
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace PelraRio.Tests
@@ -15,16 +16,14 @@ namespace PelraRio.Tests
         const string Setup = ToGateways + "tap fabGateway\nwait 1500\ntap ButtonSetup\nwait 2000\ntype gateway_user_defined_name Hall gateway\ntap button_continue\n"
             + "type wifi_password_input_include secret123\ntap button_continue\nwait 9000\ntap button_continue\ntap button_continue\nwait 2000\n";
 
-        // A phone near a gateway (Wi-Fi networks HomeNet and Neighbour around it) and the seed's relay.
+        // A phone near a gateway (Wi-Fi networks HomeNet and Neighbour around it) and the seed's relay and dimmer.
         static Dictionary<string, string> Near()
         {
-            var folder = PhoneRun.NewDataFolder();
-            var devices = Path.Combine(folder, "devices.json");
-            File.WriteAllText(devices, @"[
- {""type"": ""gateway"", ""address"": ""D0:5F:00:00:00:0A"", ""name"": ""Yesly Gateway"", ""wifi"": {""HomeNet"": ""secret123"", ""Neighbour"": ""n3ighbour""}},
- {""type"": ""1372"", ""address"": ""D0:5F:13:72:00:01"", ""name"": ""Relay"", ""manufacturerData"": ""01 13 72 00 00 00 00 00 00 05 01""}
-]");
-            return new Dictionary<string, string> { ["YESLY_DEVICES"] = devices, ["YESLY_MQTT_BASE"] = "127.0.0.1", ["YESLY_WIFI_SSID"] = "HomeNet" };
+            var devices = JArray.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(PhoneRun.SeedPath), "../Android/devices.example.json")));
+            devices.Add(JObject.Parse(@"{""type"": ""gateway"", ""address"": ""D0:5F:00:00:00:0A"", ""name"": ""Yesly Gateway"", ""wifi"": {""HomeNet"": ""secret123"", ""Neighbour"": ""n3ighbour""}}"));
+            var path = Path.Combine(PhoneRun.NewDataFolder(), "devices.json");
+            File.WriteAllText(path, devices.ToString());
+            return new Dictionary<string, string> { ["YESLY_DEVICES"] = path, ["YESLY_MQTT_BASE"] = "127.0.0.1", ["YESLY_WIFI_SSID"] = "HomeNet" };
         }
 
         [Fact]
@@ -60,7 +59,7 @@ namespace PelraRio.Tests
             Assert.Contains("MQTT gateway publishes ip 127.0.0.1", output);
             Assert.Contains("perc3 TextView \"OK\"", output);
             Assert.Contains("[3] Title=\"Ceiling\"", output);
-            Assert.Contains("MQTT gateway publishes status/0bc718bd-20ea-4685-aaec-19cb8ad6df34/adv 0113720000000000000501", output);
+            Assert.Contains("MQTT gateway publishes status/0bc718bd-20ea-4685-aaec-19cb8ad6df34/adv 0172000100000000000003", output);
             Assert.DoesNotContain("CRASH", output);
 
             var gateway = Assert.Single(cloud.State.Gateways);
@@ -108,6 +107,30 @@ namespace PelraRio.Tests
             Assert.Contains("> dialog 0\n== GatewaysListActivity", output);
             Assert.DoesNotContain("CRASH", output);
             Assert.DoesNotContain(plant.Data["devices"], d => (string)d["Tag"] == "GATEWAY" || (string)d["GatewayHandle"] == gateway.Handle);
+        }
+
+        [Fact]
+        public async Task WithTheGatewayOnlineRelayDimmerAndScenarioGoOutAsMqttCommandsAndTilesFollowItsStatus()
+        {
+            await using var cloud = await Cloud.Server.StartAsync("http://127.0.0.1:0", PhoneRun.SeedPath);
+            var (data, near) = SetUp(cloud);
+            var output = PhoneRun.Run("wait 3000\nitem layoutContent 0\nitem layoutContent 0\nwait 2500\nlongitem layoutContent 1\nseek progress_vertical 40\nwait 2500\n"
+                + "back\nback\nitem layoutContent 2\nwait 2500", cloud.Url, data, near);
+            // the gateway is reached through the cloud's broker: remote
+            Assert.Contains("toolbar_action_gateway ImageButton image=ic_gateway_both", output);
+            // a relay tap: press, sleep, release, on/off activity mask; the gateway signs it with its key and puts it on the air
+            Assert.Matches("> item layoutContent 0\nMQTT gateway D0:5F:00:00:00:0A received commands 01BD18C70BEA208546AAEC19CB8AD6DF340CFF61050000000003000000000300000064"
+                + "01BD18C70BEA208546AAEC19CB8AD6DF340CFF610500000000020000000004000000000000110000000+\nBLE advertisement 0561 [0-9A-F]{8}03[0-9A-F]{8}\n", output);
+            Assert.Contains("MQTT gateway publishes status/0bc718bd-20ea-4685-aaec-19cb8ad6df34/adv 01720001000001", output);
+            Assert.Contains("[0] title1=\"Ceiling\" text1=\"On\"", output);
+            // the dimmer's slider: 0x80 | 40 with the brightness mask; it reports 40 %
+            Assert.Contains("CFF610500000000A8000000000400000000FF000000000000", output);
+            Assert.Contains("status/dd080739-780a-4703-8150-cd837963dde5/adv 0271000128", output);
+            Assert.Contains("[1] title1=\"Sofa light\" text1=\"40\"", output);
+            // the scenario: its virtual button with the client serial; relay and dimmer both take it
+            Assert.Contains("received commands 028CD9485D29A7B74DA0D6B3CA7D293E6E0CFF6105000000000000000000", output);
+            Assert.Contains("status/dd080739-780a-4703-8150-cd837963dde5/adv 027100013C", output);
+            Assert.DoesNotContain("CRASH", output);
         }
     }
 }

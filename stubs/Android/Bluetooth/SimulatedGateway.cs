@@ -19,6 +19,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Android.Bluetooth
 {
+    [Simulates("gateway")]
     public sealed class SimulatedGateway : SimulatedAir.Advertiser, ISimulatedGattServer
     {
         const int Accepted = 2, Refused = 3, Joined = 8, JoinFailed = 9;
@@ -40,7 +41,7 @@ namespace Android.Bluetooth
 
         public int Version { get; set; } = 1;
 
-        // What the gateway keeps across restarts (a file next to the devices file).
+        // What the gateway keeps across restarts (a file in the phone's data folder, the world of that phone).
         public sealed class Memory
         {
             public byte[] Key;
@@ -50,7 +51,7 @@ namespace Android.Bluetooth
 
         public Memory Config { get; private set; } = new Memory();
 
-        string MemoryPath => Environment.GetEnvironmentVariable("YESLY_DEVICES") + "." + Address.Replace(":", "") + ".json";
+        string MemoryPath => Path.Combine(Environment.GetEnvironmentVariable("YESLY_DATA") ?? ".", "gateway-" + Address.Replace(":", "") + ".json");
 
         string Topic => $"{Config.PlantHandle}/{Config.GatewayHandle}/";
 

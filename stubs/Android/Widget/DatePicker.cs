@@ -35,6 +35,15 @@ namespace Android.Widget
             }
         }
 
+        // Stand-in only, for the phone program: the user picks a day (days before MinDate cannot be picked).
+        public bool UserPick(DateTime day)
+        {
+            var before = date;
+            UpdateDate(day.Year, day.Month - 1, day.Day);
+            date = date == day.Date ? date : before;
+            return date == day.Date;
+        }
+
         public void UpdateDate(int year, int month, int dayOfMonth)
         {
             date = new DateTime(year, month + 1, dayOfMonth);
