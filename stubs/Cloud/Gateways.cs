@@ -27,7 +27,7 @@ public partial class State
 
 static partial class Api
 {
-    /// <summary>The broker's address handed to apps (GatewayData), from the setting YESLY_MQTT_BASE.</summary>
+    /// <summary>The broker's address handed to apps (GatewayData), from the setting YESLY_MQTT_BASE; the broker listens on it when it is a loopback address (127.x.y.z).</summary>
     static string MqttAddress => Environment.GetEnvironmentVariable("YESLY_MQTT_BASE") ?? "127.0.0.1";
 
     static void MapGateways(WebApplication app, State s)
@@ -95,7 +95,7 @@ static partial class Api
             return;
         BrokerCertificate = s.Issue("CN=127.0.0.1, O=YESLY");
         var options = new MqttServerOptionsBuilder().WithoutDefaultEndpoint().WithEncryptedEndpoint()
-            .WithEncryptedEndpointBoundIPAddress(IPAddress.Loopback).WithEncryptedEndpointPort(8883)
+            .WithEncryptedEndpointBoundIPAddress(IPAddress.TryParse(MqttAddress, out var ip) ? ip : IPAddress.Loopback).WithEncryptedEndpointBoundIPV6Address(IPAddress.None).WithEncryptedEndpointPort(8883)
             .WithEncryptionCertificate(BrokerCertificate).WithClientCertificate(ClientCertificateValid(s)).Build();
         var broker = new MqttServerFactory().CreateMqttServer(options);
         broker.ClientConnectedAsync += e =>
@@ -114,7 +114,7 @@ static partial class Api
         }
         catch (Exception e)
         {
-            Console.WriteLine($"[cloud] MQTT broker not started on 127.0.0.1:8883: {e.Message}");
+            Console.WriteLine($"[cloud] MQTT broker not started on {MqttAddress}:8883: {e.Message}");
         }
     }
 

@@ -14,6 +14,11 @@ namespace PelraRio.Tests
     // Gateways: scan, GATT setup, settings, and control over MQTT through the cloud's broker (port 8883, one test at a time).
     public class GatewayTests
     {
+        // The port is the code's own (8883): each test run takes a loopback address of its own for the cloud's broker.
+        static readonly string Broker = $"127.0.{Environment.ProcessId % 250 + 1}.{Environment.ProcessId / 250 % 250 + 1}";
+
+        static GatewayTests() => Environment.SetEnvironmentVariable("YESLY_MQTT_BASE", Broker);
+
         const string ToGateways = "item list 0\nwait 1000\ntap toolbar_action_settings\nitem list 4\n";
 
         // From the gateways list through every setup step to the main screen.
@@ -27,7 +32,7 @@ namespace PelraRio.Tests
             devices.Add(JObject.Parse(@"{""type"": ""gateway"", ""address"": ""D0:5F:00:00:00:0A"", ""name"": ""Yesly Gateway"", ""wifi"": {""HomeNet"": ""secret123"", ""Neighbour"": ""n3ighbour""}}"));
             var path = Path.Combine(PhoneRun.NewDataFolder(), "devices.json");
             File.WriteAllText(path, devices.ToString());
-            return new Dictionary<string, string> { ["YESLY_DEVICES"] = path, ["YESLY_MQTT_BASE"] = "127.0.0.1", ["YESLY_WIFI_SSID"] = "HomeNet" };
+            return new Dictionary<string, string> { ["YESLY_DEVICES"] = path, ["YESLY_MQTT_BASE"] = Broker, ["YESLY_WIFI_SSID"] = "HomeNet" };
         }
 
         [Fact]
@@ -60,7 +65,7 @@ namespace PelraRio.Tests
             Assert.Contains("BLE gateway D0:5F:00:00:00:0A joined Wi-Fi HomeNet", output);
             // configured (certificates, handles, server, client name): after its reboot it reaches the broker
             Assert.Contains("BLE gateway D0:5F:00:00:00:0A reboots", output);
-            Assert.Contains("MQTT gateway publishes ip 127.0.0.1", output);
+            Assert.Contains("MQTT gateway publishes ip ", output);
             Assert.Contains("perc3 TextView \"OK\"", output);
             Assert.Contains("[3] Title=\"Ceiling\"", output);
             Assert.Contains("MQTT gateway publishes status/0bc718bd-20ea-4685-aaec-19cb8ad6df34/adv 0172000100000000000003", output);
@@ -79,7 +84,7 @@ namespace PelraRio.Tests
             var near = Near();
             var data = PhoneRun.NewDataFolder();
             var output = PhoneRun.Run(PhoneRun.SignIn + "wait 1500\n" + Setup, cloud.Url, data, near);
-            Assert.Contains("MQTT gateway publishes ip 127.0.0.1", output);
+            Assert.Contains("MQTT gateway publishes ip ", output);
             return (data, near);
         }
 
@@ -161,7 +166,7 @@ namespace PelraRio.Tests
             Assert.Equal(1, (int)first["clientKeyIndex"]);
             Assert.Equal("TOO-MANY-CLIENTS", (string)(await Call(anna, "/_api/v1.2/gateways/register", "05:61:04:00:00:0B"))["resultCode"]);
             // its info for the plant's users only
-            Assert.Equal("127.0.0.1", (string)(await Call(bob, "/_api/v1.2/gateways/" + first["gatewayHandle"]))["data"]["mqttEndpointAddress"]);
+            Assert.Equal(Broker, (string)(await Call(bob, "/_api/v1.2/gateways/" + first["gatewayHandle"]))["data"]["mqttEndpointAddress"]);
             Assert.Equal("NOT-FOUND", (string)(await Call(anna, "/_api/v1.2/gateways/" + Guid.NewGuid()))["resultCode"]);
 
             // the broker: the gateway's certificate is taken, a certificate of no matter whom is not
@@ -172,7 +177,7 @@ namespace PelraRio.Tests
                     .WithCertificateValidationHandler(e => true).Build();
                 try
                 {
-                    await client.ConnectAsync(new MQTTnet.MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", 8883).WithTlsOptions(tls).WithTimeout(TimeSpan.FromSeconds(5)).Build());
+                    await client.ConnectAsync(new MQTTnet.MqttClientOptionsBuilder().WithTcpServer(Broker, 8883).WithTlsOptions(tls).WithTimeout(TimeSpan.FromSeconds(5)).Build());
                     return client.IsConnected;
                 }
                 catch (Exception)

@@ -27,7 +27,7 @@ namespace Android.Bluetooth
         static readonly Guid Service = new Guid("d973f2e0-b19e-11e2-9e96-0800200c9a66");
 
         readonly Dictionary<Guid, List<byte>> received = new Dictionary<Guid, List<byte>>();
-        readonly Dictionary<Guid, byte> status = new Dictionary<Guid, byte>();
+        readonly System.Collections.Concurrent.ConcurrentDictionary<Guid, byte> status = new System.Collections.Concurrent.ConcurrentDictionary<Guid, byte>();
         readonly Dictionary<string, string> heard = new Dictionary<string, string>();
         IList<BluetoothGattService> services;
         IMqttClient mqtt;
@@ -73,7 +73,7 @@ namespace Android.Bluetooth
         void Advertise(bool on)
         {
             var a = Convert.FromHexString(Address.Replace(":", ""));
-            var flags = (Configured ? 1 : 0) | (mqtt?.IsConnected == true ? 2 : 0);
+            var flags = (Config.Ssid != null ? 1 : 0) | (mqtt?.IsConnected == true ? 2 : 0);
             ManufacturerData = on ? new byte[] { 4, a[3], a[4], a[5], 0, 0, 0, (byte)flags, 0, 0, 0 } : null;
         }
 
@@ -171,14 +171,19 @@ namespace Android.Bluetooth
                 SimulatedAir.Advertiser device;
                 lock (SimulatedAir.Devices)
                     device = SimulatedAir.Devices.FirstOrDefault(x => string.Equals(x.Address, (string)d["Address"], StringComparison.OrdinalIgnoreCase) && x.ManufacturerData != null);
-                var adv = device == null ? null : Convert.ToHexString(device.ManufacturerData);
+                var adv = device == null ? "" : Convert.ToHexString(device.ManufacturerData);
+                string last;
                 lock (heard)
                 {
-                    if (adv == null || heard.TryGetValue((string)d["Handle"], out var last) && last == adv)
+                    if (heard.TryGetValue((string)d["Handle"], out last) && last == adv)
                         continue;
                     heard[(string)d["Handle"]] = adv;
                 }
-                Publish($"status/{d["Handle"]}/adv", device.ManufacturerData).Wait();
+                // silent devices are reported unreachable (0), and reachable (1) again when heard
+                if (adv == "" || last == "")
+                    Publish($"status/{d["Handle"]}/reachability", new[] { (byte)(adv == "" ? 0 : 1) }).Wait();
+                if (adv != "")
+                    Publish($"status/{d["Handle"]}/adv", device.ManufacturerData).Wait();
             }
         }
 
