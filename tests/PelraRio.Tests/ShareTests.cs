@@ -155,7 +155,7 @@ tap okButton
             Assert.Contains("> tap okButton\n== AskPinActivity", output);
             Assert.Contains("digits_3 TextView \"●\"\n  digits_4 TextView \"●\"", Screen(output, "tap n9"));
             Assert.Contains("digits_3 TextView \"●\"\n  digits_4 TextView \"\"", Screen(output, "tap cancelButton"));
-            Assert.Contains("header_text2 TextView \"1 homes\"", Screen(output, "wait 1000"));
+            Assert.Contains("header_text2 TextView \"1 home\"", Screen(output, "wait 1000"));
             var bruno = cloud.State.Plants[0].Users.Single(m => m.Email == "bruno@example.com");
             Assert.Equal(("USER", 2), (bruno.Role, bruno.ClientKeyIndex));
             Assert.Equal("ACCEPTED", cloud.State.Shares[0].Status);
