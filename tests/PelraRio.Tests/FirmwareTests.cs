@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -50,6 +51,35 @@ namespace PelraRio.Tests
             output = PhoneRun.Run(OpenUpdate(2) + "tap button_check\nwait 500", "http://127.0.0.1:1", data, Devices);
             Assert.Contains("> tap button_check\n== DeviceUpdateActivity", output);
             Assert.DoesNotContain("btn_blue", output);
+            Assert.DoesNotContain("CRASH", output);
+        }
+    }
+
+    // The broker's port is fixed (8883): this runs in GatewayTests' own collection, never beside them.
+    [Collection("Test collection for PelraRio.Tests.GatewayTests")]
+    public class GatewayFirmwareTests
+    {
+        [Fact]
+        public async Task GatewayFetchesTheNewerFirmwareAppliesItAndComesBackWithItsVersion()
+        {
+            await using var cloud = await Cloud.Server.StartAsync("http://127.0.0.1:0", PhoneRun.SeedPath);
+            // GatewayTests' set-up: a signed-in phone whose gateway (version 1) is set up
+            var (data, near) = ((string, Dictionary<string, string>))typeof(GatewayTests).GetMethod("SetUp", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { cloud });
+            var output = PhoneRun.Run("wait 1000\nitem list 0\nwait 1000\ntap toolbar_action_settings\nitem list 4\nitem vListGateways 0 button_edit\nitem list 2\ntap button_fwupdate\n"
+                + "tap button_check\ntap button_check\nwait 1000\ntap buttonUpdate\nwait 3000\nback\ntap button_fwupdate\ntap button_check", cloud.Url, data, near);
+            Assert.Contains("gateway_version TextView \"Version 1\"", output);
+            Assert.Contains("textview_title TextView \"A new version is available\"\n  gateway_new_version_name TextView \"Newer version\"\n  gateway_version TextView \"2\"", output);
+            // the gateway fetches the cloud's image and reports its progress; then it applies it: offline, and back with version 2
+            Assert.Contains($"received upgrade/url {cloud.Url}/_api/v1.2/firmware/GATEWAY/2 127.0.0.1", output);
+            Assert.Contains("MQTT gateway publishes upgrade/progress 64\n", output);
+            Assert.Contains("title TextView \"Download complete\"", output);
+            Assert.Matches("received upgrade/apply r\nMQTT gateway publishes ip \n(.*\n)+MQTT gateway publishes version 02\nMQTT gateway publishes ip 127.0.0.1", output);
+            Assert.Contains("textview_title TextView \"The gateway is up to date\"\n  gateway_version TextView \"Version 2\"", output);
+            // opened again, the check finds nothing newer than version 2
+            var again = output.Substring(output.LastIndexOf("> tap button_fwupdate"));
+            Assert.Contains("textview_title TextView \"\" invisible\n  gateway_version TextView \"Version 2\"", again);
+            Assert.Contains("> tap button_check\n== GatewayUpdateActivity", again);
+            Assert.Contains("textview_title TextView \"The gateway is up to date\"", again.Substring(again.IndexOf("> tap button_check")));
             Assert.DoesNotContain("CRASH", output);
         }
     }

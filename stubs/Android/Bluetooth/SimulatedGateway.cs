@@ -20,7 +20,7 @@ using Newtonsoft.Json.Linq;
 namespace Android.Bluetooth
 {
     [Simulates("gateway")]
-    public sealed class SimulatedGateway : SimulatedAir.Advertiser, ISimulatedGattServer
+    public sealed partial class SimulatedGateway : SimulatedAir.Advertiser, ISimulatedGattServer
     {
         const int Accepted = 2, Refused = 3, Joined = 8, JoinFailed = 9;
         static readonly byte[] RootKey = Enumerable.Range(0, 16).Select(x => (byte)x).ToArray();
@@ -139,8 +139,9 @@ namespace Android.Bluetooth
                 return;
             await client.SubscribeAsync(Topic + "commands");
             await client.SubscribeAsync(Topic + "devices");
-            await Publish("ip", Encoding.UTF8.GetBytes("127.0.0.1"), true);
+            await client.SubscribeAsync(Topic + "upgrade/#");
             await Publish("version", new[] { (byte)Version }, true);
+            await Publish("ip", Encoding.UTF8.GetBytes("127.0.0.1"), true);
             Advertise(true);
             lock (heard)
                 heard.Clear();
@@ -184,6 +185,8 @@ namespace Android.Bluetooth
 
         async Task Received(string topic, byte[] payload)
         {
+            if (Upgrade(topic, payload))
+                return;
             if (topic.EndsWith("/devices"))
             {
                 plant = JObject.Parse(Encoding.UTF8.GetString(payload));

@@ -46,7 +46,7 @@ namespace PelraRio
                 {
                     SetupUIDownloading();
                     if (await activity.DownloadFirmware(ProgressUpdate))
-                        activity.ShowUpdatingFragment();
+                        activity.ShowDownloadOkFragment();
                     else
                         activity.ShowErrorFragment(this.IsDownload);
                 }
