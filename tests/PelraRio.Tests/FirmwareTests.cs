@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -55,8 +54,6 @@ namespace PelraRio.Tests
         }
     }
 
-    // The broker's port is fixed (8883): this runs in GatewayTests' own collection, never beside them.
-    [Collection("Test collection for PelraRio.Tests.GatewayTests")]
     public class GatewayFirmwareTests
     {
         [Fact]
@@ -64,7 +61,7 @@ namespace PelraRio.Tests
         {
             await using var cloud = await Cloud.Server.StartAsync("http://127.0.0.1:0", PhoneRun.SeedPath);
             // GatewayTests' set-up: a signed-in phone whose gateway (version 1) is set up
-            var (data, near) = ((string, Dictionary<string, string>))typeof(GatewayTests).GetMethod("SetUp", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { cloud });
+            var (data, near) = GatewayTests.SetUp(cloud);
             var output = PhoneRun.Run("wait 1000\nitem list 0\nwait 1000\ntap toolbar_action_settings\nitem list 4\nitem vListGateways 0 button_edit\nitem list 2\ntap button_fwupdate\n"
                 + "tap button_check\ntap button_check\nwait 1000\ntap buttonUpdate\nwait 3000\nback\ntap button_fwupdate\ntap button_check", cloud.Url, data, near);
             Assert.Contains("gateway_version TextView \"Version 1\"", output);

@@ -79,7 +79,7 @@ namespace PelraRio.Tests
         }
 
         // A phone signed in whose gateway is set up, its data folder and settings.
-        static (string data, Dictionary<string, string> near) SetUp(Cloud.Server cloud)
+        internal static (string data, Dictionary<string, string> near) SetUp(Cloud.Server cloud)
         {
             var near = Near();
             var data = PhoneRun.NewDataFolder();
