@@ -24,6 +24,8 @@ namespace PelraRio.Tests
         {
             await using var cloud = await Cloud.Server.StartAsync("http://127.0.0.1:0", PhoneRun.SeedPath);
             var output = PhoneRun.Run(PhoneRun.SignIn + SignedIn + "item list 0\n" + OpenUpdate(2) + "tap button_check\ntap btn_blue\ntap btn_blue\nwait 3000", cloud.Url, settings: Devices);
+            // before Check the screen shows the version the device's scans bring
+            Assert.Contains("title TextView \"\" invisible\n  version_number TextView \"Version 3\"", output);
             Assert.Contains("title TextView \"A new version is available\"\n  version_name TextView \"Newer version\"\n  version_number TextView \"4\"", output);
             Assert.Contains("title TextView \"Download complete\"", output);
             Assert.Contains("title TextView \"Restarting\"", output);

@@ -133,7 +133,6 @@ tap button_next
         {
             await using var cloud = await StartCloud();
             cloud.State.Shares.Add(Share("12345"));
-            var phone = PhoneRun.NewDataFolder();
             var output = PhoneRun.Run(SignIn("bruno@example.com", "bruno123") + @"tap shareCheckButton
 tap shareFoundLayout
 item list 0
@@ -147,7 +146,7 @@ tap n9
 tap cancelButton
 tap n5
 tap okButton
-" + Settle, cloud.Url, phone);
+" + Settle + "item list 0\n", cloud.Url);
             Assert.Contains("shareFoundText TextView \"1 homes shared with you\"", output);
             Assert.Contains("[0] title=\"Home\" subtitle=\"From Anna Rossi <anna@example.com> on", output);
             Assert.Contains("text TextView \"Anna Rossi shared a home with you. Add it?\"", output);
@@ -155,14 +154,13 @@ tap okButton
             Assert.Contains("> tap okButton\n== AskPinActivity", output);
             Assert.Contains("digits_3 TextView \"●\"\n  digits_4 TextView \"●\"", Screen(output, "tap n9"));
             Assert.Contains("digits_3 TextView \"●\"\n  digits_4 TextView \"\"", Screen(output, "tap cancelButton"));
+            // back on the main screen the chooser lists the new plant; choosing it shows its rooms
             Assert.Contains("header_text2 TextView \"1 home\"", Screen(output, "wait 1000"));
+            Assert.Contains("list RecyclerView 1 items\n    [0] title=\"Home\" text_1=\"2 rooms\" text_2=\"3 devices\"", Screen(output, "wait 1000"));
+            Assert.Contains("[0] title1=\"Living room\" text1=\"2 devices, 0 scenarios\"", Screen(output, "item list 0"));
             var bruno = cloud.State.Plants[0].Users.Single(m => m.Email == "bruno@example.com");
             Assert.Equal(("USER", 2), (bruno.Role, bruno.ClientKeyIndex));
             Assert.Equal("ACCEPTED", cloud.State.Shares[0].Status);
-
-            // the next start of bruno's phone chooses among his plants
-            output = PhoneRun.Run("screen", cloud.Url, phone);
-            Assert.Contains("list RecyclerView 1 items\n    [0] title=\"Home\" text_1=\"2 rooms\" text_2=\"3 devices\"", output);
         }
 
         [Fact]

@@ -147,8 +147,7 @@ namespace GarlaVia
 
         protected bool ReplaceFragment(int containerId, Fragment fragment, string tag = null, string backStack = null)
         {
-            // A tagged fragment already shown in the container stays (screens re-run this on every UpdateUI)
-            if (IsFinishing || (tag != null && backStack == null && SupportFragmentManager.FindFragmentById(containerId)?.Tag == tag))
+            if (IsFinishing)
             {
                 return false;
             }
