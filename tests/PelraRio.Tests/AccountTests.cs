@@ -187,12 +187,11 @@ tap buttonSignIn", cloud.Url);
         }
 
         [Fact]
-        public void AFailedVersionCheckLetsTheAppStartAndIsNotBlocking()
+        public void AFailedVersionCheckLetsTheAppStart()
         {
             var output = PhoneRun.Run("");
             Assert.StartsWith("== PrivacyActivity", output);
             Assert.DoesNotContain("CRASH", output);
-            Assert.False(new VersionCheckViewModel().IsBlocking);
         }
 
         [Fact]

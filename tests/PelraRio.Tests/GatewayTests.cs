@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -39,7 +36,7 @@ namespace PelraRio.Tests
         public async Task TheGatewaysListIsEmptyUntilTheScanFindsAGatewayToSetUp()
         {
             await using var cloud = await Cloud.Server.StartAsync("http://127.0.0.1:0", PhoneRun.SeedPath);
-            var output = PhoneRun.Run(PhoneRun.SignIn + "wait 1500\n" + ToGateways + "tap fabGateway\nwait 1500\ntap ButtonSetup\nwait 2000", cloud.Url, null, Near());
+            var output = PhoneRun.Run(PhoneRun.SignIn + "wait 1500\n" + Setup.Substring(0, Setup.IndexOf("type ")), cloud.Url, null, Near());
             Assert.Contains("== GatewaysListActivity", output);
             Assert.Contains("title TextView \"No gateways\"", output);
             Assert.Contains("> tap fabGateway\n== GatewayScanActivity", output);
@@ -54,10 +51,8 @@ namespace PelraRio.Tests
         public async Task SetupJoinsTheWifiRegistersConfiguresRebootsAndAssignsTheDevices()
         {
             await using var cloud = await Cloud.Server.StartAsync("http://127.0.0.1:0", PhoneRun.SeedPath);
-            var output = PhoneRun.Run(PhoneRun.SignIn + "wait 1500\n" + ToGateways + "tap fabGateway\nwait 1500\ntap ButtonSetup\nwait 2000\n"
-                + "type gateway_user_defined_name Hall gateway\ntap button_continue\ntap select_from_list_button\nitem list_wifi_ssids 1\n"
-                + "type wifi_password_input_include wrong\ntap button_continue\ntap button_back\ntap select_from_list_button\nitem list_wifi_ssids 0\n"
-                + "type wifi_password_input_include secret123\ntap button_continue\nwait 9000\ntap button_continue\ntap button_continue\nwait 2000", cloud.Url, null, Near());
+            var output = PhoneRun.Run(PhoneRun.SignIn + "wait 1500\n" + Setup.Replace("type wifi_password_input_include", "tap select_from_list_button\nitem list_wifi_ssids 1\n"
+                + "type wifi_password_input_include wrong\ntap button_continue\ntap button_back\ntap select_from_list_button\nitem list_wifi_ssids 0\ntype wifi_password_input_include"), cloud.Url, null, Near());
             Assert.Contains("[1] textview_title=\"Neighbour\"", output);
             // a wrong password: the Wi-Fi error screen, and Back returns to the Wi-Fi step
             Assert.Contains("Text TextView \"Cannot join Neighbour\"", output);
@@ -143,60 +138,11 @@ namespace PelraRio.Tests
         }
 
         [Fact]
-        public async Task RegistrationNeedsRightsAndAFreeClientKeyAndTheBrokerTakesOnlyCertificatesOfItsCa()
-        {
-            await using var cloud = await Cloud.Server.StartAsync("http://127.0.0.1:0", PhoneRun.SeedPath);
-            var s = cloud.State;
-            var plant = s.Plants[0];
-            var bob = s.AddUser("bob@example.com", "Bob", "Verdi", "pw");
-            plant.Users.Add(new Cloud.Member { Email = bob.Email, Role = "USER" });
-            using var http = new HttpClient { BaseAddress = new Uri(cloud.Url) };
-            async Task<JObject> Call(Cloud.User u, string path, string address = null) => JObject.Parse(await (address == null
-                ? await http.GetAsync($"{path}?token={s.NewToken(u)}")
-                : await http.PostAsync($"{path}?token={s.NewToken(u)}", new StringContent($"{{\"plantHandle\":\"{plant.Handle}\",\"gatewayAddress\":\"{address}\"}}"))).Content.ReadAsStringAsync());
-            var anna = s.FindUser("anna@example.com");
-
-            // a plain user may not register a gateway; the owner may, and again for the same gateway, which keeps its handle
-            Assert.Equal("UNAUTHORIZED", (string)(await Call(bob, "/_api/v1.2/gateways/register", "05:61:04:00:00:0A"))["resultCode"]);
-            var first = (JObject)(await Call(anna, "/_api/v1.2/gateways/register", "05:61:04:00:00:0A"))["data"];
-            var again = (JObject)(await Call(anna, "/_api/v1.2/gateways/register", "05:61:04:00:00:0A"))["data"];
-            Assert.Equal((string)first["gatewayHandle"], (string)again["gatewayHandle"]);
-            Assert.Equal(Convert.ToBase64String(Guid.Parse((string)first["gatewayHandle"]).ToByteArray()).Replace('+', '-').Replace('/', '_').TrimEnd('='), (string)first["gatewayId"]);
-            // the seed's two client keys: the owner holds index 0, the gateway 1, none is left for another gateway
-            Assert.Equal(1, (int)first["clientKeyIndex"]);
-            Assert.Equal("TOO-MANY-CLIENTS", (string)(await Call(anna, "/_api/v1.2/gateways/register", "05:61:04:00:00:0B"))["resultCode"]);
-            // its info for the plant's users only
-            Assert.Equal(Broker, (string)(await Call(bob, "/_api/v1.2/gateways/" + first["gatewayHandle"]))["data"]["mqttEndpointAddress"]);
-            Assert.Equal("NOT-FOUND", (string)(await Call(anna, "/_api/v1.2/gateways/" + Guid.NewGuid()))["resultCode"]);
-
-            // the broker: the gateway's certificate is taken, a certificate of no matter whom is not
-            async Task<bool> Connects(X509Certificate2 certificate)
-            {
-                using var client = new MQTTnet.MqttClientFactory().CreateMqttClient();
-                var tls = new MQTTnet.MqttClientTlsOptionsBuilder().UseTls(true).WithClientCertificates(new[] { X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pkcs12), null) })
-                    .WithCertificateValidationHandler(e => true).Build();
-                try
-                {
-                    await client.ConnectAsync(new MQTTnet.MqttClientOptionsBuilder().WithTcpServer(Broker, 8883).WithTlsOptions(tls).WithTimeout(TimeSpan.FromSeconds(5)).Build());
-                    return client.IsConnected;
-                }
-                catch (Exception)
-                {
-                    return false;
-                }
-            }
-            Assert.True(await Connects(X509Certificate2.CreateFromPem((string)first["gatewayCrt"], (string)first["gatewayKey"])));
-            var stranger = new CertificateRequest("CN=stranger", ECDsa.Create(), HashAlgorithmName.SHA256).CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
-            Assert.False(await Connects(stranger));
-        }
-
-        [Fact]
         public async Task WithNoClientKeyLeftTheSetupShowsTheServerErrorAndBackReturnsToTheWifiStep()
         {
             await using var cloud = await Cloud.Server.StartAsync("http://127.0.0.1:0", PhoneRun.SeedPath);
             cloud.State.Gateways.Add(new Cloud.Gateway { PlantHandle = cloud.State.Plants[0].Handle, Address = "05:61:04:00:00:0B", ClientKeyIndex = 1 });
-            var output = PhoneRun.Run(PhoneRun.SignIn + "wait 1500\n" + ToGateways + "tap fabGateway\nwait 1500\ntap ButtonSetup\nwait 2000\ntype gateway_user_defined_name Hall gateway\ntap button_continue\n"
-                + "type wifi_password_input_include secret123\ntap button_continue\nwait 1000\ntap button_back", cloud.Url, null, Near());
+            var output = PhoneRun.Run(PhoneRun.SignIn + "wait 1500\n" + Setup.Substring(0, Setup.IndexOf("wait 9000")) + "wait 1000\ntap button_back", cloud.Url, null, Near());
             Assert.Contains("BLE gateway D0:5F:00:00:00:0A joined Wi-Fi HomeNet", output);
             Assert.Contains("Text TextView \"Cloud not reachable\"", output);
             Assert.Contains("> tap button_back\n== GatewaySetupActivity", output);

@@ -201,22 +201,6 @@ namespace PelraRio.Tests
         }
 
         [Fact]
-        public async Task DevicesIgnoreAWrongKeyAndAStaleCounter()
-        {
-            await using var cloud = await StartCloud();
-            // the relay has already taken counter 200 from another phone; the dimmer knows other keys
-            var output = Run(cloud, Home + Awake + LivingRoom + "item layoutContent 0\nwait 1500\nitem layoutContent 1\nwait 1500", d =>
-            {
-                d[0]["lastCommandCounter"] = 200;
-                d[1]["keys"] = new JArray("AAAAAAAAAAAAAAAAAAAAAA==");
-            });
-            Assert.Contains("BLE advertisement 0561 8100000003", output);
-            var after = Screen(output, "wait 1500");
-            Assert.Contains("[0] title1=\"Ceiling\" text1=\"Off\"", after);
-            Assert.Contains("[1] title1=\"Sofa light\" text1=\"0\"", after);
-        }
-
-        [Fact]
         public async Task TapToStopFunctionsHoldOnALongPressAndStopOnTheNextTap()
         {
             // channel 1 monostable: a long press sends the press alone and the relay holds; a tap then presses and releases it

@@ -66,8 +66,6 @@ namespace Android.App
 
         public bool IsFinishing { get; internal set; }
 
-        public bool IsDestroyed => Lifecycle == State.Destroyed;
-
         // Stand-in only: the root of the views set by SetContentView.
         public View ContentView { get; private set; }
 

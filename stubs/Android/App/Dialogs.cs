@@ -146,10 +146,6 @@ namespace Android.App
 
             public Builder SetMessage(string message) => Step(d => d.SetMessage(message));
 
-            public Builder SetIcon(int iconId) => this;
-
-            public Builder SetView(View view) => Step(d => d.SetContentView(view));
-
             public Builder SetCancelable(bool cancelable) => Step(d => d.SetCancelable(cancelable));
 
             public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(Context.GetString(textId), handler);

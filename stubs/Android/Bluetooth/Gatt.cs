@@ -36,8 +36,7 @@ namespace Android.Bluetooth
     {
         Read = 2,
         WriteNoResponse = 4,
-        Write = 8,
-        Notify = 16
+        Write = 8
     }
 
     [System.Flags]
@@ -47,7 +46,7 @@ namespace Android.Bluetooth
         Write = 16
     }
 
-    // What a simulated device answers over GATT; it calls BluetoothGatt.Notify for notifications.
+    // What a simulated device answers over GATT.
     public interface ISimulatedGattServer
     {
         IList<BluetoothGattService> Services { get; }
@@ -83,7 +82,6 @@ namespace Android.Bluetooth
 
     public class BluetoothGattCharacteristic : Java.Lang.Object
     {
-        readonly List<BluetoothGattDescriptor> descriptors = new List<BluetoothGattDescriptor>();
         byte[] value;
 
         public BluetoothGattCharacteristic(UUID uuid, GattProperty properties, GattPermission permissions)
@@ -100,42 +98,6 @@ namespace Android.Bluetooth
         public GattPermission Permissions { get; }
 
         public BluetoothGattService Service { get; internal set; }
-
-        public IList<BluetoothGattDescriptor> Descriptors => descriptors;
-
-        public bool AddDescriptor(BluetoothGattDescriptor descriptor)
-        {
-            descriptor.Characteristic = this;
-            descriptors.Add(descriptor);
-            return true;
-        }
-
-        public BluetoothGattDescriptor GetDescriptor(UUID uuid) => descriptors.FirstOrDefault(d => d.Uuid.Equals(uuid));
-
-        public byte[] GetValue() => value;
-
-        public bool SetValue(byte[] value)
-        {
-            this.value = value;
-            return true;
-        }
-    }
-
-    public class BluetoothGattDescriptor : Java.Lang.Object
-    {
-        public static readonly byte[] EnableNotificationValue = { 1, 0 };
-        public static readonly byte[] DisableNotificationValue = { 0, 0 };
-
-        byte[] value;
-
-        public BluetoothGattDescriptor(UUID uuid)
-        {
-            Uuid = uuid;
-        }
-
-        public UUID Uuid { get; }
-
-        public BluetoothGattCharacteristic Characteristic { get; internal set; }
 
         public byte[] GetValue() => value;
 
@@ -163,14 +125,6 @@ namespace Android.Bluetooth
         public virtual void OnCharacteristicWrite(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic, GattStatus status)
         {
         }
-
-        public virtual void OnCharacteristicChanged(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic)
-        {
-        }
-
-        public virtual void OnDescriptorWrite(BluetoothGatt gatt, BluetoothGattDescriptor descriptor, GattStatus status)
-        {
-        }
     }
 
     // One client connection. Callbacks come on a background thread, one at a time, as Android's binder thread gives them.
@@ -179,7 +133,7 @@ namespace Android.Bluetooth
         const int ConnectTimeoutMs = 2000;
 
         readonly BluetoothGattCallback callback;
-        readonly HashSet<BluetoothGattCharacteristic> notifying = new HashSet<BluetoothGattCharacteristic>();
+        readonly object queueLock = new object();
         ISimulatedGattServer server;
         Task pending = Task.CompletedTask;
         bool closed;
@@ -196,7 +150,7 @@ namespace Android.Bluetooth
 
         void Queue(System.Action action)
         {
-            lock (notifying)
+            lock (queueLock)
                 pending = pending.ContinueWith(_ =>
                 {
                     if (!closed)
@@ -272,43 +226,6 @@ namespace Android.Bluetooth
             Queue(() => callback.OnCharacteristicRead(this, characteristic,
                 server?.Read(this, characteristic) ?? GattStatus.Failure));
             return true;
-        }
-
-        // Local switch, as on Android: the device's notifications reach the callback only while it is on.
-        public bool SetCharacteristicNotification(BluetoothGattCharacteristic characteristic, bool enable)
-        {
-            lock (notifying)
-            {
-                if (enable)
-                    notifying.Add(characteristic);
-                else
-                    notifying.Remove(characteristic);
-            }
-            return true;
-        }
-
-        public bool WriteDescriptor(BluetoothGattDescriptor descriptor)
-        {
-            if (server == null)
-                return false;
-            Queue(() => callback.OnDescriptorWrite(this, descriptor, GattStatus.Success));
-            return true;
-        }
-
-        // Called by a simulated device's GATT server to notify a new value.
-        public void Notify(BluetoothGattCharacteristic characteristic, byte[] value)
-        {
-            Queue(() =>
-            {
-                bool on;
-                lock (notifying)
-                    on = notifying.Contains(characteristic);
-                if (on && server != null)
-                {
-                    characteristic.SetValue(value);
-                    callback.OnCharacteristicChanged(this, characteristic);
-                }
-            });
         }
     }
 }

@@ -20,17 +20,11 @@ namespace Android.Content
 
         public virtual Resources Resources => Resources.System;
 
-        public virtual Context ApplicationContext => Application.Context;
-
         public virtual string PackageName => PackageManager.Manifest.PackageName;
 
         public virtual PackageManager PackageManager => PackageManager.Instance;
 
         public virtual Java.IO.File FilesDir => Java.IO.File.Folder(Path.Combine(AndroidHost.DataFolder, "files"));
-
-        public virtual Java.IO.File GetExternalFilesDir(string type) => Java.IO.File.Folder(Path.Combine(AndroidHost.DataFolder, "external", type ?? ""));
-
-        public virtual Java.IO.File GetDatabasePath(string name) => new Java.IO.File(Path.Combine(Java.IO.File.Folder(Path.Combine(AndroidHost.DataFolder, "databases")).AbsolutePath, name));
 
         public string GetString(int resId) => Resources.GetString(resId);
 
@@ -114,10 +108,7 @@ namespace Android
     {
         public static class Permission
         {
-            public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
             public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
-            public const string Bluetooth = "android.permission.BLUETOOTH";
-            public const string BluetoothAdmin = "android.permission.BLUETOOTH_ADMIN";
         }
     }
 
@@ -126,7 +117,6 @@ namespace Android
     {
         public static class Id
         {
-            public const int Content = 16908290;
             public const int Home = 16908332;
         }
 
@@ -138,7 +128,6 @@ namespace Android
 
         public static class Color
         {
-            public const int Black = 17170444;
             public const int Transparent = 17170445;
             public const int White = 17170443;
         }

@@ -8,8 +8,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        ClearTop = 0x4000000,
-        NewTask = 0x10000000
+        ClearTop = 0x4000000
     }
 
     public class Intent : Java.Lang.Object
@@ -35,7 +34,6 @@ namespace Android.Content
         {
             Action = other.Action;
             Component = other.Component;
-            ClassName = other.ClassName;
             Flags = other.Flags;
             Data = other.Data;
             Package = other.Package;
@@ -47,8 +45,6 @@ namespace Android.Content
         // The activity (or other class) this intent names, as a Type or as a class name.
         public Type Component { get; private set; }
 
-        public string ClassName { get; private set; }
-
         public ActivityFlags Flags { get; set; }
 
         public Android.Net.Uri Data { get; private set; }
@@ -56,12 +52,6 @@ namespace Android.Content
         public string Package { get; private set; }
 
         public Bundle Extras { get; private set; }
-
-        public Intent SetClassName(string packageName, string className)
-        {
-            ClassName = className;
-            return this;
-        }
 
         public Intent SetAction(string action)
         {
@@ -101,8 +91,6 @@ namespace Android.Content
 
         public Intent PutStringArrayListExtra(string name, IList<string> value) => Put(name, value == null ? null : new List<string>(value));
 
-        public bool HasExtra(string name) => Extras != null && Extras.ContainsKey(name);
-
         public string GetStringExtra(string name) => Extras?.GetString(name);
 
         public int GetIntExtra(string name, int defaultValue) => Extras == null ? defaultValue : Extras.GetInt(name, defaultValue);
@@ -111,16 +99,12 @@ namespace Android.Content
 
         public IList<string> GetStringArrayListExtra(string name) => Extras?.GetStringArrayList(name);
 
-        public override string ToString() => "Intent { " + (Action ?? "") + " " + (Component?.Name ?? ClassName ?? "") + (Data != null ? " " + Data : "") + (Extras != null ? " " + Extras : "") + " }";
+        public override string ToString() => "Intent { " + (Action ?? "") + " " + (Component?.Name ?? "") + (Data != null ? " " + Data : "") + (Extras != null ? " " + Extras : "") + " }";
     }
 
     public class IntentFilter : Java.Lang.Object
     {
         private readonly List<string> actions = new List<string>();
-
-        public IntentFilter()
-        {
-        }
 
         public IntentFilter(string action)
         {
@@ -146,7 +130,6 @@ namespace Android.Content
     public enum DialogButtonType
     {
         Negative = -2,
-        Neutral = -3,
         Positive = -1
     }
 

@@ -143,24 +143,6 @@ namespace Android.App
             return result;
         }
 
-        public static Task RunAsync(Func<Task> func)
-        {
-            var tcs = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
-            UiLoop.Main.Enqueue(async () =>
-            {
-                try
-                {
-                    await func();
-                    tcs.SetResult(null);
-                }
-                catch (Exception ex)
-                {
-                    tcs.SetException(ex);
-                }
-            });
-            return tcs.Task;
-        }
-
         // Lets queued work and pending awaits settle; false when still busy after ms.
         public static bool WaitIdle(int ms = 5000) => UiLoop.Main.WaitIdle(ms);
 
@@ -233,15 +215,6 @@ namespace Android.App
             }
         }
 
-        private static Type Resolve(Intent intent)
-        {
-            if (intent.Component != null || intent.ClassName == null)
-            {
-                return intent.Component;
-            }
-            return LoadedTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && (t.FullName == intent.ClassName || t.Name == intent.ClassName.Split('.').Last()));
-        }
-
         internal static IEnumerable<Type> LoadedTypes() => AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
             .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } });
 
@@ -252,7 +225,7 @@ namespace Android.App
             starts.Clear();
             foreach (var (from, intent, requestCode) in batch)
             {
-                var type = Resolve(intent);
+                var type = intent.Component;
                 if (type == null)
                 {
                     Log("no activity here handles " + intent);

@@ -5,25 +5,12 @@ namespace Android.Runtime
 {
     public enum JniHandleOwnership
     {
-        DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2
+        DoNotTransfer = 0
     }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
     public sealed class GeneratedEnumAttribute : Attribute
     {
-    }
-
-    [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
-    public sealed class RegisterAttribute : Attribute
-    {
-        public RegisterAttribute(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
     }
 }
 
@@ -38,8 +25,6 @@ namespace Java.Lang
         public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
         {
         }
-
-        public IntPtr Handle => IntPtr.Zero;
 
         public virtual void Dispose()
         {

@@ -9,19 +9,13 @@ namespace Android.OS
     {
         internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
 
-        public bool ContainsKey(string key) => Values.ContainsKey(key);
-
         internal T Get<T>(string key, T defaultValue) => Values.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
 
         public void PutString(string key, string value) => Values[key] = value;
 
         public void PutInt(string key, int value) => Values[key] = value;
 
-        public void PutBoolean(string key, bool value) => Values[key] = value;
-
         public string GetString(string key) => Get<string>(key, null);
-
-        public string GetString(string key, string defaultValue) => Get(key, defaultValue);
 
         public int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
 
@@ -90,12 +84,8 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        Lollipop = 21,
-        M = 23,
         N = 24,
-        O = 26,
-        P = 28,
-        Q = 29
+        P = 28
     }
 
     public static class Build

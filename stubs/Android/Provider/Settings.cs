@@ -3,6 +3,5 @@ namespace Android.Provider
 {
     public static class Settings
     {
-        public const string ActionBluetoothSettings = "android.settings.BLUETOOTH_SETTINGS";
     }
 }

@@ -26,7 +26,7 @@ namespace PelraRio
 
         public bool IsBlocking
         {
-            get { return Messages?.Where(x => x.IsBlocking).ToList().Count > 0; }    
+            get { return Messages.Where(x => x.IsBlocking).ToList().Count > 0; }    
         }
     }
 }

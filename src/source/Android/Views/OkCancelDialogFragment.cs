@@ -13,14 +13,11 @@ namespace GarlaVia
             void Cancel();
         }
 
-        private int icon;
         private string title, text, ok, cancel;
 
         public static OkCancelDialogFragment Create(Context context, int icon, int title, int text, int ok)
         {
-            var dialog = Create(context.GetString(title), context.GetString(text), context.GetString(ok), context.GetString(Resource.String.dialog_button_cancel));
-            dialog.icon = icon;
-            return dialog;
+            return Create(context.GetString(title), context.GetString(text), context.GetString(ok), context.GetString(Resource.String.dialog_button_cancel));
         }
 
         public static OkCancelDialogFragment Create(string title, string text, string ok, string cancel)
@@ -30,16 +27,12 @@ namespace GarlaVia
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {
-            var builder = new AlertDialog.Builder(Activity)
+            return new AlertDialog.Builder(Activity)
                 .SetTitle(title)
                 .SetMessage(text)
                 .SetPositiveButton(ok, (sender, e) => (Activity as IOkCancel)?.Ok())
-                .SetNegativeButton(cancel, (sender, e) => (Activity as IOkCancel)?.Cancel());
-            if (icon != 0)
-            {
-                builder.SetIcon(icon);
-            }
-            return builder.Create();
+                .SetNegativeButton(cancel, (sender, e) => (Activity as IOkCancel)?.Cancel())
+                .Create();
         }
     }
 }

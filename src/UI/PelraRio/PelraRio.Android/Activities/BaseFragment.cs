@@ -8,18 +8,24 @@ namespace GarlaVia
     {
         protected bool CanUpdateUi => IsAdded && Activity != null && !Activity.IsFinishing;
 
-        protected void SetEmptyStateTitle(View emptyState, int textId) => emptyState?.FindViewById<TextView>(Resource.Id.title)?.SetText(textId);
+        protected void SetEmptyStateTitle(View emptyState, int textId)
+        {
+            emptyState?.FindViewById<TextView>(Resource.Id.title)?.SetText(textId);
+        }
 
-        protected void SetEmptyStateText(View emptyState, int textId) => emptyState?.FindViewById<TextView>(Resource.Id.text)?.SetText(textId);
+        protected void SetEmptyStateText(View emptyState, int textId)
+        {
+            emptyState?.FindViewById<TextView>(Resource.Id.text)?.SetText(textId);
+        }
 
-        protected void SetEmptyStateIcon(View emptyState, int imageId) => emptyState?.FindViewById<ImageView>(Resource.Id.icon)?.SetImageResource(imageId);
+        protected void SetEmptyStateIcon(View emptyState, int imageId)
+        {
+            emptyState?.FindViewById<ImageView>(Resource.Id.icon)?.SetImageResource(imageId);
+        }
 
         protected void SetEmptyStateVisibility(View emptyState, bool isVisible)
         {
-            if (emptyState != null)
-            {
-                emptyState.Visibility = isVisible ? ViewStates.Visible : ViewStates.Gone;
-            }
+            emptyState?.SetVisible(isVisible, ViewStates.Gone);
         }
     }
 }

@@ -130,16 +130,16 @@ namespace GarlaVia
 
         protected void ShowToolbarActions()
         {
-            SetVisible(ToolbarActions, true);
-            SetVisible(ToolbarActions?.FindViewById(Resource.Id.toolbar_action_settings), toolbarSettingsAction != null);
+            ToolbarActions?.SetVisible(true);
+            ToolbarActions?.FindViewById(Resource.Id.toolbar_action_settings)?.SetVisible(toolbarSettingsAction != null, ViewStates.Gone);
         }
 
         protected void HideToolbarActions(bool keepGateway)
         {
-            SetVisible(ToolbarActions?.FindViewById(Resource.Id.toolbar_action_settings), false);
+            ToolbarActions?.FindViewById(Resource.Id.toolbar_action_settings)?.SetVisible(false, ViewStates.Gone);
             if (!keepGateway)
             {
-                SetVisible(ToolbarActions, false);
+                ToolbarActions?.SetVisible(false, ViewStates.Gone);
             }
         }
 
@@ -163,11 +163,20 @@ namespace GarlaVia
 
         // Header
 
-        protected void ShowHeader() => SetVisible(Header, true);
+        protected void ShowHeader()
+        {
+            Header?.SetVisible(true);
+        }
 
-        protected void HideHeader() => SetVisible(Header, false);
+        protected void HideHeader()
+        {
+            Header?.SetVisible(false, ViewStates.Gone);
+        }
 
-        protected void SetHeaderText1(int textId) => SetHeaderText1(GetString(textId));
+        protected void SetHeaderText1(int textId)
+        {
+            SetHeaderText1(GetString(textId));
+        }
 
         protected void SetHeaderText1(string text)
         {
@@ -177,18 +186,24 @@ namespace GarlaVia
             }
         }
 
-        protected void SetHeaderText2(int textId) => SetHeaderText2(GetString(textId));
+        protected void SetHeaderText2(int textId)
+        {
+            SetHeaderText2(GetString(textId));
+        }
 
         protected void SetHeaderText2(string text)
         {
             if (HeaderText2 != null)
             {
                 HeaderText2.Text = text;
-                SetVisible(HeaderText2, true);
+                HeaderText2.SetVisible(true);
             }
         }
 
-        protected void HideHeaderText2() => SetVisible(HeaderText2, false);
+        protected void HideHeaderText2()
+        {
+            HeaderText2?.SetVisible(false, ViewStates.Gone);
+        }
 
         protected void SetHeaderImage(int imageId, int? colorId = null)
         {
@@ -212,7 +227,10 @@ namespace GarlaVia
             }
         }
 
-        protected void SetHeaderBackground(int drawableId) => Header?.SetBackgroundResource(drawableId);
+        protected void SetHeaderBackground(int drawableId)
+        {
+            Header?.SetBackgroundResource(drawableId);
+        }
 
         // Busy overlay, toasts, input
 
@@ -222,10 +240,13 @@ namespace GarlaVia
             {
                 BusyOverlay?.FindViewById<TextView>(Resource.Id.busyOverlay_text)?.SetText(textId);
             }
-            SetVisible(BusyOverlay, true);
+            BusyOverlay?.SetVisible(true);
         }
 
-        protected void HideBusyOverlay() => SetVisible(BusyOverlay, false);
+        protected void HideBusyOverlay()
+        {
+            BusyOverlay?.SetVisible(false, ViewStates.Gone);
+        }
 
         protected void ShowToast(int textId, params object[] args)
         {
@@ -252,20 +273,24 @@ namespace GarlaVia
 
         // Empty state
 
-        protected void SetEmptyStateTitle(int textId) => EmptyState?.FindViewById<TextView>(Resource.Id.title)?.SetText(textId);
-
-        protected void SetEmptyStateText(int textId) => EmptyState?.FindViewById<TextView>(Resource.Id.text)?.SetText(textId);
-
-        protected void SetEmptyStateIcon(int imageId) => EmptyState?.FindViewById<ImageView>(Resource.Id.icon)?.SetImageResource(imageId);
-
-        protected void SetEmptyStateVisibility(bool isVisible) => SetVisible(EmptyState, isVisible);
-
-        private static void SetVisible(View view, bool isVisible)
+        protected void SetEmptyStateTitle(int textId)
         {
-            if (view != null)
-            {
-                view.Visibility = isVisible ? ViewStates.Visible : ViewStates.Gone;
-            }
+            EmptyState?.FindViewById<TextView>(Resource.Id.title)?.SetText(textId);
+        }
+
+        protected void SetEmptyStateText(int textId)
+        {
+            EmptyState?.FindViewById<TextView>(Resource.Id.text)?.SetText(textId);
+        }
+
+        protected void SetEmptyStateIcon(int imageId)
+        {
+            EmptyState?.FindViewById<ImageView>(Resource.Id.icon)?.SetImageResource(imageId);
+        }
+
+        protected void SetEmptyStateVisibility(bool isVisible)
+        {
+            EmptyState?.SetVisible(isVisible, ViewStates.Gone);
         }
     }
 }

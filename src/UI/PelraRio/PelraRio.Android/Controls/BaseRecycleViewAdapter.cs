@@ -15,11 +15,20 @@ namespace GarlaVia
 
         public abstract T GetItem(int position);
 
-        protected void OnClick(int position) => OnClick(position, null);
+        protected void OnClick(int position)
+        {
+            OnClick(position, null);
+        }
 
-        protected void OnClick(int position, object data) => ItemClick?.Invoke(this, new RecyclerClickEventArgs<T>(GetItem(position), position, data));
+        protected void OnClick(int position, object data)
+        {
+            ItemClick?.Invoke(this, new RecyclerClickEventArgs<T>(GetItem(position), position, data));
+        }
 
-        protected void OnLongClick(int position, object data) => ItemLongClick?.Invoke(this, new RecyclerClickEventArgs<T>(GetItem(position), position, data));
+        protected void OnLongClick(int position, object data)
+        {
+            ItemLongClick?.Invoke(this, new RecyclerClickEventArgs<T>(GetItem(position), position, data));
+        }
     }
 
     public class RecyclerClickEventArgs<T> : EventArgs

@@ -8,10 +8,6 @@ namespace Android.Support.V4.Widget
 {
     public class DrawerLayout : ViewGroup
     {
-        public DrawerLayout(Context context) : base(context)
-        {
-        }
-
         public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -53,7 +49,5 @@ namespace Android.Support.V4.Widget
             CloseDrawers();
             return open;
         }
-
-        public bool IsDrawerOpen(int drawerGravity) => Drawer(drawerGravity)?.Visibility == ViewStates.Visible;
     }
 }

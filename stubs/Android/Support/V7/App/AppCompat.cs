@@ -29,14 +29,6 @@ namespace Android.Support.V7.App
             this.toolbar = toolbar;
         }
 
-        public string Title
-        {
-            get => toolbar.Title;
-            set => toolbar.Title = value;
-        }
-
-        public void SetTitle(int resId) => Title = toolbar.Context.GetString(resId);
-
         // A hidden title leaves the toolbar without one.
         public void SetDisplayShowTitleEnabled(bool showTitle)
         {
@@ -48,12 +40,6 @@ namespace Android.Support.V7.App
 
         // The up arrow is the toolbar's navigation button.
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => toolbar.NavigationIcon = showHomeAsUp ? toolbar.NavigationIcon ?? new Android.Graphics.Drawables.Drawable() : null;
-
-        public void SetHomeAsUpIndicator(int resId) => toolbar.SetNavigationIcon(resId);
-
-        public void SetHomeButtonEnabled(bool enabled)
-        {
-        }
     }
 
     public class AlertDialog : Android.App.AlertDialog
@@ -65,10 +51,6 @@ namespace Android.Support.V7.App
         public new class Builder : Android.App.AlertDialog.Builder
         {
             public Builder(Context context) : base(context)
-            {
-            }
-
-            public Builder(Context context, int themeResId) : base(context)
             {
             }
 

@@ -35,8 +35,6 @@ namespace Android.Support.V7.Widget
             ScheduleLayout();
         }
 
-        public Adapter GetAdapter() => adapter;
-
         public void SetAdapter(Adapter newAdapter)
         {
             adapter?.Views.Remove(this);
@@ -120,12 +118,6 @@ namespace Android.Support.V7.Widget
             public void NotifyDataSetChanged() => Views.ForEach(v => v.ScheduleLayout());
 
             public void NotifyItemChanged(int position) => NotifyDataSetChanged();
-
-            public void NotifyItemInserted(int position) => NotifyDataSetChanged();
-
-            public void NotifyItemRemoved(int position) => NotifyDataSetChanged();
-
-            public void NotifyItemMoved(int fromPosition, int toPosition) => NotifyDataSetChanged();
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -172,16 +164,12 @@ namespace Android.Support.V7.Widget
     {
         public GridLayoutManager(Context context, int spanCount) : base(context)
         {
-            SpanCount = spanCount;
         }
 
-        public int SpanCount { get; set; }
-
-        SpanSizeLookup spanSizeLookup;
-
-        public SpanSizeLookup GetSpanSizeLookup() => spanSizeLookup;
-
-        public void SetSpanSizeLookup(SpanSizeLookup lookup) => spanSizeLookup = lookup;
+        // Items are bound in one column here: the spans are not laid out.
+        public void SetSpanSizeLookup(SpanSizeLookup lookup)
+        {
+        }
 
         public abstract class SpanSizeLookup : Java.Lang.Object
         {
