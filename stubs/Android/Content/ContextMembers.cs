@@ -97,8 +97,6 @@ namespace Java.IO
         public string Path { get; }
 
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-
-        public override string ToString() => Path;
     }
 }
 

@@ -42,7 +42,7 @@ namespace Android.Content
 
         public string Action { get; set; }
 
-        // The activity (or other class) this intent names, as a Type or as a class name.
+        // The activity (or other class) this intent names.
         public Type Component { get; private set; }
 
         public ActivityFlags Flags { get; set; }
