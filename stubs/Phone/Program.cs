@@ -69,6 +69,8 @@ namespace Phone
                 case "longitem": Act(() => Item(c).UserLongTap()); break;
                 case "menu": AndroidHost.Run(() => Menu(c[1])); break;
                 case "back": AndroidHost.Back(); break;
+                case "leave": AndroidHost.Leave(); break;
+                case "return": AndroidHost.Return(); break;
                 case "dialog": AndroidHost.Run(() => AndroidHost.OpenDialogs.Last().Buttons[int.Parse(c[1])].Press()); break;
                 case "seek": Act(() => ((SeekBar)Find(c[1])).UserSeek(int.Parse(c[2]))); break;
                 case "date": Act(() => Roots().SelectMany(Walk).OfType<DatePicker>().First().UserPick(DateTime.ParseExact(c[1], "yyyy-MM-dd", null))); break;

@@ -294,6 +294,17 @@ namespace Android.App
             }
         }
 
+        // The user leaves the app (home key) and comes back to it: the current activity pauses, then resumes.
+        public static void Leave() => Run(Pause);
+
+        public static void Return() => Run(() =>
+        {
+            if (resumed == null && stack.LastOrDefault() is Activity top)
+            {
+                Resume(top);
+            }
+        });
+
         private static void Pause()
         {
             var activity = resumed;
