@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Android.App;
+using Android.Bluetooth;
 using Android.Support.Design.Widget;
 using Android.Support.V7.Widget;
 using Android.Views;
@@ -71,6 +72,7 @@ namespace Phone
                 case "back": AndroidHost.Back(); break;
                 case "leave": AndroidHost.Leave(); break;
                 case "return": AndroidHost.Return(); break;
+                case "bluetooth": AndroidHost.Run(() => c[1] == "off" ? BluetoothAdapter.DefaultAdapter.Disable() : BluetoothAdapter.DefaultAdapter.Enable()); break;
                 case "dialog": AndroidHost.Run(() => AndroidHost.OpenDialogs.Last().Buttons[int.Parse(c[1])].Press()); break;
                 case "seek": Act(() => ((SeekBar)Find(c[1])).UserSeek(int.Parse(c[2]))); break;
                 case "date": Act(() => Roots().SelectMany(Walk).OfType<DatePicker>().First().UserPick(DateTime.ParseExact(c[1], "yyyy-MM-dd", null))); break;

@@ -1,4 +1,4 @@
-// Stand-in for Android.Bluetooth's manager, adapter and remote device (Mono.Android): one adapter per phone, off until the app switches it on; the phone keeps it on.
+// Stand-in for Android.Bluetooth's manager, adapter and remote device (Mono.Android): one adapter per phone, off until the app switches it on; the phone keeps it on until the user switches it off.
 using Android.Bluetooth.LE;
 using Android.Content;
 
@@ -52,6 +52,20 @@ namespace Android.Bluetooth
                 System.IO.File.WriteAllText(OnFile, "");
                 Android.App.Application.Context.SendBroadcast(new Intent(ActionStateChanged)
                     .PutExtra(ExtraState, (int)State.On).PutExtra(ExtraPreviousState, (int)State.Off));
+            }
+            return true;
+        }
+
+        // Switches the radio off (the user's doing, from the phone's settings): running scans end and the receivers are told.
+        public bool Disable()
+        {
+            if (IsEnabled)
+            {
+                State = State.Off;
+                System.IO.File.Delete(OnFile);
+                SimulatedAir.StopScans();
+                Android.App.Application.Context.SendBroadcast(new Intent(ActionStateChanged)
+                    .PutExtra(ExtraState, (int)State.Off).PutExtra(ExtraPreviousState, (int)State.On));
             }
             return true;
         }

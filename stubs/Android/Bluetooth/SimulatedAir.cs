@@ -118,6 +118,15 @@ namespace Android.Bluetooth
             }
         }
 
+        // The radio going off ends every running scan, as on Android.
+        internal static void StopScans()
+        {
+            lock (scanners)
+            {
+                scanners.ToList().ForEach(RemoveScanner);
+            }
+        }
+
         // Each interval every advertising device is heard by every running scan, on the main thread as on Android.
         static void Broadcast()
         {
