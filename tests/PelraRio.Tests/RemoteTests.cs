@@ -130,6 +130,18 @@ namespace PelraRio.Tests
         }
 
         [Fact]
+        public async Task BluetoothSwitchedOffAndOnAgainScansAgainAndLeavingWithItOffGoesOn()
+        {
+            await using var cloud = await StartCloud();
+            var output = Run(cloud, Home + Awake + "bluetooth off\nbluetooth on\n" + LivingRoom + "item layoutContent 0\nwait 1500\nbluetooth off\nleave\nreturn");
+            // the relay's new state is heard: the scan has started again
+            Assert.Contains("[0] title1=\"Ceiling\" text1=\"On\"", Screen(output, "wait 1500"));
+            // leaving with the radio off stops no scan; back in the app, it asks for Bluetooth
+            Assert.Contains("== AuthorizationActivity", Screen(output, "return"));
+            Assert.DoesNotContain("CRASH", output);
+        }
+
+        [Fact]
         public async Task DimmerTapSwitchesItAndTheSliderSendsTheBrightness()
         {
             await using var cloud = await StartCloud();

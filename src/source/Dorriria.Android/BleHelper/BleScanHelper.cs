@@ -45,7 +45,7 @@ namespace GarlaVia
 
         public bool Scan(bool enable)
         {
-            if (btAdapter == null)
+            if (btAdapter == null || btAdapter.BluetoothLeScanner == null)
             {
                 return false;
             }
@@ -113,7 +113,7 @@ namespace GarlaVia
                     tag = BleDeviceSupport.GetDeviceTag(Guid.Parse(result.ScanRecord.ServiceUuids[0].Uuid.ToString()));
                     hwaddr = result.Device.Address;
                 }
-                if (tag != null) helper.activity.RunOnUiThread(() => helper.OnScanResult(result, tag, hwaddr, isRepeater, data));
+                if (tag != null) helper.activity?.RunOnUiThread(() => helper.OnScanResult(result, tag, hwaddr, isRepeater, data));
             }
         }
 
@@ -134,6 +134,8 @@ namespace GarlaVia
                     var state = intent.GetIntExtra(BluetoothAdapter.ExtraState, int.MinValue);
                     if (state == (int)State.On)
                     {
+                        // the radio going off ended the scan
+                        helper.Scanning = false;
                         helper.Scan(true);
                     }
                 }
