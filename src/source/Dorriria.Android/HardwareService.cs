@@ -212,7 +212,7 @@ namespace GarlaVia
                 throw new ArgumentNullException("context");
 
             if (!IsBluetoothEnabled || !IsBluetoothPermissionGranted || !IsAccessLocationPermissionGranted)
-                return null;
+                return Task.FromResult<IHardwareBleScanner>(null);
             return Task.FromResult<IHardwareBleScanner>(new BleScanner((AppCompatActivity)context));
         }
 
@@ -222,7 +222,7 @@ namespace GarlaVia
                 throw new ArgumentNullException("context");
 
             if (!IsBluetoothEnabled || !IsBluetoothPermissionGranted || !IsAccessLocationPermissionGranted)
-                return null;
+                return Task.FromResult<IHardwareBleAdvertiser>(null);
             return Task.FromResult<IHardwareBleAdvertiser>(new BleAdvertiser());
         }
     }
