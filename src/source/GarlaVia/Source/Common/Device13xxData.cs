@@ -145,6 +145,7 @@ namespace GarlaVia
 
             if (channel == 1)
             {
+                Ch1Name = channelName;
                 Ch1Function = function.Code;
                 Ch1T1 = data[6];
                 Ch1T2 = data[7];
@@ -153,6 +154,7 @@ namespace GarlaVia
 
             if (channel == 2)
             {
+                Ch2Name = channelName;
                 Ch2Function = function.Code;
                 Ch2T1 = data[6];
                 Ch2T2 = data[7];
@@ -278,7 +280,7 @@ namespace GarlaVia
                     }
                 }
 
-                if (function.HasParameterT2)
+                if ((function.HasParameterT2) || tag == "13S2")
                 {
                     if (Ch2T2 == 0)
                     {
@@ -454,7 +456,7 @@ namespace GarlaVia
             {
                 return string.Format(platform.GetLocalizedString("device_1372_cfg_t_scale2_fmt"), value - 59);
             }
-            else if (value <= 223)
+            else if (value <= 224)
             {
                 var quarterHours = (value - 179) / 2 + 2;
                 var minutes = ((value - 1) % 2) * 30;
