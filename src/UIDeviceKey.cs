@@ -277,6 +277,11 @@ namespace PelraRio
                     case "1322":
                     case "13S2":
                        
+                        if (uiRemoteMode == UIRemoteMode.Le)
+                        {
+                            break;
+                        }
+
                         if (isActive)
                         {
                             if (uiRemoteMode == UIRemoteMode.Monostable || uiRemoteMode == UIRemoteMode.Timer || uiRemoteMode == UIRemoteMode.Shutter)

@@ -182,6 +182,10 @@ namespace PelraRio
                     {
                         icon.SetImageResource(UXSupport.GetDrawableResourceId(Android.App.Application.Context, item.UIIcon1 + "_small"));
                     }
+                    else
+                    {
+                        icon.SetImageDrawable(null);
+                    }
                     icon.SetColorFilter(UXSupport.GetColorResource(Android.App.Application.Context, Resource.Color.black));
                 }
             }
