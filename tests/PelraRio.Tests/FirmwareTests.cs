@@ -42,9 +42,10 @@ namespace PelraRio.Tests
             {
                 PhoneRun.Run(PhoneRun.SignIn + SignedIn + "item list 0", cloud.Url, data);
 
-                // the dimmer already runs the newest image the cloud holds
-                output = PhoneRun.Run(OpenUpdate(1) + "tap button_check", cloud.Url, data, Devices);
+                // the dimmer already runs the newest image the cloud holds; left and returned to, the screen is free again once the dimmer is heard
+                output = PhoneRun.Run(OpenUpdate(1) + "leave\nreturn\nwait 1500\ntap button_check", cloud.Url, data, Devices);
                 Assert.Contains("image=update_done\n  title TextView \"The device is up to date\"\n  version_number TextView \"Version 2\"", output);
+                Assert.Contains("busyOverlay FrameLayout gone", output.Substring(output.IndexOf("> tap button_check")));
                 Assert.DoesNotContain("btn_blue", output);
             }
 

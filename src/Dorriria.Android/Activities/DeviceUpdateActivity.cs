@@ -62,6 +62,7 @@ namespace PelraRio
       // overlay occur at a seemingly random point. Explicitly showing the
       // busy overlay ensures its onscreen while waiting for any subsequent
       // update check to occur.
+      deviceFound = false;
       RunOnUiThread(() => ShowBusyOverlay());
       await App.Hardware.CheckHardware(this);
       if (!App.Hardware.IsBluetoothEnabled || !await BleScannerResume(HandleScanResultReceived))
