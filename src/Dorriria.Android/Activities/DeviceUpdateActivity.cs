@@ -220,6 +220,7 @@ namespace PelraRio
     public async Task<bool> CheckForUpdates()
     {
       var result = await App.Api.CheckFirmwareUpdate(device.Tag, device.Handle, deviceVersion);
+      FirmwareUpdate = null;
       if(result != null && result.IsOk)
       {
         FirmwareUpdate = result.Data;
