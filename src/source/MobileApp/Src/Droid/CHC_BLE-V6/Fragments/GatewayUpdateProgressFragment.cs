@@ -14,6 +14,7 @@ namespace PelraRio
         private ProgressBar progressBar;
         private View progressContainer;
         private ImageView pulseImage;
+        private bool isStarted;
 
         public bool IsDownload { get; set; } = true;
 
@@ -40,8 +41,9 @@ namespace PelraRio
             base.OnResume();
 
             var activity = Activity as GatewayUpdateActivity;
-            if (activity != null)
+            if (activity != null && !this.isStarted)
             {
+                this.isStarted = true;
                 if (this.IsDownload)
                 {
                     SetupUIDownloading();
