@@ -66,6 +66,7 @@ namespace PelraRio
                 {
                     this.tsc.TrySetResult(true);
                     this.tsc = null;
+                    this.isRebooting = false;
                 }
             }
         }
@@ -196,6 +197,7 @@ namespace PelraRio
         public async Task<bool> CheckForUpdates()
         {
             var res = await App.Api.CheckFirmwareUpdate("GATEWAY", this.gatewayHandle, this.GatewayVersion);
+            this.FirmwareUpdate = null;
             if (res != null && res.IsOk)
                 this.FirmwareUpdate = res.Data;
             return this.FirmwareUpdate != null && this.FirmwareUpdate.DownloadUrl != null;
@@ -205,11 +207,11 @@ namespace PelraRio
         {
             var url = new Uri(this.FirmwareUpdate.DownloadUrl);
             var m2mcmd = $"{this.FirmwareUpdate.DownloadUrl} {url.Host} {url.Port}";
+            this.tsc = new TaskCompletionSource<bool>();
             await App.MqttService.SendToToolboxServer(this.gatewayHandle, "upgrade/url", m2mcmd);
 
             this.progressUpdate = progressUpdate;
             this.progressUpdate?.Invoke(0);
-            this.tsc = new TaskCompletionSource<bool>();
             try
             {
                 return await this.tsc.Task;
@@ -223,12 +225,12 @@ namespace PelraRio
 
         public async Task<bool> UpdateFirmware(Action<int> progressUpdate)
         {
+            this.isRebooting = true;
+            this.tsc = new TaskCompletionSource<bool>();
             await App.MqttService.SendToToolboxServer(this.gatewayHandle, "upgrade/apply", "r");
 
             this.progressUpdate = progressUpdate;
             this.progressUpdate?.Invoke(0);
-            this.isRebooting = true;
-            this.tsc = new TaskCompletionSource<bool>();
             try
             {
                 return await this.tsc.Task;
