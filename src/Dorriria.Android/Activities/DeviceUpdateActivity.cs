@@ -62,6 +62,7 @@ namespace PelraRio
       // overlay occur at a seemingly random point. Explicitly showing the
       // busy overlay ensures its onscreen while waiting for any subsequent
       // update check to occur.
+      deviceFound = false;
       RunOnUiThread(() => ShowBusyOverlay());
       await App.Hardware.CheckHardware(this);
       if (!App.Hardware.IsBluetoothEnabled || !await BleScannerResume(HandleScanResultReceived))
@@ -219,6 +220,7 @@ namespace PelraRio
     public async Task<bool> CheckForUpdates()
     {
       var result = await App.Api.CheckFirmwareUpdate(device.Tag, device.Handle, deviceVersion);
+      FirmwareUpdate = null;
       if(result != null && result.IsOk)
       {
         FirmwareUpdate = result.Data;
