@@ -98,6 +98,12 @@ tap button_next
 type share_name Carla
 type share_last_name Neri
 type share_email carla@example
+type share_email anna@example.com
+tap button_next
+tap button_skip
+tap button_next
+" + Settle + @"tap button_prev
+tap button_prev
 type share_email carla@example.com
 tap button_next
 tap button_skip
@@ -110,6 +116,9 @@ tap button_next
             Assert.Contains("button_next Button \"Next\" disabled", steps[2]);
             Assert.Contains("share_email TextInputLayout \"carla@example\"\n  button_prev Button \"Back\"\n  button_next Button \"Next\" disabled", output);
             Assert.Contains("summary_devices TextView \"1 devices\"\n  summary_user TextView \"Carla Neri - carla@example.com\"\n  summary_pin TextView \"No PIN\"", output);
+            // the cloud refuses a share with oneself: the error shows and the steps keep what was typed
+            Assert.Contains("toast \"Something went wrong. Try later.\"", output);
+            Assert.Contains("share_name TextInputLayout \"Carla\"\n  share_last_name TextInputLayout \"Neri\"\n  share_email TextInputLayout \"anna@example.com\"", Screen(output, "tap button_prev"));
             var share = Assert.Single(cloud.State.Shares);
             Assert.False(share.HasPin);
             Assert.True(Cloud.State.Opens(share, "00000"));

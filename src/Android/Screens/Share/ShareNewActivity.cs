@@ -313,6 +313,7 @@ namespace PelraRio
             {
                 ShowToast(Resource.String.toast_error_try_later);
                 HideBusyOverlay();
+                return;
             }
             SetResult(Result.Ok);
             Finish();
