@@ -159,6 +159,7 @@ static partial class Api
     {
         var body = await new StreamReader(c.Request.Body).ReadToEndAsync();
         var request = string.IsNullOrWhiteSpace(body) ? new JObject() : (JObject)Parse(body);
+        await Task.Delay(s.Latency.GetValueOrDefault(c.Request.Path.Value));
         string reply;
         lock (s)
         {

@@ -45,6 +45,8 @@ public partial class State
     public List<JObject> Versions = new();
     public Dictionary<string, string> Tokens = new();
     public List<JObject> ResetRequests = new();
+    // Milliseconds the answers to a path wait before they come, as on a slow network; none unless a test sets one.
+    [JsonIgnore] public Dictionary<string, int> Latency = new();
     [JsonIgnore] public string Dir;
     [JsonIgnore] public X509Certificate2 Ca;
 
