@@ -201,6 +201,18 @@ tap button_ignore
         }
 
         [Fact]
+        public async Task LeavingTheHomesWhileTheShareCheckWaitsOnTheCloud()
+        {
+            await using var cloud = await StartCloud();
+            cloud.State.Shares.Add(Share("12345"));
+            cloud.State.Latency["/_api/v1.2/plants/shared-by-recipient"] = 2500;
+            var output = PhoneRun.Run(SignIn("bruno@example.com", "bruno123") + "tap shareCheckButton\nmenu menuProfile\nwait 4000\n", cloud.Url);
+            Assert.Contains("shareProgressLayout LinearLayout\n", Screen(output, "tap shareCheckButton"));
+            Assert.Contains("text TextView \"bruno@example.com\"", Screen(output, "wait 4000"));
+            Assert.DoesNotContain("CRASH", output);
+        }
+
+        [Fact]
         public async Task TheOwnerGivesATechnicianOneDayOfAccess()
         {
             await using var cloud = await StartCloud();

@@ -65,6 +65,10 @@ namespace PelraRio
 
             await App.Api.CheckIncomingPlantSharedUpdates();
             PlantShared[] incomingList = (await App.ShareStore.GetIncomingPlantsShared()).Where(x => x.Status == "PENDING").ToArray();
+            if (View == null)
+            {
+                return;
+            }
             if (incomingList.Length > 0)
             {
                 View.FindViewById<TextView>(Resource.Id.shareFoundText).Text = UXSupport.GetFormatedText(Activity, Resource.String.incoming_plant_shared_notification_text_1, incomingList.Length);
