@@ -217,7 +217,7 @@ namespace PelraRio
                         _accessPolicy = UXSupport.GetFormatedText(context, Resource.String.PermissionsLableAccessSingle, item.AccessFrom.Value.ToShortDateString());
                         break;
                     case "custom":
-                        _accessPolicy = UXSupport.GetFormatedText(context, Resource.String.PermissionsLableAccessMultiple, item.AccessFrom.Value.ToShortDateString(), item.AccessTo.Value.ToShortDateString());
+                        _accessPolicy = UXSupport.GetFormatedText(context, Resource.String.PermissionsLableAccessMultiple, item.AccessFrom?.ToShortDateString() ?? context.GetString(Resource.String.policy_period_not_set), item.AccessTo?.ToShortDateString() ?? context.GetString(Resource.String.policy_period_not_set));
                         break;
                     default: break;
                 }

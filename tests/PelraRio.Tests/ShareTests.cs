@@ -239,10 +239,19 @@ tap ButtonSave
         public async Task ACustomPeriodKeepsItsDatesInOrderFromTodayOn()
         {
             await using var cloud = await StartCloud();
+            cloud.State.Plants[0].Member(cloud.State.FindUser("tom@example.com")).AccessPolicy = "custom";
             var output = PhoneRun.Run(SignIn("anna@example.com", "yesly123") + $@"item list 0
 tap toolbar_action_settings
 item list 5
 {Settle}item ContactList 0
+tap PeriodPolicyFrom
+date {DateTime.Today.AddDays(1):yyyy-MM-dd}
+dialog 1
+back
+{Settle}item ContactList 0
+tap PeriodPolicyTo
+date {DateTime.Today.AddDays(4):yyyy-MM-dd}
+dialog 1
 tap PolicyType
 dialog 3
 tap PeriodPolicyFrom
@@ -255,6 +264,11 @@ dialog 1
 tap ButtonSave
 {Settle}", cloud.Url);
             string Period(int from, int to) => $"Title2 TextView \"Custom period\"\n  PeriodPolicy LinearLayout\n  PeriodPolicyFrom ConstraintLayout\n  Title1 TextView \"From\"\n  Title2 TextView \"{Day(from)}\"\n  PeriodPolicyTo ConstraintLayout\n  Title1 TextView \"To\"\n  Title2 TextView \"{Day(to)}\"";
+            // tom's period has no dates in the cloud: the first date chosen sets the other a day apart
+            Assert.Contains("AccessPolicy=\"From Not set to Not set\"", output);
+            Assert.Contains("Title2 TextView \"Not set\"\n  PeriodPolicyTo ConstraintLayout\n  Title1 TextView \"To\"\n  Title2 TextView \"Not set\"", output);
+            Assert.Contains(Period(1, 2), output);
+            Assert.Contains(Period(3, 4), output);
             // custom starts today for two days; no day before today can be picked
             Assert.Contains("> dialog 3\n== PermissionsEditActivity", output);
             Assert.Contains(Period(0, 1), output);

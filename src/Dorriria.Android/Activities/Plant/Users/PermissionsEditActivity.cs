@@ -127,9 +127,9 @@ namespace PelraRio
             frag.DatePickerDialog = new DatePickerDialog(
                 this, 
                 frag,
-                tech.AccessFrom.Value.Year,
-                tech.AccessFrom.Value.Month - 1,
-                tech.AccessFrom.Value.Day);
+                (tech.AccessFrom ?? DateTime.Today).Year,
+                (tech.AccessFrom ?? DateTime.Today).Month - 1,
+                (tech.AccessFrom ?? DateTime.Today).Day);
 
             frag.DatePickerDialog.DatePicker.MinDate = (long) DateTime.Today.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds;
             frag.Show(FragmentManager, "from-date-picker");
@@ -142,9 +142,9 @@ namespace PelraRio
             frag.DatePickerDialog = new DatePickerDialog(
                 this, 
                 frag,
-                tech.AccessTo.Value.Year,
-                tech.AccessTo.Value.Month - 1,
-                tech.AccessTo.Value.Day);
+                (tech.AccessTo ?? DateTime.Today.AddDays(1)).Year,
+                (tech.AccessTo ?? DateTime.Today.AddDays(1)).Month - 1,
+                (tech.AccessTo ?? DateTime.Today.AddDays(1)).Day);
 
             frag.DatePickerDialog.DatePicker.MinDate = (long) DateTime.Today.AddDays(1).Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds;
             frag.Show(FragmentManager, "to-date-picker");
@@ -207,7 +207,7 @@ namespace PelraRio
         {
             var calendar = new DateTime(year, month, dayOfMonth);
 
-            if (calendar.CompareTo(tech.AccessTo.Value) >= 0)
+            if (calendar.CompareTo(tech.AccessTo ?? calendar) >= 0)
             {
                 tech.SetAccessTo(calendar.AddDays(2).AddSeconds(-1));
             }
@@ -221,7 +221,7 @@ namespace PelraRio
         {
             var calendar = new DateTime(year, month, dayOfMonth);
 
-            if (calendar.CompareTo(tech.AccessFrom.Value) <= 0)
+            if (calendar.CompareTo(tech.AccessFrom ?? calendar) <= 0)
             {
                 tech.SetAccessFrom(calendar.AddDays(-1));
             }
