@@ -116,8 +116,6 @@ namespace GarlaVia
                 throw new ArgumentNullException("salt");
             }
 
-            DataBackup = data;
-
             var input = SystemText.Encoding.UTF8.GetBytes(data);
             var parameters = this.GenerateParameters(secret, salt);
             var cipher = new PaddedBufferedBlockCipher(new CbcBlockCipher(new AesEngine()));
