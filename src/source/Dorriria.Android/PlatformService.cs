@@ -138,8 +138,10 @@ namespace GarlaVia
                 .AddConnectionCallbacks(async () =>
                 {
                     var result = await Auth.GoogleSignInApi.SignOut(googleApiClient);
+                    googleApiClient.Disconnect();
                     tsc.SetResult(null);
                 })
+                .AddOnConnectionFailedListener(result => tsc.SetResult(null))
                 .Build();
             googleApiClient.Reconnect();
             return tsc.Task;

@@ -50,6 +50,10 @@ namespace Android.Gms.Common.Apis
                 new Handler(Looper.MainLooper).Post(onConnected);
         }
 
+        public void Disconnect()
+        {
+        }
+
         public sealed class Builder : Java.Lang.Object
         {
             readonly GoogleApiClient client;
