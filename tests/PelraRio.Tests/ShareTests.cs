@@ -98,6 +98,12 @@ tap button_next
 type share_name Carla
 type share_last_name Neri
 type share_email carla@example
+type share_email anna@example.com
+tap button_next
+tap button_skip
+tap button_next
+" + Settle + @"tap button_prev
+tap button_prev
 type share_email carla@example.com
 tap button_next
 tap button_skip
@@ -110,6 +116,9 @@ tap button_next
             Assert.Contains("button_next Button \"Next\" disabled", steps[2]);
             Assert.Contains("share_email TextInputLayout \"carla@example\"\n  button_prev Button \"Back\"\n  button_next Button \"Next\" disabled", output);
             Assert.Contains("summary_devices TextView \"1 devices\"\n  summary_user TextView \"Carla Neri - carla@example.com\"\n  summary_pin TextView \"No PIN\"", output);
+            // the cloud refuses a share with oneself: the error shows and the steps keep what was typed
+            Assert.Contains("toast \"Something went wrong. Try later.\"", output);
+            Assert.Contains("share_name TextInputLayout \"Carla\"\n  share_last_name TextInputLayout \"Neri\"\n  share_email TextInputLayout \"anna@example.com\"", Screen(output, "tap button_prev"));
             var share = Assert.Single(cloud.State.Shares);
             Assert.False(share.HasPin);
             Assert.True(Cloud.State.Opens(share, "00000"));
@@ -192,6 +201,18 @@ tap button_ignore
         }
 
         [Fact]
+        public async Task LeavingTheHomesWhileTheShareCheckWaitsOnTheCloud()
+        {
+            await using var cloud = await StartCloud();
+            cloud.State.Shares.Add(Share("12345"));
+            cloud.State.Latency["/_api/v1.2/plants/shared-by-recipient"] = 2500;
+            var output = PhoneRun.Run(SignIn("bruno@example.com", "bruno123") + "tap shareCheckButton\nmenu menuProfile\nwait 4000\n", cloud.Url);
+            Assert.Contains("shareProgressLayout LinearLayout\n", Screen(output, "tap shareCheckButton"));
+            Assert.Contains("text TextView \"bruno@example.com\"", Screen(output, "wait 4000"));
+            Assert.DoesNotContain("CRASH", output);
+        }
+
+        [Fact]
         public async Task TheOwnerGivesATechnicianOneDayOfAccess()
         {
             await using var cloud = await StartCloud();
@@ -218,10 +239,19 @@ tap ButtonSave
         public async Task ACustomPeriodKeepsItsDatesInOrderFromTodayOn()
         {
             await using var cloud = await StartCloud();
+            cloud.State.Plants[0].Member(cloud.State.FindUser("tom@example.com")).AccessPolicy = "custom";
             var output = PhoneRun.Run(SignIn("anna@example.com", "yesly123") + $@"item list 0
 tap toolbar_action_settings
 item list 5
 {Settle}item ContactList 0
+tap PeriodPolicyFrom
+date {DateTime.Today.AddDays(1):yyyy-MM-dd}
+dialog 1
+back
+{Settle}item ContactList 0
+tap PeriodPolicyTo
+date {DateTime.Today.AddDays(4):yyyy-MM-dd}
+dialog 1
 tap PolicyType
 dialog 3
 tap PeriodPolicyFrom
@@ -234,6 +264,11 @@ dialog 1
 tap ButtonSave
 {Settle}", cloud.Url);
             string Period(int from, int to) => $"Title2 TextView \"Custom period\"\n  PeriodPolicy LinearLayout\n  PeriodPolicyFrom ConstraintLayout\n  Title1 TextView \"From\"\n  Title2 TextView \"{Day(from)}\"\n  PeriodPolicyTo ConstraintLayout\n  Title1 TextView \"To\"\n  Title2 TextView \"{Day(to)}\"";
+            // tom's period has no dates in the cloud: the first date chosen sets the other a day apart
+            Assert.Contains("AccessPolicy=\"From Not set to Not set\"", output);
+            Assert.Contains("Title2 TextView \"Not set\"\n  PeriodPolicyTo ConstraintLayout\n  Title1 TextView \"To\"\n  Title2 TextView \"Not set\"", output);
+            Assert.Contains(Period(1, 2), output);
+            Assert.Contains(Period(3, 4), output);
             // custom starts today for two days; no day before today can be picked
             Assert.Contains("> dialog 3\n== PermissionsEditActivity", output);
             Assert.Contains(Period(0, 1), output);
