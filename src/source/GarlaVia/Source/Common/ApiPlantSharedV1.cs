@@ -126,6 +126,7 @@ namespace GarlaVia
 
             Salt = Convert.ToBase64String(salt);
             Data = Convert.ToBase64String(output, 0, size1 + size2);
+            DataBackup = Data;
         }
 
         /// <summary>Decodes the Data and Salt members (ciphertext) into plaintext.</summary>
