@@ -58,7 +58,7 @@ static partial class Api
             if (user == null)
                 return Error("UNAUTHORIZED");
             var pfx = s.Issue($"CN={user.Handle}, O=YESLY").Export(X509ContentType.Pkcs12);
-            return Ok(new { caCertificate = s.Ca.ExportCertificatePem(), userId = user.Handle, userPfx = Convert.ToBase64String(pfx) });
+            return Ok(new { caCertificate = s.Ca.ExportCertificatePem() + "\n", userId = user.Handle, userPfx = Convert.ToBase64String(pfx) });
         });
 
         app.MapGet("/_api/v1/version_management", c => Reply(c, s, (r, c) =>

@@ -143,7 +143,7 @@ namespace PelraRio
 
             this.userCertificate = Convert.FromBase64String(userPfx);
 
-            var x = string.Join("", caCertificate.Split('\n').Skip(1).SkipLast(1));
+            var x = string.Join("", caCertificate.Trim().Split('\n').Skip(1).SkipLast(1));
             this.caCertificate = Convert.FromBase64String(x);
         }
 
