@@ -22,11 +22,12 @@ namespace PelraRio.Tests
         const string Setup = ToGateways + "tap fabGateway\nwait 1500\ntap ButtonSetup\nwait 2000\ntype gateway_user_defined_name Hall gateway\ntap button_continue\n"
             + "type wifi_password_input_include secret123\ntap button_continue\nwait 9000\ntap button_continue\ntap button_continue\nwait 2000\n";
 
-        // A phone near a gateway (Wi-Fi networks HomeNet and Neighbour around it) and the seed's relay and dimmer.
+        // A phone near a gateway (Wi-Fi networks HomeNet and Neighbour around it), another system's MQTT broker on the network, and the seed's relay and dimmer.
         static Dictionary<string, string> Near()
         {
             var devices = JArray.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(PhoneRun.SeedPath), "../Android/devices.example.json")));
             devices.Add(JObject.Parse(@"{""type"": ""gateway"", ""address"": ""D0:5F:00:00:00:0A"", ""name"": ""Yesly Gateway"", ""wifi"": {""HomeNet"": ""secret123"", ""Neighbour"": ""n3ighbour""}}"));
+            devices.Add(JObject.Parse(@"{""type"": ""service"", ""name"": ""Mosquitto"", ""serviceType"": ""_mqtts._tcp""}"));
             var path = Path.Combine(PhoneRun.NewDataFolder(), "devices.json");
             File.WriteAllText(path, devices.ToString());
             return new Dictionary<string, string> { ["YESLY_DEVICES"] = path, ["YESLY_MQTT_BASE"] = Broker, ["YESLY_WIFI_SSID"] = "HomeNet" };
@@ -120,7 +121,7 @@ namespace PelraRio.Tests
             var (data, near) = SetUp(cloud);
             var output = PhoneRun.Run("wait 3000\nitem layoutContent 0\nitem layoutContent 0\nwait 2500\nlongitem layoutContent 1\nseek progress_vertical 40\nwait 2500\n"
                 + "back\nback\nitem layoutContent 2\nwait 2500", cloud.Url, data, near);
-            // the gateway is reached through the cloud's broker: remote
+            // the gateway is reached through the cloud's broker (its CA certificate read from PEM text with its final newline; the other broker on the network left alone): remote
             Assert.Contains("toolbar_action_gateway ImageButton image=ic_gateway_both", output);
             // a relay tap: press, sleep, release, on/off activity mask; the gateway signs it with its key and puts it on the air
             Assert.Matches("> item layoutContent 0\nMQTT gateway D0:5F:00:00:00:0A received commands 01BD18C70BEA208546AAEC19CB8AD6DF340CFF61050000000003000000000300000064"

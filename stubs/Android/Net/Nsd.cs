@@ -1,6 +1,8 @@
 // Stand-in for Android.Net.Nsd (Mono.Android): DNS-SD discovery over the services that simulated devices register on the phone's network.
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using Java.Net;
 
@@ -61,6 +63,19 @@ namespace Android.Net.Nsd
 
         static string Norm(string type) => type?.Trim('.');
 
+        // Listeners are called off the main thread; an exception escaping one crashes the app, as on Android.
+        static void Deliver(Action call) => Task.Run(() =>
+        {
+            try
+            {
+                call();
+            }
+            catch (Exception ex)
+            {
+                Android.App.AndroidHost.Crash(ex);
+            }
+        });
+
         // Found services carry name and type; resolving adds host and port.
         static NsdServiceInfo Found(NsdServiceInfo s) => new NsdServiceInfo { ServiceName = s.ServiceName, ServiceType = s.ServiceType };
 
@@ -81,7 +96,7 @@ namespace Android.Net.Nsd
                 running = discoveries.Where(d => d.Value == Norm(service.ServiceType)).ToArray();
             }
             foreach (var d in running)
-                Task.Run(() =>
+                Deliver(() =>
                 {
                     if (add)
                         d.Key.OnServiceFound(Found(service));
@@ -97,13 +112,13 @@ namespace Android.Net.Nsd
             {
                 if (discoveries.ContainsKey(listener))
                 {
-                    Task.Run(() => listener.OnStartDiscoveryFailed(serviceType, NsdFailure.AlreadyActive));
+                    Deliver(() => listener.OnStartDiscoveryFailed(serviceType, NsdFailure.AlreadyActive));
                     return;
                 }
                 discoveries[listener] = Norm(serviceType);
                 found = network.Where(s => Norm(s.ServiceType) == Norm(serviceType)).Select(Found).ToArray();
             }
-            Task.Run(() =>
+            Deliver(() =>
             {
                 listener.OnDiscoveryStarted(serviceType);
                 foreach (var s in found)
@@ -117,7 +132,7 @@ namespace Android.Net.Nsd
             string serviceType;
             lock (network)
                 removed = discoveries.Remove(listener, out serviceType);
-            Task.Run(() =>
+            Deliver(() =>
             {
                 if (removed)
                     listener.OnDiscoveryStopped(serviceType);
@@ -131,7 +146,7 @@ namespace Android.Net.Nsd
             NsdServiceInfo service;
             lock (network)
                 service = network.FirstOrDefault(s => s.ServiceName == serviceInfo.ServiceName && Norm(s.ServiceType) == Norm(serviceInfo.ServiceType));
-            Task.Run(() =>
+            Deliver(() =>
             {
                 if (service != null)
                     listener.OnServiceResolved(service);
@@ -139,5 +154,16 @@ namespace Android.Net.Nsd
                     listener.OnResolveFailed(serviceInfo, NsdFailure.InternalError);
             });
         }
+    }
+
+    // Another device's service on the network (devices file, type "service"): {"type", "name" (its service name), "serviceType"}.
+    [Android.Bluetooth.Simulates("service")]
+    public sealed class SimulatedService : Android.Bluetooth.SimulatedAir.Advertiser
+    {
+        public string ServiceType { get; set; }
+
+        [OnDeserialized]
+        void Loaded(StreamingContext context) =>
+            NsdManager.Register(new NsdServiceInfo { ServiceName = Name, ServiceType = ServiceType, Host = InetAddress.GetByName("127.0.0.1"), Port = 8883 });
     }
 }

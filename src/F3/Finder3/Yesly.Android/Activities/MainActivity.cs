@@ -883,7 +883,8 @@ namespace PelraRio
             var serviceName = e.ServiceInfo.Host.HostName;
             var address = e.ServiceInfo.Host.HostAddress;
             var serviceNameBase64 = e.ServiceInfo.ServiceName.Replace('-', '+').Replace('_', '/') + "==";
-            var gatewayHandle = new System.Guid(Convert.FromBase64String(serviceNameBase64)).ToString();
+            var handleBytes = new byte[16];
+            var gatewayHandle = Convert.TryFromBase64String(serviceNameBase64, handleBytes, out var length) && length == 16 ? new System.Guid(handleBytes).ToString() : null;
 
             App.Platform.Debug("Found local gateway {0}: {1} (handle = {2})", e.ServiceInfo.ServiceName, address, gatewayHandle);
 
