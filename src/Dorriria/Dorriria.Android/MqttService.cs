@@ -665,7 +665,7 @@ namespace PelraRio
             MqttServiceConnection[] gatewayConnections;
             lock (connectionsLock)
             {
-                serverConnection = connections.Single(x => x.IsToolboxServer);
+                serverConnection = connections.SingleOrDefault(x => x.IsToolboxServer);
                 gatewayConnections = connections.Where(x => !x.IsToolboxServer).ToArray();
             }
 
@@ -679,7 +679,7 @@ namespace PelraRio
                 {
                     await SendMessage(connection.MqttClient, message);
                 }
-                else if (serverConnection.MqttClient.IsConnected)
+                else if (serverConnection != null && serverConnection.MqttClient.IsConnected)
                 {
                     await SendMessage(serverConnection.MqttClient, message);
                 }
