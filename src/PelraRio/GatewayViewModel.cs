@@ -61,10 +61,9 @@ namespace PelraRio
             IsBusy = true;
 
             var items = new List<GatewayRemoteItem>();
-            var uiRemotes = await App.PlantStore.GetUIRemotesAll(this.plantHandle);
             try
             {
-                
+                var uiRemotes = await App.PlantStore.GetUIRemotesAll(this.plantHandle);
                 var assignedItems = await this.GetAssignedItems(uiRemotes);
                 var unassignedItems = await this.GetUnassignedItems(uiRemotes);
                 var otherGateways = (await App.PlantStore.GetGateways(this.plantHandle)).Where(x => x.Handle != this.gatewayHandle);
