@@ -749,6 +749,8 @@ namespace PelraRio
                 }
             }
 
+            App.MqttService.MessageReceived -= HandleMqttMessageReceived;
+            App.MqttService.ConnectionStateChanged -= HandleConnectionStateChanged;
             App.MqttService.MessageReceived += HandleMqttMessageReceived;
             App.MqttService.ConnectionStateChanged += HandleConnectionStateChanged;
 
