@@ -53,11 +53,14 @@ namespace PelraRio.Tests
         {
             await using var cloud = await Cloud.Server.StartAsync("http://127.0.0.1:0", PhoneRun.SeedPath);
             var output = PhoneRun.Run(PhoneRun.SignIn + "wait 1500\n" + Setup.Replace("type wifi_password_input_include", "tap select_from_list_button\nitem list_wifi_ssids 1\n"
-                + "type wifi_password_input_include wrong\ntap button_continue\ntap button_back\ntap select_from_list_button\nitem list_wifi_ssids 0\ntype wifi_password_input_include"), cloud.Url, null, Near());
+                + "type wifi_password_input_include wrong\ntap button_continue\ntap button_back\ntap select_from_list_button\nitem list_wifi_ssids 0\ntype wifi_password_input_include")
+                .Replace("secret123\ntap button_continue\n", "secret123\ntap button_continue\ntap button_back\ntap button_continue\n"), cloud.Url, null, Near());
             Assert.Contains("[1] textview_title=\"Neighbour\"", output);
             // a wrong password: the Wi-Fi error screen, and Back returns to the Wi-Fi step
             Assert.Contains("Text TextView \"Cannot join Neighbour\"", output);
             Assert.Contains("> tap button_back\n== GatewaySetupActivity", output);
+            // Back while the configuration is sent returns to the Wi-Fi step too; Continue sends it again
+            Assert.Matches("perc2 TextView \"[0-9]+%\"\n(  .*\n)*> tap button_back\n== GatewaySetupActivity\n(  .*\n)*  wifi_password_input_include ", output);
             Assert.Contains("BLE gateway D0:5F:00:00:00:0A joined Wi-Fi HomeNet", output);
             // configured (certificates, handles, server, client name): after its reboot it reaches the broker
             Assert.Contains("BLE gateway D0:5F:00:00:00:0A reboots", output);

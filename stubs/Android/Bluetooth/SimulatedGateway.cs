@@ -30,6 +30,7 @@ namespace Android.Bluetooth
         readonly System.Collections.Concurrent.ConcurrentDictionary<Guid, byte> status = new System.Collections.Concurrent.ConcurrentDictionary<Guid, byte>();
         readonly Dictionary<string, string> heard = new Dictionary<string, string>();
         IList<BluetoothGattService> services;
+        BluetoothGatt writer;
         IMqttClient mqtt;
         NsdServiceInfo nsd;
         Timer listening;
@@ -272,6 +273,12 @@ namespace Android.Bluetooth
             {
                 Task.Run(Reboot);
                 return GattStatus.Success;
+            }
+            // a new connection writes afresh: what an aborted one left half written is dropped
+            if (gatt != writer)
+            {
+                received.Clear();
+                writer = gatt;
             }
             if (!received.TryGetValue(id, out var buffer))
                 received[id] = buffer = new List<byte>();

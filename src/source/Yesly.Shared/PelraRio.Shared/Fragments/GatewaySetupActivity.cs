@@ -342,6 +342,7 @@ namespace PelraRio
                 case StepErrorConfiguration:
                     nextStep = StepWifi;
                     break;
+                case StepSendConfiguration:
                 case StepReboot:
                 case StepManageDevices:
                     nextStep = StepWifi;
