@@ -14,7 +14,7 @@ namespace GarlaVia {
 
         public string UpdateId => Id;
 
-        public string UITitle => Remote.ChannelsCount == 2 ? (Remote.Name1 ?? "") : (Remote.Name1 + " / " + Remote.Name2);
+        public string UITitle => Remote.ChannelsCount == 2 ? (Remote.Name1 + " / " + Remote.Name2) : (Remote.Name1 ?? "");
 
         public string UIText => null;
 
