@@ -212,7 +212,7 @@ namespace PelraRio
         {
             lock (connectionsLock)
             {
-                return connections.Count > 0 && connections.Where(x => !x.IsToolboxServer && x.MqttClient.IsConnected).Count() > 0;
+                return connections.Any(x => !x.IsToolboxServer) && connections.All(x => x.IsToolboxServer || x.MqttClient.IsConnected);
             }
         }
 
@@ -474,6 +474,8 @@ namespace PelraRio
                 catch
                 {
                 }
+
+                connection.MqttClient.Dispose();
             }
             isPaused = oldPaused;
         }
@@ -588,7 +590,11 @@ namespace PelraRio
 
         public async Task SendToToolboxServer(string gatewayHandle, string topic, string payload)
         {
-            var client = connections.SingleOrDefault(x => x.IsToolboxServer)?.MqttClient;
+            IMqttClient client;
+            lock (connectionsLock)
+            {
+                client = connections.SingleOrDefault(x => x.IsToolboxServer)?.MqttClient;
+            }
 
             if (client == null || !client.IsConnected)
             {

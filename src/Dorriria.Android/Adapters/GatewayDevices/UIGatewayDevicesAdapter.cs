@@ -169,6 +169,10 @@ namespace PelraRio
                             item.Color,
                             Resource.Color.colorAccent));
                 }
+                else
+                {
+                    this.icon.SetImageDrawable(null);
+                }
             }
         }
 

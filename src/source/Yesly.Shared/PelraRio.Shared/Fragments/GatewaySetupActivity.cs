@@ -88,6 +88,7 @@ namespace PelraRio
             base.OnPause();
 
             BleScannerPause();
+            keepAwakeHandler?.RemoveCallbacksAndMessages(null);
 
         }
 

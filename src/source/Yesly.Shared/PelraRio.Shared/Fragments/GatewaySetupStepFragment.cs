@@ -55,7 +55,7 @@ namespace PelraRio
             var anim = icon.Drawable as Android.Graphics.Drawables.AnimationDrawable;
             if (anim != null)
             {
-                anim.Run();
+                anim.Start();
             }
         }
     }

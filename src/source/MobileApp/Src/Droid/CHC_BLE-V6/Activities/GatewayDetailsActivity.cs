@@ -33,6 +33,7 @@ namespace PelraRio
         {
             base.OnPause();
             BleScannerPause();
+            keepAwakeHandler?.RemoveCallbacksAndMessages(null);
         }
 
         protected override async void OnResume()
