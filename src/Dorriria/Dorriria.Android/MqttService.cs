@@ -143,7 +143,7 @@ namespace PelraRio
 
             this.userCertificate = Convert.FromBase64String(userPfx);
 
-            var x = string.Join("", caCertificate.Split('\n').Skip(1).SkipLast(1));
+            var x = string.Join("", caCertificate.Trim().Split('\n').Skip(1).SkipLast(1));
             this.caCertificate = Convert.FromBase64String(x);
         }
 
@@ -212,7 +212,7 @@ namespace PelraRio
         {
             lock (connectionsLock)
             {
-                return connections.Count > 0 && connections.Where(x => !x.IsToolboxServer && x.MqttClient.IsConnected).Count() > 0;
+                return connections.Any(x => !x.IsToolboxServer) && connections.All(x => x.IsToolboxServer || x.MqttClient.IsConnected);
             }
         }
 
@@ -474,6 +474,8 @@ namespace PelraRio
                 catch
                 {
                 }
+
+                connection.MqttClient.Dispose();
             }
             isPaused = oldPaused;
         }
@@ -588,7 +590,11 @@ namespace PelraRio
 
         public async Task SendToToolboxServer(string gatewayHandle, string topic, string payload)
         {
-            var client = connections.SingleOrDefault(x => x.IsToolboxServer)?.MqttClient;
+            IMqttClient client;
+            lock (connectionsLock)
+            {
+                client = connections.SingleOrDefault(x => x.IsToolboxServer)?.MqttClient;
+            }
 
             if (client == null || !client.IsConnected)
             {
@@ -665,7 +671,7 @@ namespace PelraRio
             MqttServiceConnection[] gatewayConnections;
             lock (connectionsLock)
             {
-                serverConnection = connections.Single(x => x.IsToolboxServer);
+                serverConnection = connections.SingleOrDefault(x => x.IsToolboxServer);
                 gatewayConnections = connections.Where(x => !x.IsToolboxServer).ToArray();
             }
 
@@ -679,7 +685,7 @@ namespace PelraRio
                 {
                     await SendMessage(connection.MqttClient, message);
                 }
-                else if (serverConnection.MqttClient.IsConnected)
+                else if (serverConnection != null && serverConnection.MqttClient.IsConnected)
                 {
                     await SendMessage(serverConnection.MqttClient, message);
                 }

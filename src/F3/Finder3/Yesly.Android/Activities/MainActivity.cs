@@ -749,6 +749,8 @@ namespace PelraRio
                 }
             }
 
+            App.MqttService.MessageReceived -= HandleMqttMessageReceived;
+            App.MqttService.ConnectionStateChanged -= HandleConnectionStateChanged;
             App.MqttService.MessageReceived += HandleMqttMessageReceived;
             App.MqttService.ConnectionStateChanged += HandleConnectionStateChanged;
 
@@ -883,7 +885,8 @@ namespace PelraRio
             var serviceName = e.ServiceInfo.Host.HostName;
             var address = e.ServiceInfo.Host.HostAddress;
             var serviceNameBase64 = e.ServiceInfo.ServiceName.Replace('-', '+').Replace('_', '/') + "==";
-            var gatewayHandle = new System.Guid(Convert.FromBase64String(serviceNameBase64)).ToString();
+            var handleBytes = new byte[16];
+            var gatewayHandle = Convert.TryFromBase64String(serviceNameBase64, handleBytes, out var length) && length == 16 ? new System.Guid(handleBytes).ToString() : null;
 
             App.Platform.Debug("Found local gateway {0}: {1} (handle = {2})", e.ServiceInfo.ServiceName, address, gatewayHandle);
 

@@ -88,6 +88,7 @@ namespace PelraRio
             base.OnPause();
 
             BleScannerPause();
+            keepAwakeHandler?.RemoveCallbacksAndMessages(null);
 
         }
 
@@ -342,6 +343,7 @@ namespace PelraRio
                 case StepErrorConfiguration:
                     nextStep = StepWifi;
                     break;
+                case StepSendConfiguration:
                 case StepReboot:
                 case StepManageDevices:
                     nextStep = StepWifi;
