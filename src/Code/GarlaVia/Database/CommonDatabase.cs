@@ -627,8 +627,8 @@ namespace GarlaVia
                 throw new ArgumentNullException(nameof(plantHandle));
             await Connection.ExecuteAsync(@"
                 DELETE FROM remotes WHERE device_handle IN (
-                    SELECT handle FROM devices WHERE plant_handle = ?
-                     UNION
+                    SELECT handle FROM devices WHERE plant_handle = ?)
+                    OR virtual_button_handle IN (
                     SELECT handle FROM virtual_buttons WHERE plant_handle = ?)", plantHandle, plantHandle);
         }
 
@@ -641,6 +641,7 @@ namespace GarlaVia
                       FROM remotes R 
                            INNER JOIN rooms_remotes RR ON (R.handle = RR.remote_handle)
                      WHERE RR.room_handle = ?
+                       AND R.device_handle IS NOT NULL
                      ORDER BY 1 DESC LIMIT 1", roomHandle));
         }
 
@@ -1239,6 +1240,7 @@ namespace GarlaVia
                 {
                     NullValueHandling = NullValueHandling.Ignore
                 });
+                scenarioInfo.Scenario.Configuration = json;
             }
 
             var scenarios = await Connection.Table<Scenario>()
@@ -1249,14 +1251,14 @@ namespace GarlaVia
             {
                 scenario.Name = scenarioInfo.Scenario.Name;
                 scenario.Configuration = scenarioInfo.Scenario.Configuration;
-                scenario.LastSave = DateTime.Now;
+                scenario.LastSave = DateTime.UtcNow;
                 await Connection.UpdateAsync(scenario);
             }
             else
             {
                 scenario = scenarioInfo.Scenario;
                 scenario.Handle = Guid.NewGuid().ToString();
-                scenario.LastSave = DateTime.Now;
+                scenario.LastSave = DateTime.UtcNow;
                 await Connection.InsertAsync(scenario);
             }
 
@@ -1271,7 +1273,7 @@ namespace GarlaVia
                 buttonKey = scenarioInfo.ButtonKey;
                 buttonKey.ScenarioHandle = scenario.Handle;
                 buttonKey.DeviceHandle = scenario.DeviceHandle;
-                buttonKey.LastSave = DateTime.Now;
+                buttonKey.LastSave = DateTime.UtcNow;
                 await Connection.InsertAsync(buttonKey);
             }
 
@@ -1280,10 +1282,14 @@ namespace GarlaVia
             {
                 await Connection.DeleteAsync(virtualButtonKey);
             }
+            if (scenarioInfo.VirtualButtonKey == null)
+            {
+                return;
+            }
             virtualButtonKey = scenarioInfo.VirtualButtonKey;
             virtualButtonKey.ScenarioHandle = scenario.Handle;
             virtualButtonKey.DeviceHandle = scenario.DeviceHandle;
-            virtualButtonKey.LastSave = DateTime.Now;
+            virtualButtonKey.LastSave = DateTime.UtcNow;
             await Connection.InsertAsync(virtualButtonKey);
         }
 
