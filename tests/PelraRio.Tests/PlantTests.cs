@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Cloud;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace PelraRio.Tests
@@ -64,13 +65,34 @@ namespace PelraRio.Tests
         public async Task NewRoomIsCountedAndSent()
         {
             await using var cloud = await Server.StartAsync("http://127.0.0.1:0", PhoneRun.SeedPath);
-            var output = PhoneRun.Run(PhoneRun.SignIn + Settings + "item list 1\ntap fabButton\ntype roomName Office\nitem colorRecyclerView 3\nitem imageRecyclerView 4\ntap toolbar_action_settings", cloud.Url);
+            // the user leaves the app and comes back before saving: the name, colour and icon stay
+            var output = PhoneRun.Run(PhoneRun.SignIn + Settings + "item list 1\ntap fabButton\ntype roomName Office\nitem colorRecyclerView 3\nitem imageRecyclerView 4\nleave\nreturn\ntap toolbar_action_settings", cloud.Url);
             Assert.Contains("imageRecyclerView RecyclerView 13 items", output);
             Assert.Contains("colorRecyclerView RecyclerView 12 items", output);
             output = output.Split("> tap toolbar_action_settings").Last();
             Assert.Contains("header_text2 TextView \"3 rooms\"", output);
             Assert.Contains("[2] list_item_title=\"Office\" list_item_action_text=\"0 devices\"", output);
             Assert.Contains("Office room_bedroom deep_purple", Rooms(cloud));
+        }
+
+        [Fact]
+        public async Task SyncedHomeSettingsPutTheScenarioInItsRoom()
+        {
+            await using var cloud = await Server.StartAsync("http://127.0.0.1:0", PhoneRun.SeedPath);
+            var settings = Home(cloud).HomeSettings;
+            var evening = settings["remotes"].Last;
+            evening.Remove();
+            var phone = PhoneRun.NewDataFolder();
+            PhoneRun.Run(PhoneRun.SignIn + "item list 0", cloud.Url, phone);
+
+            // the home settings change elsewhere, the scenario goes in the kitchen, and the cloud asks the phone to sync them
+            ((JArray)settings["remotes"]).Add(evening);
+            ((JArray)settings["roomRemotes"]).Add(new JObject { ["RoomHandle"] = settings["rooms"][1]["Handle"], ["RemoteHandle"] = evening["Handle"] });
+            Home(cloud).Users[0].SyncHomeSettings = true;
+            Home(cloud).Version++;
+            var output = PhoneRun.Run("wait 1500", cloud.Url, phone).Split("> wait 1500").Last();
+            Assert.Contains("[1] title1=\"Kitchen\" text1=\"1 devices, 1 scenarios\"", output);
+            Assert.DoesNotContain("title1=\"Evening\"", output);
         }
 
         [Fact]

@@ -86,7 +86,7 @@ namespace PelraRio
             FindViewById<LinearLayout>(Resource.Id.edit_icon).FindViewById<TextView>(Resource.Id.Text).SetText(Resource.String.EditRoomIconTitle);
             FindViewById<LinearLayout>(Resource.Id.edit_color).FindViewById<TextView>(Resource.Id.Text).SetText(Resource.String.EditRoomColorTitle);
 
-            Toolbar.SetNavigationIcon(2131231005);
+            Toolbar.SetNavigationIcon(Resource.Drawable.ic_clear_black_24dp);
             SetToolbarActionSettings(Resource.Mipmap.ic_toolbar_save, ToolbarSaveAction);
 
             colorGridLayoutMng = new GridLayoutManager(this, 4);
@@ -120,12 +120,16 @@ namespace PelraRio
         {
             base.UpdateUI(isResume);
 
-            // Name
-            roomName.EditText.SetText(Resource.String.YourRoom, TextView.BufferType.Normal);
-            roomName.EditText.SetSelection(roomName.EditText.Text.Length);
+            // Defaults on the first resume only: a later one keeps the user's choices
+            if (ColorViewModel.getActiveColor() == null)
+            {
+                // Name
+                roomName.EditText.SetText(Resource.String.YourRoom, TextView.BufferType.Normal);
+                roomName.EditText.SetSelection(roomName.EditText.Text.Length);
 
-            ColorViewModel.SetActive(new UIColorItem("blue", true));
-            IconViewModel.SetActive(new UIIconItem("room_generic", true));
+                ColorViewModel.SetActive(new UIColorItem("blue", true));
+                IconViewModel.SetActive(new UIIconItem("room_generic", true));
+            }
         }
 
         public void ExecuteColorSelectedAction(UIColorItem menuItem)
