@@ -77,14 +77,14 @@ namespace PelraRio
                     Remotes.Remove(remoteToRemove);
                 }
 
+                await App.Database.RemoveRemoteFromRoom(roomRemote);
+
                 string roomHandle = roomRemote.RoomHandle;
                 Room room = await App.PlantStore.GetRoom(roomHandle);
                 int devicesCount = await App.PlantStore.GetRemoteDevicesCountByRoom(roomHandle);
                 int scenariosCount = await App.PlantStore.GetRemoteScenariosCountByRoom(roomHandle);
 
                 UIRoom = new UIRoom(room, devicesCount, scenariosCount);
-
-                await App.Database.RemoveRemoteFromRoom(roomRemote);
             }
             catch (Exception)
             { }

@@ -184,7 +184,7 @@ namespace PelraRio
 
                 if (holder is UIDeviceViewHolder viewHolder)
                 {
-                    viewHolder.Update(GetItem(holder.AdapterPosition));
+                    viewHolder.Update(GetItem(position));
                     if (viewModel.UIRoom != null)
                     {
                         viewHolder.setIconColor(viewModel.UIRoom.UIColor);
