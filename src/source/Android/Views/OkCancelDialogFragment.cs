@@ -13,8 +13,6 @@ namespace GarlaVia
             void Cancel();
         }
 
-        private string title, text, ok, cancel;
-
         public static OkCancelDialogFragment Create(Context context, int icon, int title, int text, int ok)
         {
             return Create(context.GetString(title), context.GetString(text), context.GetString(ok), context.GetString(Resource.String.dialog_button_cancel));
@@ -22,16 +20,22 @@ namespace GarlaVia
 
         public static OkCancelDialogFragment Create(string title, string text, string ok, string cancel)
         {
-            return new OkCancelDialogFragment { title = title, text = text, ok = ok, cancel = cancel };
+            // The texts go in the arguments, which Android gives back to the fragment it recreates
+            var fragment = new OkCancelDialogFragment { Arguments = new Bundle() };
+            fragment.Arguments.PutString("title", title);
+            fragment.Arguments.PutString("text", text);
+            fragment.Arguments.PutString("ok", ok);
+            fragment.Arguments.PutString("cancel", cancel);
+            return fragment;
         }
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {
             return new AlertDialog.Builder(Activity)
-                .SetTitle(title)
-                .SetMessage(text)
-                .SetPositiveButton(ok, (sender, e) => (Activity as IOkCancel)?.Ok())
-                .SetNegativeButton(cancel, (sender, e) => (Activity as IOkCancel)?.Cancel())
+                .SetTitle(Arguments.GetString("title"))
+                .SetMessage(Arguments.GetString("text"))
+                .SetPositiveButton(Arguments.GetString("ok"), (sender, e) => (Activity as IOkCancel)?.Ok())
+                .SetNegativeButton(Arguments.GetString("cancel"), (sender, e) => (Activity as IOkCancel)?.Cancel())
                 .Create();
         }
     }
