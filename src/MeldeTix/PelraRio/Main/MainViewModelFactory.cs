@@ -117,9 +117,6 @@ namespace PelraRio
 
                 itemsByRoom = newItemsByRoom;
             }
-            catch (Exception)
-            {
-            }
             finally
             {
                 IsBusy = false;

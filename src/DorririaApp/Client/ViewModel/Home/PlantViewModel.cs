@@ -64,7 +64,6 @@ namespace PelraRio  {
                     // Reload UI model
                     await ExecuteLoadData(args.Handle);
                 }
-                catch (Exception) {}
                 finally {
                     IsBusy = false;
                 }

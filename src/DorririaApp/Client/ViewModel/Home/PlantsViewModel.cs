@@ -35,7 +35,6 @@ namespace PelraRio {
                     }
                     Items = items;
                 }
-                catch (Exception) {}
                 finally {
                     IsBusy = false;
                 }
@@ -63,7 +62,6 @@ namespace PelraRio {
                     }
                     Items = items;
                 } 
-                catch (Exception) {}
                 finally {
                     IsBusy = false;
                 }

@@ -46,7 +46,6 @@ namespace PelraRio {
                     this.Items.Clear();
                     this.Items.AddRange(items);
                 }
-                catch (Exception) { }
                 finally {
                     IsBusy = false;
                 }

@@ -13,6 +13,7 @@ namespace PelraRio  {
         
         public NewPlantViewModel(PlantShared item) {
             this.Item = item;
+            this.LoadPlantData = new Command<string>(ExecuteLoadData);
         }
 
         private async Task ExecuteLoadData(string plantHandle) {
@@ -22,7 +23,6 @@ namespace PelraRio  {
                     Plant plant = await App.PlantStore.GetPlant(plantHandle);
                     int rooms = (await App.PlantStore.GetRooms(plant.Handle)).Count();
                 }
-                catch (Exception) {}
                 finally {
                     IsBusy = false;
                 }
