@@ -65,7 +65,7 @@ namespace PelraRio
             base.SetupUI();
 
             Toolbar.SetNavigationIcon(Resource.Drawable.ic_back);
-            SetTitle(Resource.String.CapPickRoomIcon, true);
+            SetTitle(Resource.String.room_colors, true);
 
             // --- RecyclerView Setup ---
             this.colorGridLayoutMng = new GridLayoutManager(this, 4);

@@ -79,9 +79,12 @@ namespace PelraRio
         {
             base.UpdateUI(isResume);
 
-            // Update name data
-            this.roomName.EditText.Text = Room.Item.UITitle;
-            this.roomName.EditText.SetSelection(this.roomName.EditText.Text.Length);
+            // Update name data, unless the user has typed one before a resume
+            if (this.roomName.EditText.Text.Length == 0)
+            {
+                this.roomName.EditText.Text = Room.Item.UITitle;
+                this.roomName.EditText.SetSelection(this.roomName.EditText.Text.Length);
+            }
         }
 
         #endregion
