@@ -117,6 +117,9 @@ namespace PelraRio
 
                 itemsByRoom = newItemsByRoom;
             }
+            catch (Exception)
+            {
+            }
             finally
             {
                 IsBusy = false;

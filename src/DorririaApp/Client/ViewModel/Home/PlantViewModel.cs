@@ -64,6 +64,7 @@ namespace PelraRio  {
                     // Reload UI model
                     await ExecuteLoadData(args.Handle);
                 }
+                catch (Exception) {}
                 finally {
                     IsBusy = false;
                 }

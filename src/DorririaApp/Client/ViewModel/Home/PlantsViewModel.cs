@@ -35,6 +35,7 @@ namespace PelraRio {
                     }
                     Items = items;
                 }
+                catch (Exception) {}
                 finally {
                     IsBusy = false;
                 }
@@ -62,6 +63,7 @@ namespace PelraRio {
                     }
                     Items = items;
                 } 
+                catch (Exception) {}
                 finally {
                     IsBusy = false;
                 }

@@ -66,6 +66,7 @@ namespace PelraRio  {
                     var scenarios = await App.Database.RemoteScenariosCountByRoom(room.Handle);
                     this.Item = new UIRoom(room, devices, scenarios);
                 }
+                catch (Exception) {}
                 finally {
                     IsBusy = false;
                 }

@@ -46,6 +46,7 @@ namespace PelraRio {
                     this.Items.Clear();
                     this.Items.AddRange(items);
                 }
+                catch (Exception) { }
                 finally {
                     IsBusy = false;
                 }

@@ -23,6 +23,7 @@ namespace PelraRio  {
                     Plant plant = await App.PlantStore.GetPlant(plantHandle);
                     int rooms = (await App.PlantStore.GetRooms(plant.Handle)).Count();
                 }
+                catch (Exception) {}
                 finally {
                     IsBusy = false;
                 }
