@@ -13,6 +13,7 @@ namespace PelraRio  {
         
         public NewPlantViewModel(PlantShared item) {
             this.Item = item;
+            this.LoadPlantData = new Command<string>(ExecuteLoadData);
         }
 
         private async Task ExecuteLoadData(string plantHandle) {
