@@ -123,13 +123,14 @@ namespace PelraRio
         void PeriodPolicyFrom_Click(object sender, EventArgs e)
         {
             var frag = new MyDatePicker();
+            var from = tech.AccessFrom ?? DateTime.Today;
 
             frag.DatePickerDialog = new DatePickerDialog(
                 this, 
                 frag,
-                (tech.AccessFrom ?? DateTime.Today).Year,
-                (tech.AccessFrom ?? DateTime.Today).Month - 1,
-                (tech.AccessFrom ?? DateTime.Today).Day);
+                from.Year,
+                from.Month - 1,
+                from.Day);
 
             frag.DatePickerDialog.DatePicker.MinDate = (long) DateTime.Today.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds;
             frag.Show(FragmentManager, "from-date-picker");
@@ -138,13 +139,14 @@ namespace PelraRio
         void PeriodPolicyTo_Click(object sender, EventArgs e)
         {
             var frag = new MyDatePicker();
+            var to = tech.AccessTo ?? DateTime.Today.AddDays(1);
 
             frag.DatePickerDialog = new DatePickerDialog(
                 this, 
                 frag,
-                (tech.AccessTo ?? DateTime.Today.AddDays(1)).Year,
-                (tech.AccessTo ?? DateTime.Today.AddDays(1)).Month - 1,
-                (tech.AccessTo ?? DateTime.Today.AddDays(1)).Day);
+                to.Year,
+                to.Month - 1,
+                to.Day);
 
             frag.DatePickerDialog.DatePicker.MinDate = (long) DateTime.Today.AddDays(1).Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds;
             frag.Show(FragmentManager, "to-date-picker");
