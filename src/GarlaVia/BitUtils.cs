@@ -115,17 +115,17 @@ namespace GarlaVia
         /// </summary>
         public static int MostSignificantNibble(byte value)
         {
-            return ((((byte)value) & 0xF0) >> 4);
+            return ((value & 0xF0) >> 4);
         }
 
         public static int LeastSignificantNibble(byte value)
         {
-            return (((byte)value) & 0x0F);
+            return (value & 0x0F);
         }
 
         public static int Bit(byte value, int index)
         {
-            return (((byte)value) & (1 << index)) >> index;
+            return (value & (1 << index)) >> index;
         }
 
         public static string EncodeHexString(byte[] bytes, string separator = " ")
@@ -179,10 +179,10 @@ namespace GarlaVia
 
             for (int i = 0; i < size; ++i)
             {
-                temp = (byte)(0xff & data[i]);
+                temp = 0xff & data[i];
                 for (int j = 0; j < 8; ++j)
                 {
-                    if (((crc & 0x0001) ^ ((UInt16)(temp & 0x01))) != 0)
+                    if (((crc & 0x0001) ^ (temp & 0x01)) != 0)
                     {
                         crc = (UInt16)((crc >> 1) ^ 0x8408);
                     }
@@ -196,7 +196,7 @@ namespace GarlaVia
             temp = (UInt16)(~crc);
             crc = (UInt16)~crc;
             crc = (UInt16)((crc << 8) | ((temp >> 8) & 0xff));
-            return (UInt16)crc;
+            return crc;
         }
     }
 }

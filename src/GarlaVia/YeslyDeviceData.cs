@@ -24,46 +24,46 @@ namespace GarlaVia
         public static readonly Guid UuidFirmwareCheck = Guid.Parse("d973f2e6-b19e-11e2-9e96-0800200c9a66");
 
         /// <summary>GATT command button mode.</summary>
-        public const byte CommandButtonMode = (byte)0x10;
+        public const byte CommandButtonMode = 0x10;
 
         /// <summary>GATT command device name.</summary>
-        public const byte CommandName = (byte)0x40;
+        public const byte CommandName = 0x40;
 
         /// <summary>GATT command associate master key.</summary>
-        public const byte CommandAssociateMasterKey = (byte)0x50;
+        public const byte CommandAssociateMasterKey = 0x50;
 
         /// <summary>GATT command associate slave key.</summary>
-        public const byte CommandAssociateSlaveKey = (byte)0x51;
+        public const byte CommandAssociateSlaveKey = 0x51;
 
         /// <summary>GATT command clear master key.</summary>
-        public const byte CommandClearMasterKey = (byte)0x52;
+        public const byte CommandClearMasterKey = 0x52;
 
         /// <summary>GATT command clear slave key.</summary>
-        public const byte CommandClearSlaveKey = (byte)0x53;
+        public const byte CommandClearSlaveKey = 0x53;
 
         /// <summary>GATT command associate enocean.</summary>
-        public const byte CommandAssociateEnocean = (byte)0x60;
+        public const byte CommandAssociateEnocean = 0x60;
 
         /// <summary>GATT command clear enocean.</summary>
-        public const byte CommandClearEnocean = (byte)0x61;
+        public const byte CommandClearEnocean = 0x61;
 
         /// <summary>GATT command clear all enoceans.</summary>
-        public const byte CommandClearAllEnoceans = (byte)0x62;
+        public const byte CommandClearAllEnoceans = 0x62;
 
         /// <summary>GATT command associate scenarios.</summary>
-        public const byte CommandAssociateScenario = (byte)0x63;
+        public const byte CommandAssociateScenario = 0x63;
 
         /// <summary>GATT command clear scenarios.</summary>
-        public const byte CommandClearScenario = (byte)0x64;
+        public const byte CommandClearScenario = 0x64;
 
         /// <summary>GATT command check key master.</summary>
-        public const byte CommandCheckKeyMaster = (byte)0x70;
+        public const byte CommandCheckKeyMaster = 0x70;
 
         /// <summary>GATT command check key slave.</summary>
-        public const byte CommandCheckKeySlave = (byte)0x71;
+        public const byte CommandCheckKeySlave = 0x71;
 
         /// <summary>GATT command check key enocean.</summary>
-        public const byte CommandCheckKeyEnocean = (byte)0x72;
+        public const byte CommandCheckKeyEnocean = 0x72;
 
         /// <summary>Gets the length of the name of the device.</summary>
         ///
