@@ -104,8 +104,8 @@ namespace GarlaVia
 
                 case "13S2":
                 {
-                    Ch1Function = 177;
-                    Ch2Function = 177;
+                    Ch1Function = Device13xxFunction.FnShutter;
+                    Ch2Function = Device13xxFunction.FnShutter;
                     break;
                 }
             }

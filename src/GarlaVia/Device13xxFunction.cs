@@ -171,7 +171,7 @@ namespace GarlaVia
         /// </returns>
         public static bool IsChannel1DoubleButtonFunction(Device13xxFunction function)
         {
-            return function.Code == 177;
+            return function.Code == FnShutter;
         }
 
         /// <summary>Determines whether a device function should force the first device channel's buttons.</summary>

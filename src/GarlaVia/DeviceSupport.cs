@@ -108,12 +108,12 @@ namespace GarlaVia
                 case "1372":
                 case "1322":
                 case "13S2":
-                    return 8;
+                    return Device13xxData.ScenarioCount;
 
                 case "1571":
                 case "1521":
                 case "1521LED":
-                    return 8;
+                    return Device15xxData.ScenarioCount;
 
                 default:
                     return 0;
