@@ -158,17 +158,17 @@ namespace GarlaVia
             return inputBuffer;
         }
 
-        protected byte[] EncodeInputBufferForAdv(byte[] iv, byte[] ib)
+        protected byte[] EncodeInputBufferForAdv(byte[] iv, byte[] inputBuffer)
         {
             byte[] mac = new byte[4];
 
             var cipher = new CcmBlockCipher(new AesEngine());
             cipher.Init(true, new AeadParameters(new KeyParameter(Key.Secret), 32, iv));
-            cipher.ProcessAadBytes(ib, 0, ib.Length);
+            cipher.ProcessAadBytes(inputBuffer, 0, inputBuffer.Length);
             cipher.DoFinal(mac, 0);
 
-            var packet = new byte[ib.Length];
-            Array.Copy(ib, 4, packet, 0, ib.Length - 4);
+            var packet = new byte[inputBuffer.Length];
+            Array.Copy(inputBuffer, 4, packet, 0, inputBuffer.Length - 4);
             Array.Copy(mac, 0, packet, 5, 4);
 
             return packet;
@@ -195,8 +195,8 @@ namespace GarlaVia
             byte value = (byte)(buttonIndex >= 0
                 ? (isPressed ? 1 : 0) | (1 << buttonIndex)
                 : 0);
-            byte[] ib = CreateInputBufferForAdv(iv, value);
-            return EncodeInputBufferForAdv(iv, ib);
+            byte[] inputBuffer = CreateInputBufferForAdv(iv, value);
+            return EncodeInputBufferForAdv(iv, inputBuffer);
         }
 
         public async Task<byte[]> EncodeCommand(byte command, byte[] payload, int? length = null)

@@ -21,9 +21,9 @@ namespace GarlaVia
 
             if (manufacturerId == FinderBluetoothManufacturerId && data != null && data.Length > 0)
             {
-                int deviceTag = data[0] & ~(1 << 6);
-                isRepeater = deviceTag != data[0];
-                switch (deviceTag)
+                int deviceType = data[0] & ~(1 << 6);
+                isRepeater = deviceType != data[0];
+                switch (deviceType)
                 {
                     case 1:
                         if (data.Length < 11)

@@ -13,8 +13,8 @@ namespace GarlaVia
             byte value = (byte)(buttonIndex >= 0
                 ? (isPressed ? 1 : 0) | (1 << buttonIndex)
                 : 0);
-            byte[] ib = CreateInputBufferForAdv(iv, value);
-            return EncodeInputBufferForAdv(iv, ib);
+            byte[] inputBuffer = CreateInputBufferForAdv(iv, value);
+            return EncodeInputBufferForAdv(iv, inputBuffer);
         }
 
         public static byte[] CreateButtonAdv(int buttonIndex, bool isPressed)

@@ -69,11 +69,11 @@ namespace GarlaVia
             if (function == null)
                 return;
 
-            var ln = Array.IndexOf(data, (byte)0, 8);
-            if (ln != -1)
-                ln = Math.Min(ln - 8, ChannelNameLength);
+            var nameLength = Array.IndexOf(data, (byte)0, 8);
+            if (nameLength != -1)
+                nameLength = Math.Min(nameLength - 8, ChannelNameLength);
             else
-                ln = ChannelNameLength;
+                nameLength = ChannelNameLength;
 
             switch (channel)
             {

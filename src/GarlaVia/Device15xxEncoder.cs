@@ -13,8 +13,8 @@ namespace GarlaVia
             byte value = (byte)(channel >= 0
                 ? (isPressed ? 1 : 0) | (1 << channel)
                 : 0);
-            byte[] ib = CreateInputBufferForAdv(iv, value);
-            return EncodeInputBufferForAdv(iv, ib);
+            byte[] inputBuffer = CreateInputBufferForAdv(iv, value);
+            return EncodeInputBufferForAdv(iv, inputBuffer);
         }
 
         public async Task<byte[]> EncodeBrightness(int channel, int value)
@@ -24,8 +24,8 @@ namespace GarlaVia
             byte[] iv = CreateIV();
 
             byte payload = (byte)(0x80 | value);
-            byte[] ib = CreateInputBufferForAdv(iv, payload);
-            return EncodeInputBufferForAdv(iv, ib);
+            byte[] inputBuffer = CreateInputBufferForAdv(iv, payload);
+            return EncodeInputBufferForAdv(iv, inputBuffer);
         }
 
         public static byte[] CreateButtonAdv(int buttonIndex, bool isPressed)
@@ -37,7 +37,7 @@ namespace GarlaVia
             return CreateInputBufferForAdv(null, value, null, 4);
         }
 
-        public static byte[] CreateSetBrightnessAdv(int buttonIndex, int value)
+        public static byte[] CreateSetBrightnessAdv(int channel, int value)
         {
             byte payload = (byte)(0x80 | value);
 
