@@ -26,15 +26,13 @@ namespace GarlaVia
 
             byte[] iv = CreateIV();
 
-            byte value = 0;
-            byte[] ib = CreateInputBufferForAdv(iv, value);
-            return EncodeInputBufferForAdv(iv, ib);
+            byte[] inputBuffer = CreateInputBufferForAdv(iv, 0);
+            return EncodeInputBufferForAdv(iv, inputBuffer);
         }
 
         public static byte[] CreateButtonAdv(int clientIndex)
         {
-            byte value = 0;
-            var buttonAdv = CreateInputBufferForAdv(null, value, null, 4);
+            var buttonAdv = CreateInputBufferForAdv(null, 0, null, 4);
             buttonAdv[7] = (byte)clientIndex;
             return buttonAdv;
         }
