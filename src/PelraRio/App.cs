@@ -46,7 +46,7 @@ namespace PelraRio
             return tcs.Task;
         }
 
-        public static async Task InitializeCliendId(string clientId, string clientModel)
+        public static async Task InitializeClientId(string clientId, string clientModel)
         {
             if (Configuration.ClientId == null)
             {
@@ -60,9 +60,7 @@ namespace PelraRio
         {
             VersionCheck = new VersionCheckViewModel();
 
-            var ok = await VersionCheck.Check(applicationName, buildVersion);
-
-            return ok;
+            return await VersionCheck.Check(applicationName, buildVersion);
         }
 
         public static bool HasDatabase => Database != null;
