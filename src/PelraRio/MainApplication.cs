@@ -7,8 +7,8 @@ namespace PelraRio
     [Application(Debuggable = false)]
     public class MainApplication : Application
     {
-        public MainApplication(System.IntPtr handle, JniHandleOwnership transer)
-          :base(handle, transer)
+        public MainApplication(System.IntPtr handle, JniHandleOwnership transfer)
+          :base(handle, transfer)
         {
         }
 
