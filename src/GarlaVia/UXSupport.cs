@@ -4,6 +4,7 @@ using Android.Graphics;
 using Android.Support.V4.Content;
 using Android.Views;
 using Android.Views.InputMethods;
+using PelraRio;
 using System;
 
 namespace GarlaVia
@@ -72,11 +73,11 @@ namespace GarlaVia
             switch (type)
             {
                 case "GATEWAY":
-                    return context.Resources.GetString(2131689522);
+                    return context.Resources.GetString(Resource.String.accessory_gateway);
                 case "GOOGLE-HOME":
-                    return context.Resources.GetString(2131689523);
+                    return context.Resources.GetString(Resource.String.accessory_google_home);
                 case "AMAZON-ALEXA":
-                    return context.Resources.GetString(2131689518);
+                    return context.Resources.GetString(Resource.String.accessory_amazon_alexa);
                 default:
                     return "Generic accessory";
             };
