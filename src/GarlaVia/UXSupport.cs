@@ -117,8 +117,7 @@ namespace GarlaVia
 
         public static int GetPx(this Context context, int dp)
         {
-            var px = (int)((dp * context.Resources.DisplayMetrics.Density) + 0.5f);
-            return px;
+            return (int)((dp * context.Resources.DisplayMetrics.Density) + 0.5f);
         }
 
         public static void ShowKeyboard(this Activity activity, View edit)
