@@ -4,7 +4,6 @@ using Android.Graphics;
 using Android.Util;
 using Android.Widget;
 using Android.Views;
-using System;
 
 namespace PelraRio
 {
@@ -32,9 +31,6 @@ namespace PelraRio
 
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
-            var width = (360 * (int)Context.Resources.DisplayMetrics.DensityDpi) / 160;
-            var myWidth = Math.Max(Android.Views.View.MeasureSpec.GetSize(widthMeasureSpec), width);
-
             base.OnMeasure(heightMeasureSpec, widthMeasureSpec);
         }
     }
