@@ -29,7 +29,7 @@ namespace GarlaVia
                 this.activity = activity;
                 helper = new BleScanHelper();
                 helper.Bind(activity);
-                helper.ScanResultReceived += new EventHandler<ScanResultEventArgs>(HandleScanResultReceived);
+                helper.ScanResultReceived += HandleScanResultReceived;
             }
 
             public event EventHandler<ScanResultEventArgs> ScanResultReceived;
@@ -54,7 +54,7 @@ namespace GarlaVia
             {
                 if (helper != null)
                 {
-                    helper.ScanResultReceived -= new EventHandler<ScanResultEventArgs>(HandleScanResultReceived);
+                    helper.ScanResultReceived -= HandleScanResultReceived;
                     helper.Scan(false);
                     helper.Unbind();
                     helper = null;
@@ -138,7 +138,7 @@ namespace GarlaVia
             if (context == null)
                 throw new ArgumentNullException("context");
 
-            var activity = (Context)(AppCompatActivity)context;
+            var activity = (AppCompatActivity)context;
             var manager = (BluetoothManager)activity.GetSystemService(Context.BluetoothService);
             IsBluetoothAvailable = manager != null && manager.Adapter != null;
             if (IsBluetoothAvailable)
