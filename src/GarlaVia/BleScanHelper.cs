@@ -128,7 +128,6 @@ namespace GarlaVia
 
             public override void OnReceive(Context context, Intent intent)
             {
-                var action = intent.Action;
                 if (intent.Action == BluetoothAdapter.ActionStateChanged)
                 {
                     var state = intent.GetIntExtra(BluetoothAdapter.ExtraState, int.MinValue);
