@@ -137,7 +137,7 @@ namespace GarlaVia
                 .AddApi(Auth.GOOGLE_SIGN_IN_API, options)
                 .AddConnectionCallbacks(async () =>
                 {
-                    var result = await Auth.GoogleSignInApi.SignOut(googleApiClient);
+                    await Auth.GoogleSignInApi.SignOut(googleApiClient);
                     googleApiClient.Disconnect();
                     tsc.SetResult(null);
                 })
