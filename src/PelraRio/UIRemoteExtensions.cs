@@ -73,8 +73,8 @@ namespace PelraRio
                 {
                     if (remote.DeviceConfiguration != null)
                     {
-                        var f = Device13xxFunction.IsChannel1OnlyFunction((int)remote.DeviceConfiguration?["Ch1Function"]) ? 1 : Math.Max(remote.Channel, index);
-                        var fcn = f == 1 ? (int)remote.DeviceConfiguration?["Ch1Function"] : (int)remote.DeviceConfiguration?["Ch2Function"];
+                        var channel = Device13xxFunction.IsChannel1OnlyFunction((int)remote.DeviceConfiguration?["Ch1Function"]) ? 1 : Math.Max(remote.Channel, index);
+                        var fcn = channel == 1 ? (int)remote.DeviceConfiguration?["Ch1Function"] : (int)remote.DeviceConfiguration?["Ch2Function"];
 
                         {
                             if ((fcn >= (int)Device13xxFunction.FnBistable) && (fcn <= (int)Device13xxFunction.FnInterlocking))
@@ -124,8 +124,8 @@ namespace PelraRio
                 {
                     if (remote.DeviceConfiguration != null)
                     {
-                        var f = Device13xxFunction.IsChannel1OnlyFunction((int)remote.DeviceConfiguration?["Ch1Function"]) ? 1 : Math.Max(remote.Channel, index);
-                        var fcn = f == 1 ? (int)remote.DeviceConfiguration?["Ch1Function"] : (int)remote.DeviceConfiguration?["Ch2Function"];
+                        var channel = Device13xxFunction.IsChannel1OnlyFunction((int)remote.DeviceConfiguration?["Ch1Function"]) ? 1 : Math.Max(remote.Channel, index);
+                        var fcn = channel == 1 ? (int)remote.DeviceConfiguration?["Ch1Function"] : (int)remote.DeviceConfiguration?["Ch2Function"];
 
                         {
                             switch (fcn)
