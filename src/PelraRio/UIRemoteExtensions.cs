@@ -77,28 +77,28 @@ namespace PelraRio
                         var fcn = channel == 1 ? (int)remote.DeviceConfiguration?["Ch1Function"] : (int)remote.DeviceConfiguration?["Ch2Function"];
 
                         {
-                            if ((fcn >= (int)Device13xxFunction.FnBistable) && (fcn <= (int)Device13xxFunction.FnInterlocking))
+                            if ((fcn >= Device13xxFunction.FnBistable) && (fcn <= Device13xxFunction.FnInterlocking))
                             {
                                 return UIRemoteMode.Bistable;
                             }
 
                             switch (fcn)
                             {
-                                case (int)Device13xxFunction.FnTwoWay:
+                                case Device13xxFunction.FnTwoWay:
                                     return UIRemoteMode.Le;
-                                case (int)Device13xxFunction.FnMonostable:
+                                case Device13xxFunction.FnMonostable:
                                     return UIRemoteMode.Monostable;
-                                case (int)Device13xxFunction.FnTimer30mins:
-                                case (int)Device13xxFunction.FnTimer:
-                                case (int)Device13xxFunction.FnTimer1Min:
-                                case (int)Device13xxFunction.FnTimer5Min:
-                                case (int)Device13xxFunction.FnTimer10Min:
-                                case (int)Device13xxFunction.FnTimer30min:
-                                case (int)Device13xxFunction.FnTimer3Min:
-                                case (int)Device13xxFunction.FnTimer1Hour:
-                                case (int)Device13xxFunction.FnTimer4Hours:
+                                case Device13xxFunction.FnTimer30mins:
+                                case Device13xxFunction.FnTimer:
+                                case Device13xxFunction.FnTimer1Min:
+                                case Device13xxFunction.FnTimer5Min:
+                                case Device13xxFunction.FnTimer10Min:
+                                case Device13xxFunction.FnTimer30min:
+                                case Device13xxFunction.FnTimer3Min:
+                                case Device13xxFunction.FnTimer1Hour:
+                                case Device13xxFunction.FnTimer4Hours:
                                     return UIRemoteMode.Timer;
-                                case (int)Device13xxFunction.FnShutter:
+                                case Device13xxFunction.FnShutter:
                                     return UIRemoteMode.Shutter;
                                 case 162:
                                 case 164:
@@ -130,19 +130,19 @@ namespace PelraRio
                         {
                             switch (fcn)
                             {
-                                case (int)Device13xxFunction.FnMonostable:
-                                case (int)Device13xxFunction.FnTwoWay:
-                                case (int)Device13xxFunction.FnShutter:
+                                case Device13xxFunction.FnMonostable:
+                                case Device13xxFunction.FnTwoWay:
+                                case Device13xxFunction.FnShutter:
                                     return "device1372_tap_to_stop";
-                                case (int)Device13xxFunction.FnTimer:
-                                case (int)Device13xxFunction.FnTimer1Min:
-                                case (int)Device13xxFunction.FnTimer5Min:
-                                case (int)Device13xxFunction.FnTimer10Min:
-                                case (int)Device13xxFunction.FnTimer3Min:
-                                case (int)Device13xxFunction.FnTimer1Hour:
-                                case (int)Device13xxFunction.FnTimer30min:
-                                case (int)Device13xxFunction.FnTimer30mins:
-                                case (int)Device13xxFunction.FnTimer4Hours:
+                                case Device13xxFunction.FnTimer:
+                                case Device13xxFunction.FnTimer1Min:
+                                case Device13xxFunction.FnTimer5Min:
+                                case Device13xxFunction.FnTimer10Min:
+                                case Device13xxFunction.FnTimer3Min:
+                                case Device13xxFunction.FnTimer1Hour:
+                                case Device13xxFunction.FnTimer30min:
+                                case Device13xxFunction.FnTimer30mins:
+                                case Device13xxFunction.FnTimer4Hours:
                                     return "device1372_tap_to_start";
                             }
                         }
