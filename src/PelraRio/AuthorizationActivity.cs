@@ -36,7 +36,7 @@ namespace PelraRio
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
-            if (requestCode == 1001)
+            if (requestCode == HardwareService.PERMISSIONS_REQUEST)
                 platformServiceBluetoohPermissionCallback?.Invoke(grantResults.Length > 0 && grantResults[0] == Permission.Granted);
         }
 

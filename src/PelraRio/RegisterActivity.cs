@@ -84,7 +84,7 @@ namespace PelraRio
         {
             base.OnActivityResult(requestCode, resultCode, data);
 
-            if (requestCode == 2001) //GoogleService RC_SIGN_IN
+            if (requestCode == PlatformService.GOOGLE_SIGNIN_REQUEST) //GoogleService RC_SIGN_IN
             {
                 if (resultCode == Result.Ok)
                 {

@@ -81,7 +81,7 @@ namespace PelraRio
             }
             
             // Forward to proper platform service
-            if (requestCode == 2001)
+            if (requestCode == PlatformService.GOOGLE_SIGNIN_REQUEST)
             {
                 if (resultCode == Result.Ok)
                     platformServiceGoogleSigninCallback?.Invoke(data);
