@@ -46,7 +46,7 @@ namespace PelraRio
             return tcs.Task;
         }
 
-        public static async Task InitializeCliendId(string clientId, string clientModel)
+        public static async Task InitializeClientId(string clientId, string clientModel)
         {
             if (Configuration.ClientId == null)
             {

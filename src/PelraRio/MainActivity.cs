@@ -173,7 +173,7 @@ namespace PelraRio
 
                     awakeCountdown = 1;
 
-                    await App.InitializeCliendId(App.Platform.GetClientId(), App.Platform.GetClientModel());
+                    await App.InitializeClientId(App.Platform.GetClientId(), App.Platform.GetClientModel());
 
                     await UpdateData();
                     await ResumeBluetooth();
