@@ -16,7 +16,7 @@ namespace PelraRio
     [Activity(Label = "@string/app_name", ScreenOrientation = ScreenOrientation.Portrait, WindowSoftInputMode = SoftInput.AdjustPan | SoftInput.StateHidden)]
     public class AuthorizationActivity : BaseActivity
     {
-        private Action<bool> platformServiceBluetoohPermissionCallback;
+        private Action<bool> platformServiceBluetoothPermissionCallback;
 
         private Button buttonBluetooth;
         private Button buttonLocation;
@@ -37,7 +37,7 @@ namespace PelraRio
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
             if (requestCode == HardwareService.PERMISSIONS_REQUEST)
-                platformServiceBluetoohPermissionCallback?.Invoke(grantResults.Length > 0 && grantResults[0] == Permission.Granted);
+                platformServiceBluetoothPermissionCallback?.Invoke(grantResults.Length > 0 && grantResults[0] == Permission.Granted);
         }
 
         // --------------------------------------------------------------------
@@ -116,7 +116,7 @@ namespace PelraRio
 
         private async void HandleLocationClick(object sender, EventArgs e)
         {
-            platformServiceBluetoohPermissionCallback= await App.Hardware.RequireBluetoothPermission(this, (bool granted) => { UpdateUI(); });
+            platformServiceBluetoothPermissionCallback= await App.Hardware.RequireBluetoothPermission(this, (bool granted) => { UpdateUI(); });
         }
     }
 }

@@ -18,7 +18,7 @@ namespace PelraRio
     public class ForgotPasswordActivity : BaseActivity
     {
         TextInputLayout textInputEmail;
-        Button ButtonSend;
+        Button buttonSend;
 
         protected override int LayoutResource
         {
@@ -50,9 +50,9 @@ namespace PelraRio
             textInputEmail = FindViewById<TextInputLayout>(Resource.Id.textinputEmail);
             textInputEmail.EditText.AfterTextChanged += TextChangedHandler;
 
-            ButtonSend = FindViewById<Button>(Resource.Id.buttonSend);
-            ButtonSend.Click += HandleSendClick;
-            ButtonSend.Enabled = false;
+            buttonSend = FindViewById<Button>(Resource.Id.buttonSend);
+            buttonSend.Click += HandleSendClick;
+            buttonSend.Enabled = false;
             FindViewById<Button>(Resource.Id.buttonOk).Click += HandleOkClick;
             FindViewById<Button>(Resource.Id.buttonRetry).Click += HandleRetryClick;
         }
@@ -64,10 +64,10 @@ namespace PelraRio
             {
                 if (editText.Text.Length > 0)
                 {
-                    ButtonSend.Enabled = true;
+                    buttonSend.Enabled = true;
                     return;
                 }
-                ButtonSend.Enabled = false;
+                buttonSend.Enabled = false;
             }
         }
 

@@ -97,13 +97,13 @@ namespace PelraRio
             try
             {
                 var rooms = await App.PlantStore.GetUIRooms(plantHandle);
-                var nsrooms = await App.PlantStore.GetUIRemotesNotInRooms(plantHandle);
+                var remotesNotInRooms = await App.PlantStore.GetUIRemotesNotInRooms(plantHandle);
                 var scenarios = await App.PlantStore.GetUIVirtualButtons(plantHandle);
 
                 // display rooms before devices not in a room and scenarios
                 var items = new List<IUIListItem>();
                 items.AddRange(rooms);
-                items.AddRange(nsrooms);
+                items.AddRange(remotesNotInRooms);
                 items.AddRange(scenarios);
                 newItemsByRoom[""] = PreserveDeviceKeys("", items);
 
@@ -163,9 +163,9 @@ namespace PelraRio
                     // we need to use a longer ignore time after short click light on to prevent the backing ble device
                     // sending it's first response (with is coming with a delay about 2 seconds) to set the remote into the wrong mode
                     var isTapToStop = itemToUpdate.IsTapToStop(itemToUpdate.Channel);
-                    var activeDelay = itemToUpdate.GetUIRemoteMode(itemToUpdate.Channel);
+                    var remoteMode = itemToUpdate.GetUIRemoteMode(itemToUpdate.Channel);
                     var isBusy = itemToUpdate.UIIsBusy1 || itemToUpdate.UIIsBusy2;
-                    var ignoreTime = isTapToStop && isBusy && activeDelay != UIRemoteMode.Le ? 30000000 : 3500000;
+                    var ignoreTime = isTapToStop && isBusy && remoteMode != UIRemoteMode.Le ? 30000000 : 3500000;
 
                     if (exists && !data.IgnoreDelays && (time - trackedData.seen) <= ignoreTime)
                     {
