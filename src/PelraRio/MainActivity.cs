@@ -305,25 +305,25 @@ namespace PelraRio
 
             FindViewById<Android.Support.Design.Widget.NavigationView>(Resource.Id.leftmenu).NavigationItemSelected += (sender, e) =>
             {
-                var itemId = e.MenuItem;
+                var menuItem = e.MenuItem;
 
                 if (SupportFragmentManager.BackStackEntryCount > 0)
                 {
                     SupportFragmentManager.PopBackStackImmediate();
                 }
 
-                if (itemId.ItemId == Resource.Id.menuChoosePlant)
+                if (menuItem.ItemId == Resource.Id.menuChoosePlant)
                 {
                     Plant = null;
                     uiState = Plants.HasItems ? UiHasSomePlants : UiHasNoPlants;
                 }
 
-                if (itemId.ItemId == Resource.Id.menuProfile)
+                if (menuItem.ItemId == Resource.Id.menuProfile)
                 {
                     uiState = UiProfile;
                 }
 
-                if (itemId.ItemId == Resource.Id.menuAbout)
+                if (menuItem.ItemId == Resource.Id.menuAbout)
                 {
                     uiState = UiAbout;
                 }
@@ -638,8 +638,8 @@ namespace PelraRio
         {
             if (await App.UserSettings.ShowPrivacyPolicy)
             {
-                var authActivity = new Intent(Application, typeof(PrivacyActivity));
-                StartActivityForResult(authActivity, RequestUserExit);
+                var privacyActivity = new Intent(Application, typeof(PrivacyActivity));
+                StartActivityForResult(privacyActivity, RequestUserExit);
                 return false;
             }
 
@@ -790,13 +790,13 @@ namespace PelraRio
             {
                 if (message.Topic.EndsWith("adv", StringComparison.Ordinal))
                 {
-                    var advertisment = message.Payload.ToArray();
+                    var advertisement = message.Payload.ToArray();
 
                     var deviceHandle = message.Topic.Substring(81, 36);
 
-                    if (advertisment != null)
+                    if (advertisement != null)
                     {
-                        var update = new UIRemoteDeviceUpdate(deviceHandle, advertisment, true, false, true, true);
+                        var update = new UIRemoteDeviceUpdate(deviceHandle, advertisement, true, false, true, true);
 
                         RemotesFactory.UpdateRemoteFromDeviceCommand.Execute(update).Wait();
                     }
@@ -954,7 +954,7 @@ namespace PelraRio
             }
         }
 
-        private (bool useBle, bool useMqtt, string gatewayHandle) CheckConnections(Device device)
+        private (bool useBle, bool preferLocalGateway, string gatewayHandle) CheckConnections(Device device)
         {
 			var connection = App.MqttService.HasGatewayConnection(device);
 			return ((device?.GatewayHandle == null) || (connection == MqttGatewayConnection.None), 
@@ -962,7 +962,7 @@ namespace PelraRio
 				device?.GatewayHandle);
         }
 
-        private (bool useBle, bool useMqtt, string gatewayHandle) CheckConnections(VirtualButton virtualButton)
+        private (bool useBle, bool preferLocalGateway, string gatewayHandle) CheckConnections(VirtualButton virtualButton)
         {
             var connection = App.MqttService.HasGatewayConnection(virtualButton);
             return (connection == MqttGatewayConnection.None,
@@ -1029,7 +1029,7 @@ namespace PelraRio
                 return;
             }
 
-            var (useBle, gatewayIsConnected, gatewayHandle) = CheckConnections(remote.Device);
+            var (useBle, localGatewayIsConnected, gatewayHandle) = CheckConnections(remote.Device);
             if ((useBle) && (advertiser == null))
             {
                 return;
@@ -1081,7 +1081,7 @@ namespace PelraRio
                     App.MqttService.AddOnOffActivityMask(remote.Device, channel);
                 }
 
-                await App.MqttService.SendCommands(gatewayIsConnected, gatewayHandle);
+                await App.MqttService.SendCommands(localGatewayIsConnected, gatewayHandle);
             }
 		}
 
@@ -1185,9 +1185,9 @@ namespace PelraRio
 
             if (remote.UIItemType == "VIRTUAL-BUTTON")
             {
-                var uivb = ((UIVirtualButton)remote);
+                var virtualButton = (UIVirtualButton)remote;
 
-                var (useBle, localGatewayIsConnected, gatewayHandle) = CheckConnections(uivb.Button);
+                var (useBle, localGatewayIsConnected, gatewayHandle) = CheckConnections(virtualButton.Button);
                 if ((useBle) && (advertiser == null))
                 {
                     return;
@@ -1195,7 +1195,7 @@ namespace PelraRio
 
                 if (useBle)
                 {
-                    var encoder = await VirtualButtonEncoder.Create(uivb.Button);
+                    var encoder = await VirtualButtonEncoder.Create(virtualButton.Button);
                     var adv = await encoder.EncodeButton(Plant.ClientSerial);
 
                     await advertiser.DelayUntilReady();
@@ -1205,7 +1205,7 @@ namespace PelraRio
                 {
                     var result = VirtualButtonEncoder.CreateButtonAdv(Plant.ClientSerial);
 
-                    App.MqttService.AddCommand(uivb.Button, result);
+                    App.MqttService.AddCommand(virtualButton.Button, result);
 
                     await App.MqttService.SendCommands(localGatewayIsConnected);
                 }
