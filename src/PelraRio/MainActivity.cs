@@ -252,7 +252,7 @@ namespace PelraRio
         {
             base.OnActivityResult(requestCode, resultCode, data);
 
-            if (requestCode == RequestUserExit && (int)resultCode == (int) Result.Ok)
+            if (requestCode == RequestUserExit && resultCode == Result.Ok)
             {
                 Finish();
             }
@@ -362,8 +362,7 @@ namespace PelraRio
 
             if (Plant == null)
             {
-                var holdState = await CheckLocalPlants();
-                uiState = holdState;
+                uiState = await CheckLocalPlants();
             }
 
             if (Plant != null)
@@ -383,8 +382,7 @@ namespace PelraRio
             var checkResult = await App.Api.CheckPlantUpdates();
             if (checkResult.IsOk && checkResult.Data.Plants != null)
             {
-                var newPlantHandles = checkResult.Data.Plants.Where(x => x.ClientKeyIndex == null).Count();
-                return newPlantHandles;
+                return checkResult.Data.Plants.Where(x => x.ClientKeyIndex == null).Count();
             }
             else if (!checkResult.IsOk)
             {

@@ -276,7 +276,7 @@ namespace PelraRio
         Task ExecuteUpdateLazyRemotes(long ms)
         {
             var time = DateTime.Now.Ticks;
-            var ignoreDelay = (ms * 10000);
+            var ignoreDelay = ms * TimeSpan.TicksPerMillisecond;
 
             foreach (var item in GetItems())
             {

@@ -12,7 +12,7 @@ namespace PelraRio
 
             ViewGroup nameLayout = view.FindViewById<ViewGroup>(Resource.Id.nameLayout);
             ViewGroup emailLayout = view.FindViewById<ViewGroup>(Resource.Id.emailLayout);
-            View profileLayout = (View)view.FindViewById<ViewGroup>(Resource.Id.profileLayout);
+            View profileLayout = view.FindViewById<ViewGroup>(Resource.Id.profileLayout);
             profileLayout.FindViewById<TextView>(Resource.Id.title).SetText(Resource.String.profile_header);
 
             string fullName = (App.Configuration.UserGivenName + " " + App.Configuration.UserLastName).Trim();
