@@ -252,7 +252,7 @@ namespace PelraRio
         {
             base.OnActivityResult(requestCode, resultCode, data);
 
-            if (requestCode == RequestUserExit && (int)resultCode == (int) Result.Ok)
+            if (requestCode == RequestUserExit && resultCode == Result.Ok)
             {
                 Finish();
             }
@@ -305,25 +305,25 @@ namespace PelraRio
 
             FindViewById<Android.Support.Design.Widget.NavigationView>(Resource.Id.leftmenu).NavigationItemSelected += (sender, e) =>
             {
-                var itemId = e.MenuItem;
+                var menuItem = e.MenuItem;
 
                 if (SupportFragmentManager.BackStackEntryCount > 0)
                 {
                     SupportFragmentManager.PopBackStackImmediate();
                 }
 
-                if (itemId.ItemId == Resource.Id.menuChoosePlant)
+                if (menuItem.ItemId == Resource.Id.menuChoosePlant)
                 {
                     Plant = null;
                     uiState = Plants.HasItems ? UiHasSomePlants : UiHasNoPlants;
                 }
 
-                if (itemId.ItemId == Resource.Id.menuProfile)
+                if (menuItem.ItemId == Resource.Id.menuProfile)
                 {
                     uiState = UiProfile;
                 }
 
-                if (itemId.ItemId == Resource.Id.menuAbout)
+                if (menuItem.ItemId == Resource.Id.menuAbout)
                 {
                     uiState = UiAbout;
                 }
@@ -362,8 +362,7 @@ namespace PelraRio
 
             if (Plant == null)
             {
-                var holdState = await CheckLocalPlants();
-                uiState = holdState;
+                uiState = await CheckLocalPlants();
             }
 
             if (Plant != null)
@@ -383,8 +382,7 @@ namespace PelraRio
             var checkResult = await App.Api.CheckPlantUpdates();
             if (checkResult.IsOk && checkResult.Data.Plants != null)
             {
-                var newPlantHandles = checkResult.Data.Plants.Where(x => x.ClientKeyIndex == null).Count();
-                return newPlantHandles;
+                return checkResult.Data.Plants.Where(x => x.ClientKeyIndex == null).Count();
             }
             else if (!checkResult.IsOk)
             {
@@ -638,8 +636,8 @@ namespace PelraRio
         {
             if (await App.UserSettings.ShowPrivacyPolicy)
             {
-                var authActivity = new Intent(Application, typeof(PrivacyActivity));
-                StartActivityForResult(authActivity, RequestUserExit);
+                var privacyActivity = new Intent(Application, typeof(PrivacyActivity));
+                StartActivityForResult(privacyActivity, RequestUserExit);
                 return false;
             }
 
@@ -790,13 +788,13 @@ namespace PelraRio
             {
                 if (message.Topic.EndsWith("adv", StringComparison.Ordinal))
                 {
-                    var advertisment = message.Payload.ToArray();
+                    var advertisement = message.Payload.ToArray();
 
                     var deviceHandle = message.Topic.Substring(81, 36);
 
-                    if (advertisment != null)
+                    if (advertisement != null)
                     {
-                        var update = new UIRemoteDeviceUpdate(deviceHandle, advertisment, true, false, true, true);
+                        var update = new UIRemoteDeviceUpdate(deviceHandle, advertisement, true, false, true, true);
 
                         RemotesFactory.UpdateRemoteFromDeviceCommand.Execute(update).Wait();
                     }
@@ -954,7 +952,7 @@ namespace PelraRio
             }
         }
 
-        private (bool useBle, bool useMqtt, string gatewayHandle) CheckConnections(Device device)
+        private (bool useBle, bool preferLocalGateway, string gatewayHandle) CheckConnections(Device device)
         {
 			var connection = App.MqttService.HasGatewayConnection(device);
 			return ((device?.GatewayHandle == null) || (connection == MqttGatewayConnection.None), 
@@ -962,7 +960,7 @@ namespace PelraRio
 				device?.GatewayHandle);
         }
 
-        private (bool useBle, bool useMqtt, string gatewayHandle) CheckConnections(VirtualButton virtualButton)
+        private (bool useBle, bool preferLocalGateway, string gatewayHandle) CheckConnections(VirtualButton virtualButton)
         {
             var connection = App.MqttService.HasGatewayConnection(virtualButton);
             return (connection == MqttGatewayConnection.None,
@@ -1029,7 +1027,7 @@ namespace PelraRio
                 return;
             }
 
-            var (useBle, gatewayIsConnected, gatewayHandle) = CheckConnections(remote.Device);
+            var (useBle, localGatewayIsConnected, gatewayHandle) = CheckConnections(remote.Device);
             if ((useBle) && (advertiser == null))
             {
                 return;
@@ -1081,7 +1079,7 @@ namespace PelraRio
                     App.MqttService.AddOnOffActivityMask(remote.Device, channel);
                 }
 
-                await App.MqttService.SendCommands(gatewayIsConnected, gatewayHandle);
+                await App.MqttService.SendCommands(localGatewayIsConnected, gatewayHandle);
             }
 		}
 
@@ -1185,9 +1183,9 @@ namespace PelraRio
 
             if (remote.UIItemType == "VIRTUAL-BUTTON")
             {
-                var uivb = ((UIVirtualButton)remote);
+                var virtualButton = (UIVirtualButton)remote;
 
-                var (useBle, localGatewayIsConnected, gatewayHandle) = CheckConnections(uivb.Button);
+                var (useBle, localGatewayIsConnected, gatewayHandle) = CheckConnections(virtualButton.Button);
                 if ((useBle) && (advertiser == null))
                 {
                     return;
@@ -1195,7 +1193,7 @@ namespace PelraRio
 
                 if (useBle)
                 {
-                    var encoder = await VirtualButtonEncoder.Create(uivb.Button);
+                    var encoder = await VirtualButtonEncoder.Create(virtualButton.Button);
                     var adv = await encoder.EncodeButton(Plant.ClientSerial);
 
                     await advertiser.DelayUntilReady();
@@ -1205,7 +1203,7 @@ namespace PelraRio
                 {
                     var result = VirtualButtonEncoder.CreateButtonAdv(Plant.ClientSerial);
 
-                    App.MqttService.AddCommand(uivb.Button, result);
+                    App.MqttService.AddCommand(virtualButton.Button, result);
 
                     await App.MqttService.SendCommands(localGatewayIsConnected);
                 }
