@@ -79,17 +79,17 @@ namespace PelraRio {
         {
             bool modelChanged = false;
             
-            var _active = Items.SingleOrDefault(_ => (_ as UIPlant).UISelectedState);
+            var _active = Items.SingleOrDefault(_ => _.UISelectedState);
             
             // Deactivate old active only if it differs from the one to activate
             if (_active != null && _active != item) {
                 modelChanged = true;
-                (_active as UIPlant).UISelectedState = false;
+                _active.UISelectedState = false;
             }
             
-            if (item != null && !(item as UIPlant).UISelectedState) {
+            if (item != null && !item.UISelectedState) {
                 modelChanged = true;
-                (item as UIPlant).UISelectedState = true;
+                item.UISelectedState = true;
             }
 
             if (modelChanged) {
