@@ -38,7 +38,7 @@ namespace PelraRio
         int UIDevicesCount { get; }
 
         bool Update(byte[] data, bool isOffline = false);
-        bool Update(bool isButtonPress, bool isRightClick);
+        bool Update(bool isLongClick, bool isRightClick);
 
         Device Device { get; }
         Key Key { get; }
