@@ -35,30 +35,30 @@ namespace PelraRio  {
             if (!IsBusy) {
                 IsBusy = true;
                 try {
-                    // Update Device
-                    var device = await App.PlantStore.GetRemote(args.Handle);
+                    // Update Remote
+                    var remote = await App.PlantStore.GetRemote(args.Handle);
 
                     if (args.Name1 != null) {
-                        device.Name1 = args.Name1;
+                        remote.Name1 = args.Name1;
                     }
 
                     if (args.Name2 != null) {
-                        device.Name2 = args.Name2;
+                        remote.Name2 = args.Name2;
                     }
 
                     if (args.Icon1 != null) {
-                        device.Icon1 = args.Icon1;
+                        remote.Icon1 = args.Icon1;
                     }
 
                     if (args.Icon2 != null) {
-                        device.Icon2 = args.Icon2;
+                        remote.Icon2 = args.Icon2;
                     }
 
 
-                    await App.PlantStore.UpdateRemote(device);
+                    await App.PlantStore.UpdateRemote(remote);
                     
                     // Reload UI model
-                    Item = await App.PlantStore.GetUIRemote(device.Handle);
+                    Item = await App.PlantStore.GetUIRemote(remote.Handle);
 
                 }
                 catch (Exception) {}
