@@ -37,7 +37,7 @@ namespace PelraRio
 
         public byte[] CreateMqttButtonPress(Device device, JObject deviceConfiguration, Key key, int channel, bool isButtonPressed)
         {
-            return Device15xxEncoder.CreateButtonAdv(channel, isButtonPressed); ;
+            return Device15xxEncoder.CreateButtonAdv(channel, isButtonPressed);
         }
 
         public byte[] CreateMqttSetBrightness(Device device, JObject deviceConfiguration, Key key, int channel, int brightness)
