@@ -25,8 +25,8 @@ namespace PelraRio
 
         private const int RequestPin = 1001;
         private const int RequestAcceptPlant = 1002;
-        private const int ResultAcceptPlant = 100;
-        private const int ResultRejectPlant = 101;
+        private const int ResultAcceptPlant = Constants.ResultShareAccept;
+        private const int ResultRejectPlant = Constants.ResultShareReject;
 
         protected override async void OnResume()
         {

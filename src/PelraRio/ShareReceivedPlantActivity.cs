@@ -14,8 +14,8 @@ namespace PelraRio
     [Activity(Label = "ShareReceivedPlantActivity")]
     public class ShareReceivedPlantActivity : BaseActivity
     {
-        private const Result AcceptResult = (Result)100;
-        private const Result IgnoreResult = (Result)101;
+        private const Result AcceptResult = (Result)Constants.ResultShareAccept;
+        private const Result IgnoreResult = (Result)Constants.ResultShareReject;
 
         private Button buttonAccept;
         private Button buttonIgnore;
