@@ -118,7 +118,7 @@ namespace PelraRio
 
 		private void SetProgressWithAPICheck(int num, bool animate)
 		{
-			if ((int)Android.OS.Build.VERSION.SdkInt >= (int)BuildVersionCodes.N)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.N)
 			{
 				progressBar.SetProgress(num, animate);
 			}

@@ -21,7 +21,7 @@ namespace PelraRio
             View view = inflater.Inflate(Resource.Layout.fragment_share_new_callback, container, false);
 
             ConstraintLayout itemShareEntirePlant = view.FindViewById<ConstraintLayout>(Resource.Id.shareEntirePlantItem);
-            View itemSelectDevices = (View)view.FindViewById<ConstraintLayout>(Resource.Id.selectDevicesItem);
+            View itemSelectDevices = view.FindViewById<ConstraintLayout>(Resource.Id.selectDevicesItem);
             itemShareEntirePlant.FindViewById<TextView>(Resource.Id.title).SetText(Resource.String.share_plant_title);
             itemShareEntirePlant.FindViewById<TextView>(Resource.Id.subtitle).SetText(Resource.String.share_plant_text);
             itemShareEntirePlant.FindViewById<ImageView>(Resource.Id.icon).SetImageResource(Resource.Drawable.ic_plantview);
