@@ -100,8 +100,7 @@ namespace PelraRio
                 SetTitle(plantName, true);
                 SetHeaderImage(Resource.Drawable.techup_key_small, null);
                 SetHeaderText1(Resource.String.PlantLabelAccess);
-                string _header2 = UXSupport.GetFormatedText(this, Resource.String.PlantLabelAccessCount, Techs.Items.Count);
-                SetHeaderText2(_header2);
+                SetHeaderText2(UXSupport.GetFormatedText(this, Resource.String.PlantLabelAccessCount, Techs.Items.Count));
             }
         }
         #endregion

@@ -71,8 +71,6 @@ namespace PelraRio
 			base.SetupData();
 			PlantUser = new PlantUser();
 			nextStep = StepPolicy;
-
-			var plantHandle = Intent.GetStringExtra("com.zentavik.PlantHandle");
 		}
 
 		public void ExecutePinSkip()

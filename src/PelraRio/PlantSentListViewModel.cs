@@ -28,8 +28,7 @@ namespace PelraRio
             try
             {
                 var items = new List<IUIListItem>();
-                var api = App.Api;
-                await api.CheckOutgoingPlantSharedUpdates(plantHandle);
+                await App.Api.CheckOutgoingPlantSharedUpdates(plantHandle);
                 List<Plant> plants = await App.PlantStore.GetPlants();
                 List<PlantShared> plantsShared = await App.ShareStore.GetOutgoingPlantsShared();
                 foreach (var plantShared in plantsShared.OrderByDescending(x => x.LastUpdate))

@@ -128,7 +128,6 @@ namespace PelraRio
         public void FabAction()
         {
             ReplaceFragment(Resource.Id.fragment, new ShareNewFragment(), null, FragmentBackStack);
-            var currentBackStackCount = SupportFragmentManager.BackStackEntryCount;
             UXSupport.SetVisible(fab, false, Android.Views.ViewStates.Gone);
         }
 

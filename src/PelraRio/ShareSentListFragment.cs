@@ -124,8 +124,7 @@ namespace PelraRio
             public void Update(IUIListItem item)
             {
                 UIPlantShared plantShared = item as UIPlantShared;
-                string initialTitle = plantShared.PlantShared.RecipientGivenName + " " + plantShared.PlantShared.RecipientLastName + " - " + plantShared.PlantShared.RecipientEmail;
-                title.Text = initialTitle;
+                title.Text = plantShared.PlantShared.RecipientGivenName + " " + plantShared.PlantShared.RecipientLastName + " - " + plantShared.PlantShared.RecipientEmail;
                 string lastUpdateDate = plantShared.PlantShared.LastUpdate.Value.ToShortDateString();
                 string listText = "";
                 string iconName = null;
