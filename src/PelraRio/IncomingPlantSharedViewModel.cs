@@ -18,8 +18,8 @@ namespace PelraRio
 
             try
             {
-                var x = await App.ShareStore.GetIncomingPlantsShared();
-                var incomingSharedPlants = x.Where(y => y.Status == "PENDING").OrderByDescending(y => y.LastUpdate);
+                var plantsShared = await App.ShareStore.GetIncomingPlantsShared();
+                var incomingSharedPlants = plantsShared.Where(y => y.Status == "PENDING").OrderByDescending(y => y.LastUpdate);
 
                 var items = new List<IUIListItem>();
                 foreach (PlantShared p in incomingSharedPlants)

@@ -191,46 +191,46 @@ namespace PelraRio
                     statusIndicator.SetBackgroundColor(UXSupport.GetColorResource(context, Resource.Color.colorLeafGreen));
                 }
 
-                string _name = item.FirstName + " " + item.LastName;
-                if (string.IsNullOrWhiteSpace(_name))
+                string fullName = item.FirstName + " " + item.LastName;
+                if (string.IsNullOrWhiteSpace(fullName))
                 {
                     name.Text = item.Email;
                     email.Text = "";
                 }
                 else
                 {
-                    name.Text = _name;
+                    name.Text = fullName;
                     email.Text = item.Email;
                 }
 
-                string _accessPolicy = "";
+                string accessPolicyText = "";
                 switch (item.AccessPolicy)
                 {
                     case "no-access":
-                        _accessPolicy = context.Resources.GetStringArray(Resource.Array.access_policy_options)[0];
+                        accessPolicyText = context.Resources.GetStringArray(Resource.Array.access_policy_options)[0];
                         break;
                     case "forever":
-                        _accessPolicy = context.Resources.GetStringArray(Resource.Array.access_policy_options)[1];
+                        accessPolicyText = context.Resources.GetStringArray(Resource.Array.access_policy_options)[1];
                         break;
                     case "one-day":
-                        _accessPolicy = UXSupport.GetFormatedText(context, Resource.String.PermissionsLableAccessSingle, item.AccessFrom.Value.ToShortDateString());
+                        accessPolicyText = UXSupport.GetFormatedText(context, Resource.String.PermissionsLableAccessSingle, item.AccessFrom.Value.ToShortDateString());
                         break;
                     case "custom":
-                        _accessPolicy = UXSupport.GetFormatedText(context, Resource.String.PermissionsLableAccessMultiple, item.AccessFrom?.ToShortDateString() ?? context.GetString(Resource.String.policy_period_not_set), item.AccessTo?.ToShortDateString() ?? context.GetString(Resource.String.policy_period_not_set));
+                        accessPolicyText = UXSupport.GetFormatedText(context, Resource.String.PermissionsLableAccessMultiple, item.AccessFrom?.ToShortDateString() ?? context.GetString(Resource.String.policy_period_not_set), item.AccessTo?.ToShortDateString() ?? context.GetString(Resource.String.policy_period_not_set));
                         break;
                     default: break;
                 }
 
-                accessPolicy.Text = _accessPolicy;
+                accessPolicy.Text = accessPolicyText;
             }
         }
         #endregion
         public void ExecuteMenuAction(PlantUser menuItem)
         {
-            var _intent = new Intent(Application, typeof(PermissionsEditActivity));
-            _intent.PutExtra("com.zentavik.PlantHandle", plantHandle);
-            _intent.PutExtra("com.zentavik.Id", menuItem.Id);
-            StartActivity(_intent);
+            var intent = new Intent(Application, typeof(PermissionsEditActivity));
+            intent.PutExtra("com.zentavik.PlantHandle", plantHandle);
+            intent.PutExtra("com.zentavik.Id", menuItem.Id);
+            StartActivity(intent);
         }
 
         public void FabAction()
