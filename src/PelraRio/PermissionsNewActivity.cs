@@ -71,8 +71,6 @@ namespace PelraRio
 			base.SetupData();
 			PlantUser = new PlantUser();
 			nextStep = StepPolicy;
-
-			var plantHandle = Intent.GetStringExtra("com.zentavik.PlantHandle");
 		}
 
 		public void ExecutePinSkip()
@@ -118,7 +116,7 @@ namespace PelraRio
 
 		private void SetProgressWithAPICheck(int num, bool animate)
 		{
-			if ((int)Android.OS.Build.VERSION.SdkInt >= (int)BuildVersionCodes.N)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.N)
 			{
 				progressBar.SetProgress(num, animate);
 			}
