@@ -977,7 +977,7 @@ namespace GarlaVia
         /// <summary>
         /// Register YESLY gateway data with backend and return the configuration.
         /// </summary>
-        public async Task<ApiResult<GatewayConfigurationData>> RegisterGateway(Plant plant, string gatewayAddress, string gatewayName, LandaVio flags)
+        public async Task<ApiResult<GatewayConfigurationData>> RegisterGateway(Plant plant, string gatewayAddress, string gatewayName, GatewayFlags flags)
         {
             var uri = new Uri(AppsBase, "/_api/v1.2/gateways/register?token=" + this.AccessToken);
             var request = this.CreateRequest<GatewayRegisterRequest>(this.PlatformService);
@@ -1254,7 +1254,7 @@ namespace GarlaVia
             public string GatewayAddress { get; set; }
 
             [JsonProperty("flags")]
-            public LandaVio Flags { get; set; }
+            public GatewayFlags Flags { get; set; }
         }
 
         public class GatewayRegisterResponse

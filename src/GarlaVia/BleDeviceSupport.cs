@@ -146,20 +146,20 @@ namespace GarlaVia
         {
             if (tag == DeviceInfo.FinderGateway)
             {
-                LandaVio flags = 0;
+                GatewayFlags flags = 0;
                 if (data != null && data.Length >= 8)
                 {
                     if ((data[7] & (1 << 0)) != 0)
                     {
-                        flags = flags | LandaVio.WifiConnected;
+                        flags = flags | GatewayFlags.WifiConnected;
                     }
                     if ((data[7] & (1 << 1)) != 0)
                     {
-                        flags = flags | LandaVio.MqttConnected;
+                        flags = flags | GatewayFlags.MqttConnected;
                     }
                     if ((data[7] & (1 << 2)) != 0)
                     {
-                        flags = flags | LandaVio.SubGhzEnabled;
+                        flags = flags | GatewayFlags.SubGhzEnabled;
                     }
                 }
                 return (int)flags;

@@ -3,7 +3,7 @@ using System;
 namespace GarlaVia
 {
     [Flags]
-    public enum LandaVio : int
+    public enum GatewayFlags : int
     {
         WifiConnected = 1,
         MqttConnected = 2,

@@ -53,7 +53,7 @@ namespace GarlaVia
         Task<ApiResult<int>> AcceptPlantShared(PlantShared plantShared, String pin);
 
         // Gateway management
-        Task<ApiResult<GatewayConfigurationData>> RegisterGateway(Plant plant, string gatewayAddress, string gatewayName, LandaVio flags);
+        Task<ApiResult<GatewayConfigurationData>> RegisterGateway(Plant plant, string gatewayAddress, string gatewayName, GatewayFlags flags);
         Task<ApiResult<GatewayData>> GetGatewayInfo(string gatewayHandle);
 
         Task<ApiResult<FirmwareUpdateData>> CheckFirmwareUpdate(string model, string handle, int currentVersionNumber);

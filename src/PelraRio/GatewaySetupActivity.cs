@@ -30,7 +30,7 @@ namespace PelraRio
 
         private string gatewayBleAddress;
         private string gatewayDeviceAddress;
-        private LandaVio gatewayFlags;
+        private GatewayFlags gatewayFlags;
         private string gatewayHandle;
 
         private Plant plant;
@@ -193,7 +193,7 @@ namespace PelraRio
         {
             gatewayBleAddress = Intent.GetStringExtra("com.zentavik.BleAddress");
             gatewayDeviceAddress = Intent.GetStringExtra("com.zentavik.DeviceAddress");
-            gatewayFlags = (LandaVio)Intent.GetIntExtra("com.zentavik.DeviceFlags", 0);
+            gatewayFlags = (GatewayFlags)Intent.GetIntExtra("com.zentavik.DeviceFlags", 0);
 
             gatewayDevice = new Device()
             {
