@@ -41,7 +41,7 @@ namespace PelraRio
                     connection.CreateTable<Model.Scenario>();
                     connection.CreateTable<Model.RoomRemote>();
 
-                    configuration = new Configuration() { Id = 1, SchemaVersion = 101, UserMarkets = "1" };
+                    configuration = new Configuration() { Id = 1, SchemaVersion = Configuration.VERSION, UserMarkets = "1" };
                 }
 
                 try
@@ -85,10 +85,10 @@ namespace PelraRio
                     connection.Execute("ALTER TABLE configuration ADD COLUMN ca_certificate text");
 					connection.Execute("ALTER TABLE configuration ADD COLUMN mqtt_certificate text");
                     connection.CreateTable<PlantUser>();
-                    configuration.SchemaVersion = 101;
+                    configuration.SchemaVersion = Configuration.VERSION;
                 }
 
-                configuration.SchemaVersion = 101;
+                configuration.SchemaVersion = Configuration.VERSION;
                 connection.InsertOrReplace(configuration);
 
                 return configuration;
