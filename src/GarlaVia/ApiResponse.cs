@@ -51,7 +51,7 @@ namespace GarlaVia
             var response = new ApiResponse<TData>
             {
                 Result = "ERROR",
-                ResultCode = "API-ERROR",
+                ResultCode = ApiErrors.ApiError,
                 Data = errorData,
                 Response = message,
             };

@@ -303,7 +303,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<UserProfile>("NETWORK-ERROR", e);
+                return ApiResult.Failure<UserProfile>(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -336,7 +336,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<UserProfile>("NETWORK-ERROR", e);
+                return ApiResult.Failure<UserProfile>(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -373,7 +373,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<UserProfile>("NETWORK-ERROR", e);
+                return ApiResult.Failure<UserProfile>(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -408,7 +408,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<UserProfile>("NETWORK-ERROR", e);
+                return ApiResult.Failure<UserProfile>(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -447,7 +447,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<UserProfile>("NETWORK-ERROR", e);
+                return ApiResult.Failure<UserProfile>(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -474,7 +474,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure("NETWORK-ERROR", e);
+                return ApiResult.Failure(ApiErrors.NetworkError, e);
             }
 
             // Stop if some errors occurred.
@@ -484,7 +484,7 @@ namespace GarlaVia
                 return ApiResult.Success();
             }
 
-            return ApiResult.Failure("NETWORK-ERROR", null);
+            return ApiResult.Failure(ApiErrors.NetworkError, null);
         }
 
         public async Task<ApiResult<object>> Logout()
@@ -512,7 +512,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<object>("NETWORK-ERROR", e);
+                return ApiResult.Failure<object>(ApiErrors.NetworkError, e);
             }
 
             return ApiResult.Success<object>(true);
@@ -572,7 +572,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<List<VersionManagement>>("NETWORK-ERROR", e);
+                return ApiResult.Failure<List<VersionManagement>>(ApiErrors.NetworkError, e);
             }
 
             return ApiResult.FromResponse(res);
@@ -616,7 +616,7 @@ namespace GarlaVia
             catch (Exception e)
             {
                 Console.WriteLine("[API] Error while calling {0}:\n{1}", uri.GetLeftPart(UriPartial.Path), e);
-                return ApiResult.Failure<PlantsCheckResponse>("NETWORK-ERROR", e);
+                return ApiResult.Failure<PlantsCheckResponse>(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -639,7 +639,7 @@ namespace GarlaVia
                 return ApiResult.FromResponse(res);
             }
             
-            return ApiResult.Failure<PlantsCheckResponse>("NETWORK-ERROR", null);
+            return ApiResult.Failure<PlantsCheckResponse>(ApiErrors.NetworkError, null);
         }
 
         /// <summary>
@@ -689,7 +689,7 @@ namespace GarlaVia
             catch (Exception e)
             {
                 Console.WriteLine("[API] Error while calling {0}:\n{1}", uri.GetLeftPart(UriPartial.Path), e);
-                return ApiResult.Failure<PlantUpdateResponse>("NETWORK-ERROR", e);
+                return ApiResult.Failure<PlantUpdateResponse>(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -703,7 +703,7 @@ namespace GarlaVia
                 return ApiResult.FromResponse(res);
             }
             
-            return ApiResult.Failure<PlantUpdateResponse>("NETWORK-ERROR", null);
+            return ApiResult.Failure<PlantUpdateResponse>(ApiErrors.NetworkError, null);
         }
 
         /// <summary>
@@ -726,7 +726,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure("NETWORK-ERROR", e);
+                return ApiResult.Failure(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -736,7 +736,7 @@ namespace GarlaVia
                 return ApiResult.Success();
             }
 
-            return ApiResult.Failure<PlantsSharedCheckResponse>("NETWORK-ERROR", null);
+            return ApiResult.Failure<PlantsSharedCheckResponse>(ApiErrors.NetworkError, null);
         }
 
         /// <summary>
@@ -759,7 +759,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure("NETWORK-ERROR", e);
+                return ApiResult.Failure(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -769,7 +769,7 @@ namespace GarlaVia
                 return ApiResult.Success();
             }
                     
-            return ApiResult.Failure<PlantsSharedCheckResponse>("NETWORK-ERROR", null);
+            return ApiResult.Failure<PlantsSharedCheckResponse>(ApiErrors.NetworkError, null);
         }
 
         /// <summary>
@@ -794,7 +794,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<int>("NETWORK-ERROR", e);
+                return ApiResult.Failure<int>(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -810,7 +810,7 @@ namespace GarlaVia
                 return ApiResult.FromResponse(ApiResponse.Ok<int>(res.Data.ClientKeyIndex));
             }
 
-            return ApiResult.Failure<int>("NETWORK-ERROR", null);
+            return ApiResult.Failure<int>(ApiErrors.NetworkError, null);
         }
 
         /// <summary>
@@ -834,7 +834,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure("NETWORK-ERROR", e);
+                return ApiResult.Failure(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -882,7 +882,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<int>("NETWORK-ERROR", e);
+                return ApiResult.Failure<int>(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -892,7 +892,7 @@ namespace GarlaVia
                 return ApiResult.Success();
             }
 
-            return ApiResult.Failure<int>("NETWORK-ERROR", null);
+            return ApiResult.Failure<int>(ApiErrors.NetworkError, null);
         }
 
         /// <summary>
@@ -934,7 +934,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<int>("NETWORK-ERROR", e);
+                return ApiResult.Failure<int>(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -944,7 +944,7 @@ namespace GarlaVia
                 return ApiResult.Success();
             }
 
-            return ApiResult.Failure<int>("NETWORK-ERROR", null);
+            return ApiResult.Failure<int>(ApiErrors.NetworkError, null);
         }
 
         /// <summary>
@@ -996,7 +996,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<GatewayConfigurationData>("NETWORK-ERROR", e);
+                return ApiResult.Failure<GatewayConfigurationData>(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -1015,7 +1015,7 @@ namespace GarlaVia
                 return ApiResult.Success(config);
             }
 
-            return ApiResult.Failure<GatewayConfigurationData>("TOO-MANY-CLIENTS", null);
+            return ApiResult.Failure<GatewayConfigurationData>(ApiErrors.TooManyClients, null);
         }
 
         /// <summary>
@@ -1036,7 +1036,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<GatewayData>("NETWORK-ERROR", e);
+                return ApiResult.Failure<GatewayData>(ApiErrors.NetworkError, e);
             }
 
             return ApiResult.FromResponse(res);
@@ -1065,7 +1065,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<PlantUsersResponse>("NETWORK-ERROR", e);
+                return ApiResult.Failure<PlantUsersResponse>(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -1084,7 +1084,7 @@ namespace GarlaVia
                 return ApiResult.FromResponse(res);
             }
 
-            return ApiResult.Failure<PlantUsersResponse>("NETWORK-ERROR", null);
+            return ApiResult.Failure<PlantUsersResponse>(ApiErrors.NetworkError, null);
         }
 
         /// <summary>
@@ -1125,7 +1125,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<PlantUserUpdateRequest>("NETWORK-ERROR", e);
+                return ApiResult.Failure<PlantUserUpdateRequest>(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -1133,7 +1133,7 @@ namespace GarlaVia
                 return ApiResult.FromResponse(res);
             }
             
-            return ApiResult.Failure<PlantUpdateRequest>("NETWORK-ERROR", null);
+            return ApiResult.Failure<PlantUpdateRequest>(ApiErrors.NetworkError, null);
         }
         #endregion
 
@@ -1171,7 +1171,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<PlantUpdateRequest>("NETWORK-ERROR", e);
+                return ApiResult.Failure<PlantUpdateRequest>(ApiErrors.NetworkError, e);
             }
 
             if (res != null && res.IsOk)
@@ -1187,7 +1187,7 @@ namespace GarlaVia
                 return ApiResult.FromResponse(res);
             }
             
-            return ApiResult.Failure<PlantUpdateRequest>("NETWORK-ERROR", null);
+            return ApiResult.Failure<PlantUpdateRequest>(ApiErrors.NetworkError, null);
         }
         #endregion
 
@@ -1211,7 +1211,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<FirmwareUpdateData>("NETWORK-ERROR", e);
+                return ApiResult.Failure<FirmwareUpdateData>(ApiErrors.NetworkError, e);
             }
 
             return ApiResult.FromResponse(res);
@@ -1229,7 +1229,7 @@ namespace GarlaVia
             }
             catch (Exception e)
             {
-                return ApiResult.Failure<byte[]>("NETWORK-ERROR", e);
+                return ApiResult.Failure<byte[]>(ApiErrors.NetworkError, e);
             }
 
             return ApiResult.Success(bin);
