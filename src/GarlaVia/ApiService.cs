@@ -631,7 +631,7 @@ namespace GarlaVia
                         // The version number allows the server to discard a plant version update
                         // request if there is an older version (where older means lower).
                         bool wasOutdated = plantsVersions.All(x => x.Handle != plant.Handle || x.Version < plant.Version);
-                        if (wasOutdated && plant.Status == "ACTIVE")
+                        if (wasOutdated && plant.Status == PlantStatus.Active)
                             await updater.Update(plant, this.Configuration.UserId, this.Configuration.ClientId, plant.Data, plant.HomeSettings);
                     }
                 }
@@ -839,7 +839,7 @@ namespace GarlaVia
 
             if (res != null && res.IsOk)
             {
-                await Database.UpdatePlantShared(plantShared, "REJECTED");
+                await Database.UpdatePlantShared(plantShared, PlantSharedStatus.Rejected);
                 return ApiResult.Success();
             }
             

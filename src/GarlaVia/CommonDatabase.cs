@@ -117,7 +117,7 @@ namespace GarlaVia
             {
                 Handle = handle ?? Guid.NewGuid().ToString(), 
                 Name = name, 
-                Status = "ACTIVE"
+                Status = PlantStatus.Active
             };
             await Connection.InsertAsync(plant);
             return plant;
@@ -141,7 +141,7 @@ namespace GarlaVia
             var plants = await Connection.Table<Plant>().ToListAsync();
 
             return plants
-                .Where(x => (x.UserId == userId || x.UserId == null && userId == 0) && x.Status != "DELETED")
+                .Where(x => (x.UserId == userId || x.UserId == null && userId == 0) && x.Status != PlantStatus.Deleted)
                 .OrderBy(x => x.Id)
                 .ToList();
         }
@@ -236,7 +236,7 @@ namespace GarlaVia
 
         #region Plants - Clear 
 
-        public async Task DeletePlant(string plantHandle, bool isYesly = false, string status = "DELETED")
+        public async Task DeletePlant(string plantHandle, bool isYesly = false, string status = PlantStatus.Deleted)
         {
             if (plantHandle == null)
                 throw new ArgumentNullException(nameof(plantHandle));

@@ -29,19 +29,19 @@ namespace GarlaVia
                 throw new ArgumentNullException(nameof(plant));
 
             var existing = await database.LoadPlant(plant.Handle);
-            if (plant.Status == "DELETED" || plant.ClientStatus == "UNAVAILABLE")
+            if (plant.Status == PlantStatus.Deleted || plant.ClientStatus == PlantClientStatus.Unavailable)
             {
-                if (existing != null && existing.Status == "ACTIVE")
+                if (existing != null && existing.Status == PlantStatus.Active)
                 {
-                    if (plant.Status == "DELETED")
+                    if (plant.Status == PlantStatus.Deleted)
                     {
-                        await database.DeletePlant(existing.Handle, true, "DELETED");
+                        await database.DeletePlant(existing.Handle, true, PlantStatus.Deleted);
                         return await database.LoadPlant(existing.Handle);
                     }
 
-                    if (plant.ClientStatus == "UNAVAILABLE")
+                    if (plant.ClientStatus == PlantClientStatus.Unavailable)
                     {
-                        existing.Status = "UNAVAILABLE";
+                        existing.Status = PlantStatus.Unavailable;
                         await database.UpdatePlant(existing);
                     }
                 }
@@ -53,7 +53,7 @@ namespace GarlaVia
 
             UpdatePlant(existing, plant);
             existing.UserId = userId;
-            existing.Status = "IMPORT";
+            existing.Status = PlantStatus.Import;
             await database.UpdatePlant(existing);
 
             if (plantData != null)
@@ -94,7 +94,7 @@ namespace GarlaVia
             existing.ClientId = clientId;
             existing.ClientSerial = plant.ClientKeyIndex ?? 0;
 
-            existing.Status = "ACTIVE";
+            existing.Status = PlantStatus.Active;
 
             await database.UpdatePlant(existing);
             return existing;
@@ -141,16 +141,16 @@ namespace GarlaVia
             if (plants == null)
                 throw new ArgumentNullException(nameof(plants));
 
-            var activePlantsHandles = plants.Where(x => x.Status == "ACTIVE").Select(x => x.Handle);
+            var activePlantsHandles = plants.Where(x => x.Status == PlantStatus.Active).Select(x => x.Handle);
             var handlesToUpdateStatus = (await database.ListPlants(userId))
-                .Where(x => x.Status == "ACTIVE")
+                .Where(x => x.Status == PlantStatus.Active)
                 .Select(x => x.Handle)
                 .Except(activePlantsHandles);
 
             foreach (var handle in handlesToUpdateStatus)
             {
                 var apiPlant = plants.SingleOrDefault(x => x.Handle == handle);
-                var status = apiPlant?.Status ?? "DELETED";
+                var status = apiPlant?.Status ?? PlantStatus.Deleted;
                 await database.DeletePlant(handle, platform.ApplicationName == ApplicationNames.Yesly, status);
             }
         }

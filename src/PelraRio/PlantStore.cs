@@ -282,7 +282,7 @@ namespace PelraRio
 
         public async Task DeletePlant(string plantHandle)
         {
-            await App.Database.DeletePlant(plantHandle, true, "DELETED");
+            await App.Database.DeletePlant(plantHandle, true, PlantStatus.Deleted);
         }
 
         public async Task DeleteDevice(Device device)

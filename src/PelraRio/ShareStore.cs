@@ -38,7 +38,7 @@ namespace PelraRio
 
         private bool IsIncomingPlantShared(PlantShared plantShared)
         {
-            if (plantShared.Status == "DISABLED")
+            if (plantShared.Status == PlantSharedStatus.Disabled)
                 return false;
             if (plantShared.SenderEmail == App.Configuration.UserEmail)
                 return false;
@@ -47,7 +47,7 @@ namespace PelraRio
 
         private bool IsOutgoingPlantShared(PlantShared plantShared)
         {
-            if (plantShared.Status == "DISABLED")
+            if (plantShared.Status == PlantSharedStatus.Disabled)
                 return false;
             if (plantShared.SenderEmail != App.Configuration.UserEmail)
                 return false;
