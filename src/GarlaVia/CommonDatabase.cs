@@ -45,7 +45,7 @@ namespace GarlaVia
         public async Task<string> DebugLoadGatewayHandle()
         {
             var gateway = (await Connection.QueryAsync<Device>("SELECT * FROM devices ORDER BY last_save DESC"))
-                .FirstOrDefault(x => x.Tag == "GATEWAY");
+                .FirstOrDefault(x => x.Tag == DeviceInfo.FinderGateway);
             return gateway != null ? (string)JObject.Parse(gateway.Configuration)["gatewayHandle"] : null;
         }
 
@@ -1554,7 +1554,7 @@ namespace GarlaVia
                     SELECT D.* 
                       FROM devices D 
                      WHERE D.plant_handle = ?
-                       AND D.tag = ?", plantHandle, "GATEWAY");
+                       AND D.tag = ?", plantHandle, DeviceInfo.FinderGateway);
         }
 
         public async Task<Device> LoadGateway(string handle)

@@ -115,7 +115,7 @@ namespace GarlaVia
 
             await database.UnassignAllDevicesFromGateway(existing.Handle);
 
-            existing.Tag = "GATEWAY";
+            existing.Tag = DeviceInfo.FinderGateway;
             existing.Address = gatewayAddress;
             existing.Configuration = JsonConvert.SerializeObject(data);
             existing.UserId = userId;
@@ -193,15 +193,15 @@ namespace GarlaVia
             {
                 switch (device.Tag)
                 {
-                    case "1322":
-                    case "13S2":
-                    case "1372":
+                    case DeviceInfo.Finder1322:
+                    case DeviceInfo.Finder13S2:
+                    case DeviceInfo.Finder1372:
                         await UpdateRemotesFor1372(database, oldRemotes, settingsRemotes, device);
                         break;
 
-                    case "1521":
-                    case "1571":
-                    case "1521LED":
+                    case DeviceInfo.Finder1521:
+                    case DeviceInfo.Finder1571:
+                    case DeviceInfo.Finder1521Led:
                         await UpdateRemotesFor1571(database, oldRemotes, settingsRemotes, device);
                         break;
                 }

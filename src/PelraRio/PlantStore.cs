@@ -133,9 +133,9 @@ namespace PelraRio
                 switch (d.Tag)
                 {
                     // Device double channel
-                    case "1372":
-                    case "1322":
-                    case "13S2":
+                    case DeviceInfo.Finder1372:
+                    case DeviceInfo.Finder1322:
+                    case DeviceInfo.Finder13S2:
                         if (twoChannelRemote != null)
                         {
                             items.Add(new UIDeviceKey(d, twoChannelRemote, key, room));
@@ -149,9 +149,9 @@ namespace PelraRio
                         break;
 
                     // Device single channel
-                    case "1571":
-                    case "1521":
-                    case "1521LED":
+                    case DeviceInfo.Finder1571:
+                    case DeviceInfo.Finder1521:
+                    case DeviceInfo.Finder1521Led:
                         if (twoChannelRemote != null)
                         {
                             items.Add(new UIDeviceKey(d, twoChannelRemote, key, room));
