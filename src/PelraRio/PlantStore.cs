@@ -16,8 +16,8 @@ namespace PelraRio
                 return false;
             }
 
-            List<Plant> bunch = await App.Database.ListPlants(App.Api.LoggedUserProfile.Id);
-            return bunch.Count >= minPlants;
+            List<Plant> plants = await App.Database.ListPlants(App.Api.LoggedUserProfile.Id);
+            return plants.Count >= minPlants;
         }
 
         public async Task<Plant> GetActivePlant()
@@ -27,10 +27,10 @@ namespace PelraRio
                 return null;
             }
 
-            List<Plant> bunch = await App.Database.ListPlants(App.Api.LoggedUserProfile.Id);
-            List<Plant> orderedBunch = bunch.OrderByDescending(x => x.ServerLastSave).ToArray().ToList();
+            List<Plant> plants = await App.Database.ListPlants(App.Api.LoggedUserProfile.Id);
+            List<Plant> orderedPlants = plants.OrderByDescending(x => x.ServerLastSave).ToList();
 
-            Plant plant = orderedBunch.Where(x => x.IsActive).SingleOrDefault();
+            Plant plant = orderedPlants.Where(x => x.IsActive).SingleOrDefault();
             return plant;
         }
 
@@ -112,8 +112,8 @@ namespace PelraRio
         {
             List<IUIRemote> items = new List<IUIRemote>();
 
-            List<Key> mkks = await App.Database.ListKeysByPlant(plant.Handle);
-            Dictionary<string, Key> keys = mkks.Where(x => x.Type == Key.TypeSlave && x.Index == plant.ClientSerial).ToDictionary(x => x.DeviceHandle);
+            List<Key> plantKeys = await App.Database.ListKeysByPlant(plant.Handle);
+            Dictionary<string, Key> keys = plantKeys.Where(x => x.Type == Key.TypeSlave && x.Index == plant.ClientSerial).ToDictionary(x => x.DeviceHandle);
 
             foreach (Device d in devices)
             {
@@ -122,10 +122,10 @@ namespace PelraRio
                     continue;
                 }
 
-                Remote twoChannelRemote = remotes.Where(x => x.DeviceHandle == d.Handle && x.DeviceChannel == 1).SingleOrDefault();
-                Remote oneChannelRemote = remotes.Where(x => x.DeviceHandle == d.Handle && x.DeviceChannel == 2).SingleOrDefault();
+                Remote channel1Remote = remotes.Where(x => x.DeviceHandle == d.Handle && x.DeviceChannel == 1).SingleOrDefault();
+                Remote channel2Remote = remotes.Where(x => x.DeviceHandle == d.Handle && x.DeviceChannel == 2).SingleOrDefault();
 
-                if (twoChannelRemote == null && oneChannelRemote == null)
+                if (channel1Remote == null && channel2Remote == null)
                 {
                     continue;
                 }
@@ -136,14 +136,14 @@ namespace PelraRio
                     case DeviceInfo.Finder1372:
                     case DeviceInfo.Finder1322:
                     case DeviceInfo.Finder13S2:
-                        if (twoChannelRemote != null)
+                        if (channel1Remote != null)
                         {
-                            items.Add(new UIDeviceKey(d, twoChannelRemote, key, room));
+                            items.Add(new UIDeviceKey(d, channel1Remote, key, room));
                         }
 
-                        if (oneChannelRemote != null)
+                        if (channel2Remote != null)
                         {
-                            items.Add(new UIDeviceKey(d, oneChannelRemote, key, room));
+                            items.Add(new UIDeviceKey(d, channel2Remote, key, room));
                         }
 
                         break;
@@ -152,9 +152,9 @@ namespace PelraRio
                     case DeviceInfo.Finder1571:
                     case DeviceInfo.Finder1521:
                     case DeviceInfo.Finder1521Led:
-                        if (twoChannelRemote != null)
+                        if (channel1Remote != null)
                         {
-                            items.Add(new UIDeviceKey(d, twoChannelRemote, key, room));
+                            items.Add(new UIDeviceKey(d, channel1Remote, key, room));
                         }
                         break;
                 }
