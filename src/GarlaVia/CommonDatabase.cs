@@ -785,9 +785,9 @@ namespace GarlaVia
         {
             if (deviceHandle == null)
                 throw new ArgumentNullException(nameof(deviceHandle));
-            var buttons1 = await ListDeviceButtonsByDevice(deviceHandle, channel);
-            var buttons2 = await ListFinderButtonsByDevice(deviceHandle, channel);
-            return GetButtonsFreeIndexByKeys(buttons1.Select(x => x.Key).Concat(buttons2.Select(x => x.Key)));
+            var deviceButtons = await ListDeviceButtonsByDevice(deviceHandle, channel);
+            var finderButtons = await ListFinderButtonsByDevice(deviceHandle, channel);
+            return GetButtonsFreeIndexByKeys(deviceButtons.Select(x => x.Key).Concat(finderButtons.Select(x => x.Key)));
         }
 
         private int GetButtonsFreeIndexByKeys(IEnumerable<Key> keys)
@@ -1013,10 +1013,10 @@ namespace GarlaVia
 
         #region "Yesly" buttons                                   
 
-        public async Task<List<DeviceKey>> ListFinderButtonsByDevice(string devicehandle, int channel)
+        public async Task<List<DeviceKey>> ListFinderButtonsByDevice(string deviceHandle, int channel)
         {
-            if (devicehandle == null)
-                throw new ArgumentNullException(nameof(devicehandle));
+            if (deviceHandle == null)
+                throw new ArgumentNullException(nameof(deviceHandle));
             var result = new List<DeviceKey>();
             var buttons = await Connection.QueryAsync<Device>(@"
                 SELECT DISTINCT B.* 
@@ -1024,7 +1024,7 @@ namespace GarlaVia
                        INNER JOIN keys K ON (K.device_button_handle = B.handle)
                  WHERE K.device_handle = ?
                    AND K.channel = ?
-                 ORDER BY B.name", devicehandle, channel);
+                 ORDER BY B.name", deviceHandle, channel);
             foreach (var button in buttons)
             {
                 var keys = await Connection.QueryAsync<Key>(@"
@@ -1032,7 +1032,7 @@ namespace GarlaVia
                       FROM keys K
                      WHERE K.device_handle = ?
                        AND K.channel = ?
-                       AND K.device_button_handle = ?", devicehandle, channel, button.Handle);
+                       AND K.device_button_handle = ?", deviceHandle, channel, button.Handle);
                 foreach (var key in keys)
                 {
                     result.Add(new DeviceKey
@@ -1045,16 +1045,16 @@ namespace GarlaVia
             return result;
         }
 
-        public Task<int> GetFinderButtonsByDeviceCount(string devicehandle, int channel)
+        public Task<int> GetFinderButtonsByDeviceCount(string deviceHandle, int channel)
         {
-            if (devicehandle == null)
-                throw new ArgumentNullException(nameof(devicehandle));
+            if (deviceHandle == null)
+                throw new ArgumentNullException(nameof(deviceHandle));
             return Connection.ExecuteScalarAsync<int>(@"
                 SELECT count(*)
                   FROM devices B
                        INNER JOIN keys K ON (k.device_button_handle = B.handle)
                  WHERE K.device_handle = ?
-                   AND K.channel = ?", devicehandle, channel);
+                   AND K.channel = ?", deviceHandle, channel);
         }
 
         #endregion
@@ -1470,8 +1470,8 @@ namespace GarlaVia
         {
             if (handles == null)
                 throw new ArgumentNullException(nameof(handles));
-            var keysIn = from x in await ListKeysByPlant(plantHandle) where Array.IndexOf(handles, x.Handle) == -1 select x;
-            var handlesIn = string.Join(",", keysIn.Select(x => QuoteSql(x.Handle))).Trim();
+            var keysNotIn = from x in await ListKeysByPlant(plantHandle) where Array.IndexOf(handles, x.Handle) == -1 select x;
+            var handlesIn = string.Join(",", keysNotIn.Select(x => QuoteSql(x.Handle))).Trim();
             if (handlesIn.Length > 0)
             {
                 await Connection.ExecuteAsync("DELETE FROM keys WHERE handle IN (" + handlesIn + ")");
@@ -1496,21 +1496,21 @@ namespace GarlaVia
 
         #region PlantUsers
 
-        public async Task<PlantUser> CreatePlantUser(ApiPlantUser apiPu, string plantHandle)
+        public async Task<PlantUser> CreatePlantUser(ApiPlantUser apiPlantUser, string plantHandle)
         {
             var plantUser = new PlantUser
             {
-                Handle = apiPu.Handle,
+                Handle = apiPlantUser.Handle,
                 PlantHandle = plantHandle,
-                FirstName = apiPu.FirstName,
-                LastName = apiPu.LastName,
-                Email = apiPu.Email,
-                Role = apiPu.Role,
-                AccessPolicy = apiPu.AccessPolicy,
-                AccessTo = apiPu.AccessTo,
-                AccessFrom = apiPu.AccessFrom, 
-                LastSave = apiPu.LastSave,
-                Status = apiPu.Status
+                FirstName = apiPlantUser.FirstName,
+                LastName = apiPlantUser.LastName,
+                Email = apiPlantUser.Email,
+                Role = apiPlantUser.Role,
+                AccessPolicy = apiPlantUser.AccessPolicy,
+                AccessTo = apiPlantUser.AccessTo,
+                AccessFrom = apiPlantUser.AccessFrom, 
+                LastSave = apiPlantUser.LastSave,
+                Status = apiPlantUser.Status
             };
             await Connection.InsertAsync(plantUser);
             return plantUser;
@@ -1523,12 +1523,12 @@ namespace GarlaVia
             return await Connection.Table<PlantUser>().Where(x => x.Handle == userHandle && x.PlantHandle == plantHandle).FirstOrDefaultAsync();
         }
 
-        public async Task UpdatePlantUser(PlantUser pu)
+        public async Task UpdatePlantUser(PlantUser plantUser)
         {
-            if (pu == null)
-                throw new ArgumentNullException(nameof(pu));
-            pu.LastSave = DateTime.UtcNow;
-            await Connection.UpdateAsync(pu);
+            if (plantUser == null)
+                throw new ArgumentNullException(nameof(plantUser));
+            plantUser.LastSave = DateTime.UtcNow;
+            await Connection.UpdateAsync(plantUser);
         }
 
         public async Task<List<PlantUser>> ListPlantUsers(string plantHandle)

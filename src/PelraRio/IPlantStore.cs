@@ -64,8 +64,8 @@ namespace PelraRio
         Task<Device> GetGatewayByAddress(string address);
         Task UpdateGateway(GatewayUpdateData args);
         Task<List<Remote>> GetGatewayMatchedRemotes(string gatewayHandle);
-        Task<List<RoomRemote>> GetGatewayRoomRemotes(string plantHandle, string gatewayhandle);
-        Task<List<Remote>> GetGatewayRemotesNotInRooms(string plantHandle, string gatewayhandle);
+        Task<List<RoomRemote>> GetGatewayRoomRemotes(string plantHandle, string gatewayHandle);
+        Task<List<Remote>> GetGatewayRemotesNotInRooms(string plantHandle, string gatewayHandle);
         Task DeleteGateway(Device device);
     }
 }
