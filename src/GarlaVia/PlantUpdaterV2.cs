@@ -455,9 +455,8 @@ namespace GarlaVia
 
         private static void UpdatePlant(Plant existing, ApiPlant update)
         {
-            byte[] salt = null;
             existing.ShowInHome = update.ShowInHome;
-            existing.Salt = salt;
+            existing.Salt = null;
             existing.Name = update.Name;
             existing.ShowInHome = update.ShowInHome;
             existing.SyncHomeSettings = update.SyncHomeSettings;

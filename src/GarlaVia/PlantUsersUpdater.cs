@@ -17,7 +17,7 @@ namespace GarlaVia
 			this.database = database;
 		}
 
-		public async Task<PlantUser> Update(GarlaVia.ApiPlantUser apiPlantUser, string plantHandle)
+		public async Task<PlantUser> Update(ApiPlantUser apiPlantUser, string plantHandle)
 		{
 			PlantUser existing = await database.LoadPlantUser(apiPlantUser.Handle, plantHandle);
 			if (existing == null)
@@ -30,7 +30,7 @@ namespace GarlaVia
 			return existing;
 		}
 
-		private void UpdatePlantUser(PlantUser existing, GarlaVia.ApiPlantUser apiPlantUser)
+		private void UpdatePlantUser(PlantUser existing, ApiPlantUser apiPlantUser)
 		{
 			existing.Handle = apiPlantUser.Handle;
 			existing.FirstName = apiPlantUser.FirstName;
