@@ -17,8 +17,6 @@ namespace GarlaVia {
             };
         }
 
-        public static PlantUpdateInfo CreateForDorriria(Plant plant, string plantStatus) => CreateForYesly(plant, plantStatus);
-
         public static PlantUpdateInfo CreateForToolbox(Plant plant, bool? isOwner = null, bool? showInHome = null) {
             return new PlantUpdateInfo(OriginToolbox) {
                 PlantHandle = plant.Handle,

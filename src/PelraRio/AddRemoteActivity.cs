@@ -102,7 +102,7 @@ namespace PelraRio
             await Remotes.InsertRemoteInRoomCommand.Execute(roomRemote);
 
             var plant = await App.PlantStore.GetActivePlant();
-            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForDorriria(plant, null));
+            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForYesly(plant, null));
 
             UpdateUI(false);
         }

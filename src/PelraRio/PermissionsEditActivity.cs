@@ -109,7 +109,7 @@ namespace PelraRio
                 accessTo);
 
             var plant = await App.Database.LoadPlant(plantHandle);
-            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForDorriria(plant, null));
+            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForYesly(plant, null));
 
             Finish();
         }

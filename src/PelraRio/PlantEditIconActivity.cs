@@ -102,7 +102,7 @@ namespace PelraRio
             plantData.Icon = IconViewModel.GetActiveIcon().Icon;
 
             await Plant.UpdatePlantCommand.Execute(plantData);
-            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForDorriria(Plant.Item.Plant, null));
+            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForYesly(Plant.Item.Plant, null));
 
             Finish();
         }

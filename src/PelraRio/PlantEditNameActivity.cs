@@ -87,7 +87,7 @@ namespace PelraRio
         {
             plantData.Name = this.plantName.EditText.Text;
             await Plant.UpdatePlantCommand.Execute(this.plantData);
-            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForDorriria(Plant.Item.Plant, null));
+            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForYesly(Plant.Item.Plant, null));
             Finish();
         }
 

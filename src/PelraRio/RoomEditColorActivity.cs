@@ -100,7 +100,7 @@ namespace PelraRio
             roomData.Color = menuItem.Color;
             await Room.UpdateRoomData.Execute(roomData);
             Plant plant = await App.PlantStore.GetPlant(this.plantHandle);
-            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForDorriria(plant, null));
+            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForYesly(plant, null));
             Finish();
         }
         #endregion

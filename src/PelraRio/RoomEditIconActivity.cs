@@ -101,7 +101,7 @@ namespace PelraRio
             roomData.Icon = menuItem.Icon;
             await Room.UpdateRoomData.Execute(this.roomData);
             Plant plant = await App.PlantStore.GetPlant(this.plantHandle);
-            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForDorriria(plant, null));
+            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForYesly(plant, null));
             Finish();
         }
         #endregion

@@ -95,7 +95,7 @@ namespace PelraRio
         {
             roomData.Name = roomName.EditText.Text;
             await Room.UpdateRoomData.Execute(roomData);
-            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForDorriria(this.plant, null));
+            await App.Api.UpdatePlant(PlantUpdateInfo.CreateForYesly(this.plant, null));
             Finish();
         }
 
