@@ -58,7 +58,7 @@ namespace PelraRio
         Task UpdateDevice(Device device);
         Task DeleteDevice(Device device);
 
-        Task<Key> CreateGatewayDeviceKey(string handle);
+        Task<Key> CreateGatewayDeviceKey(string address);
         Task<List<Device>> GetGateways(string plantHandle);
         Task<Device> GetGateway(string handle);
         Task<Device> GetGatewayByAddress(string address);
