@@ -58,14 +58,14 @@ namespace PelraRio
         Task UpdateDevice(Device device);
         Task DeleteDevice(Device device);
 
-        Task<Key> CreateGatewayDeviceKey(string handle);
+        Task<Key> CreateGatewayDeviceKey(string address);
         Task<List<Device>> GetGateways(string plantHandle);
         Task<Device> GetGateway(string handle);
         Task<Device> GetGatewayByAddress(string address);
         Task UpdateGateway(GatewayUpdateData args);
         Task<List<Remote>> GetGatewayMatchedRemotes(string gatewayHandle);
-        Task<List<RoomRemote>> GetGatewayRoomRemotes(string plantHandle, string gatewayhandle);
-        Task<List<Remote>> GetGatewayRemotesNotInRooms(string plantHandle, string gatewayhandle);
+        Task<List<RoomRemote>> GetGatewayRoomRemotes(string plantHandle, string gatewayHandle);
+        Task<List<Remote>> GetGatewayRemotesNotInRooms(string plantHandle, string gatewayHandle);
         Task DeleteGateway(Device device);
     }
 }
