@@ -10,7 +10,6 @@ using Android.Widget;
 using GarlaVia;
 using GarlaVia.Model;
 using IntentData = PelraRio.Constants;
-using DorririaDeviceData = GarlaVia.YeslyDeviceData;
 
 namespace PelraRio
 {
@@ -22,7 +21,7 @@ namespace PelraRio
     private const string CheckFragmentTag = "FRAGMENT-CHECK";
 
     Device device;
-    public int deviceVersion; // used to display to user in check fragment until updated and checked, then match the device
+    public int DeviceVersion; // used to display to user in check fragment until updated and checked, then match the device
     byte[] firmwareData;
     BleTransactionManager btm;
     IHardwareBleAdvertiser advertiser;
@@ -85,7 +84,7 @@ namespace PelraRio
         {
           if (!deviceFound)
           {
-            deviceVersion = e.Device.FirmwareVersion;
+            DeviceVersion = e.Device.FirmwareVersion;
 
             UpdateUI();
             
@@ -95,7 +94,7 @@ namespace PelraRio
 
           if (isReboot)
           {
-            deviceVersion = e.Device.FirmwareVersion;
+            DeviceVersion = e.Device.FirmwareVersion;
             ShowUpdateDoneFragment();
             // We could just call ShowUpdateCheckFragment(), but I'd like
             // the user to know theys been updated and that they can 
@@ -219,7 +218,7 @@ namespace PelraRio
 
     public async Task<bool> CheckForUpdates()
     {
-      var result = await App.Api.CheckFirmwareUpdate(device.Tag, device.Handle, deviceVersion);
+      var result = await App.Api.CheckFirmwareUpdate(device.Tag, device.Handle, DeviceVersion);
       FirmwareUpdate = null;
       if(result != null && result.IsOk)
       {
@@ -267,10 +266,10 @@ namespace PelraRio
 
       this.btm = new BleTransactionManager(this, device.Address, DeviceGatewayData.UuidDevice.ToUUID())
         .UseFastConnection(writeStreamDelay, retryDelay)
-        .Write(DorririaDeviceData.UuidFirmwareWrite.ToUUID(), data, delay: checkDelay)
-        .Check(DorririaDeviceData.UuidFirmwareCheck.ToUUID(), IsFirmwareStartAccepted, null, IsFirmwareStartValid)
-        .WriteStream(DorririaDeviceData.UuidFirmwareWrite.ToUUID(), firmwareData, delay: checkMax - 10) // Its important that we don't create delay in the streaming
-        .Check(DorririaDeviceData.UuidFirmwareCheck.ToUUID(), IsFirmwareEndAccepted, null, IsFirmwareEndValid);
+        .Write(YeslyDeviceData.UuidFirmwareWrite.ToUUID(), data, delay: checkDelay)
+        .Check(YeslyDeviceData.UuidFirmwareCheck.ToUUID(), IsFirmwareStartAccepted, null, IsFirmwareStartValid)
+        .WriteStream(YeslyDeviceData.UuidFirmwareWrite.ToUUID(), firmwareData, delay: checkMax - 10) // Its important that we don't create delay in the streaming
+        .Check(YeslyDeviceData.UuidFirmwareCheck.ToUUID(), IsFirmwareEndAccepted, null, IsFirmwareEndValid);
       btm.Progress += (object sender, BleTransactionManagerProgressEventArgs e) => 
           {
             if (e.IsStreamWrite)
@@ -363,7 +362,7 @@ namespace PelraRio
     {
       var activity = Activity as DeviceUpdateActivity;
       if (activity != null)
-        versionNumber.Text = UXSupport.GetFormatedText(activity, Resource.String.device_update_device_version_format_adjustment, activity.deviceVersion);
+        versionNumber.Text = UXSupport.GetFormatedText(activity, Resource.String.device_update_device_version_format_adjustment, activity.DeviceVersion);
 
       // Set to "Updated!" - For some reason, need to reapply the 'done' icon.
       if(IsUpdated)
@@ -381,8 +380,7 @@ namespace PelraRio
 
     private async void HandleCheck(object sender, EventArgs e)
     {
-      FragmentActivity act = this.Activity;
-      var activity = act as DeviceUpdateActivity;
+      var activity = Activity as DeviceUpdateActivity;
       
       if (activity != null)
       {

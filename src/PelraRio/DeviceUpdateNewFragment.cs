@@ -35,7 +35,7 @@ namespace PelraRio
         {
             if (Activity is DeviceUpdateActivity activity)
             {
-                if (activity.deviceVersion == activity.FirmwareUpdate.VersionNumber)
+                if (activity.DeviceVersion == activity.FirmwareUpdate.VersionNumber)
                 {
                     title.SetText(Resource.String.device_update_new_reinstall_title);
                     versionName.SetText(Resource.String.device_update_new_reinstall_newer_version);
