@@ -196,7 +196,7 @@ namespace PelraRio
     {
       if (CanUpdateUI)
       {
-        ReplaceFragment(Resource.Id.container, new DeviceUpdateErrorFragment { isDownload = isDownload });
+        ReplaceFragment(Resource.Id.container, new DeviceUpdateErrorFragment { IsDownload = isDownload });
       }
     }
 

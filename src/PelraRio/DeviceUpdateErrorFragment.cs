@@ -10,7 +10,7 @@ namespace PelraRio
         private TextView title;
         private TextView subtitle;
         private Button buttonRetry;
-        public bool isDownload { get; set; }
+        public bool IsDownload { get; set; }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -26,8 +26,8 @@ namespace PelraRio
 
         private void SetupUI()
         {
-            title.SetText(isDownload ? Resource.String.device_update_error_download_title : Resource.String.device_update_error_update_title);
-            subtitle.SetText(isDownload ? Resource.String.device_update_error_download_text : Resource.String.device_update_error_update_text);
+            title.SetText(IsDownload ? Resource.String.device_update_error_download_title : Resource.String.device_update_error_update_title);
+            subtitle.SetText(IsDownload ? Resource.String.device_update_error_download_text : Resource.String.device_update_error_update_text);
 
             buttonRetry.Click += ButtonRetryHandler;
         }
@@ -36,7 +36,7 @@ namespace PelraRio
         {
             if (Activity is DeviceUpdateActivity activity)
             {
-                if (isDownload)
+                if (IsDownload)
                 {
                     activity.ShowDownloadingFragment();
                 }

@@ -179,7 +179,7 @@ namespace PelraRio
             if (CanUpdateUI)
             {
                 var frag = new GatewayUpdateErrorFragment();
-                frag.isDownload = isDownload;
+                frag.IsDownload = isDownload;
                 ReplaceFragment(Resource.Id.fragment_detail, frag);
             }
         }

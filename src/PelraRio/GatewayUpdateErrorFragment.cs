@@ -12,7 +12,7 @@ namespace PelraRio
 		private TextView subtitle;
 		private Button buttonRetry;
 
-		public bool isDownload { get; set; }
+		public bool IsDownload { get; set; }
 
 		/// <summary>
 		/// To be used by the system.
@@ -31,8 +31,8 @@ namespace PelraRio
 
 		private void SetupUI()
 		{
-			title.SetText(isDownload ? Resource.String.gateway_update_downloaderr_title : Resource.String.gateway_update_updateerr_title);
-			subtitle.SetText(isDownload ? Resource.String.gateway_update_downloaderr_subtitle : Resource.String.gateway_update_updateerr_subtitle);
+			title.SetText(IsDownload ? Resource.String.gateway_update_downloaderr_title : Resource.String.gateway_update_updateerr_title);
+			subtitle.SetText(IsDownload ? Resource.String.gateway_update_downloaderr_subtitle : Resource.String.gateway_update_updateerr_subtitle);
 
 			buttonRetry.Click += ButtonRetryHandler;
 		}
@@ -42,7 +42,7 @@ namespace PelraRio
 			GatewayUpdateActivity activity = Activity as GatewayUpdateActivity;
 			if (activity != null)
 			{
-				if (isDownload)
+				if (IsDownload)
 				{
 					activity.ShowDownloadingFragment();
 				}
