@@ -5,7 +5,6 @@ using Android.Views;
 using Android.Widget;
 using GarlaVia;
 using System;
-using Console = System.Console;
 using Android.Support.Design.Widget;
 
 namespace PelraRio
