@@ -118,8 +118,8 @@ namespace PelraRio
             this.updatesButton.FindViewById<TextView>(Resource.Id.textview_title).Text = this.Resources.GetText(Resource.String.fwupdate_manage_button);
             this.updatesButton.Click += (sender, e) => {
                 var intent = new Intent(this, typeof(GatewayUpdateActivity));
-                intent.PutExtra("com.zentavik.GatewayHandle", this.model.UIGateway.Handle);
-                intent.PutExtra("com.zentavik.DeviceAddress", this.model.UIGateway.Device.Address);
+                intent.PutExtra(Constants.GatewayHandle, this.model.UIGateway.Handle);
+                intent.PutExtra(Constants.DeviceAddress, this.model.UIGateway.Device.Address);
                 this.StartActivity(intent);
             };
 
@@ -132,16 +132,16 @@ namespace PelraRio
         private void WifiSettingsButtonHandler(object sender, EventArgs e)
         {
             var intent = new Intent(this, typeof(GatewayWifiSetupActivity));
-            intent.PutExtra("com.zentavik.PlantHandle", this.model.UIGateway.Device.PlantHandle);
-            intent.PutExtra("com.zentavik.BleAddress", this.gatewayBleAddress);
-            intent.PutExtra("com.zentavik.DeviceAddress", this.model.UIGateway.Device.Address);
+            intent.PutExtra(Constants.PlantHandle, this.model.UIGateway.Device.PlantHandle);
+            intent.PutExtra(Constants.BleAddress, this.gatewayBleAddress);
+            intent.PutExtra(Constants.DeviceAddress, this.model.UIGateway.Device.Address);
             this.StartActivity(intent);
         }
 
         protected override void SetupData()
         {
-            this.gatewayDeviceAddress = Intent.GetStringExtra("com.zentavik.DeviceAddress");
-            this.model = new GatewayViewModel(Intent.GetStringExtra("com.zentavik.GatewayHandle"), null);
+            this.gatewayDeviceAddress = Intent.GetStringExtra(Constants.DeviceAddress);
+            this.model = new GatewayViewModel(Intent.GetStringExtra(Constants.GatewayHandle), null);
         }
 
         protected override async Task UpdateData(bool isCreate = false)

@@ -40,8 +40,8 @@ namespace PelraRio
 
         protected override void SetupData()
         {
-            this.gatewayHandle = Intent.GetStringExtra("com.zentavik.GatewayHandle");
-            this.plantHandle = Intent.GetStringExtra("com.zentavik.PlantHandle");
+            this.gatewayHandle = Intent.GetStringExtra(Constants.GatewayHandle);
+            this.plantHandle = Intent.GetStringExtra(Constants.PlantHandle);
             this.gatewayVM = new GatewayViewModel(this.gatewayHandle, this.plantHandle);
             this.gatewayData = new GatewayUpdateData { Handle = gatewayHandle };
         }

@@ -117,19 +117,19 @@ namespace PelraRio
 			{
 				case "action-appearance":
 					intent = new Intent(this, typeof(GatewayEditNameActivity));
-					intent.PutExtra("com.zentavik.GatewayHandle", gatewayHandle);
+					intent.PutExtra(Constants.GatewayHandle, gatewayHandle);
 					StartActivityForResult(intent, RequestEdit);
 					break;
 				case "action-devices":
 					intent = new Intent(Application.Context, typeof(GatewayManageDevicesActivity));
-					intent.PutExtra("com.zentavik.GatewayHandle", gatewayHandle);
-					intent.PutExtra("com.zentavik.PlantHandle", Intent.GetStringExtra("com.zentavik.PlantHandle"));
+					intent.PutExtra(Constants.GatewayHandle, gatewayHandle);
+					intent.PutExtra(Constants.PlantHandle, Intent.GetStringExtra(Constants.PlantHandle));
 					StartActivityForResult(intent, RequestEdit);
 					break;
                 case "action-about":
                     intent = new Intent(Application.Context, typeof(GatewayDetailsActivity));
-                    intent.PutExtra("com.zentavik.GatewayHandle", gatewayHandle);
-					intent.PutExtra("com.zentavik.DeviceAddress", gatewayVM.UIGateway.Device.Address);
+                    intent.PutExtra(Constants.GatewayHandle, gatewayHandle);
+					intent.PutExtra(Constants.DeviceAddress, gatewayVM.UIGateway.Device.Address);
 					StartActivity(intent);
                     break;
 				case "action-delete":
@@ -140,8 +140,8 @@ namespace PelraRio
 
 		protected override void SetupData()
         {
-			string plantHandle = Intent.GetStringExtra("com.zentavik.PlantHandle");
-            gatewayHandle = Intent.GetStringExtra("com.zentavik.GatewayHandle");
+			string plantHandle = Intent.GetStringExtra(Constants.PlantHandle);
+            gatewayHandle = Intent.GetStringExtra(Constants.GatewayHandle);
             gatewayVM = new GatewayViewModel(gatewayHandle, plantHandle);
             settingsViewModel = new GatewaySettingsViewModel();
         }
@@ -149,7 +149,7 @@ namespace PelraRio
         protected override async Task UpdateData(bool isCreate = false)
         {
             await settingsViewModel.UpdateItems.Execute();
-            plant = await App.PlantStore.GetPlant(Intent.GetStringExtra("com.zentavik.PlantHandle"));
+            plant = await App.PlantStore.GetPlant(Intent.GetStringExtra(Constants.PlantHandle));
             await gatewayVM.LoadGateway.Execute(null);
             await gatewayVM.LoadDevicesCommand.Execute();
         }

@@ -182,7 +182,7 @@ namespace PelraRio
 
             if (resultCode == Result.Ok && requestCode == RequestWifiNetworkName)
             {
-                SetWifiNetwork(data.GetStringExtra("com.zentavik.WifiSsid"), null);
+                SetWifiNetwork(data.GetStringExtra(Constants.WifiSsid), null);
             }
         }
 
@@ -190,9 +190,9 @@ namespace PelraRio
 
         protected override void SetupData()
         {
-            gatewayBleAddress = Intent.GetStringExtra("com.zentavik.BleAddress");
-            gatewayDeviceAddress = Intent.GetStringExtra("com.zentavik.DeviceAddress");
-            gatewayFlags = (LandaVio)Intent.GetIntExtra("com.zentavik.DeviceFlags", 0);
+            gatewayBleAddress = Intent.GetStringExtra(Constants.BleAddress);
+            gatewayDeviceAddress = Intent.GetStringExtra(Constants.DeviceAddress);
+            gatewayFlags = (LandaVio)Intent.GetIntExtra(Constants.DeviceFlags, 0);
 
             gatewayDevice = new Device()
             {
@@ -228,7 +228,7 @@ namespace PelraRio
 
             wifiNamesList.Clear();
 
-            plant = await App.PlantStore.GetPlant(Intent.GetStringExtra("com.zentavik.PlantHandle"));
+            plant = await App.PlantStore.GetPlant(Intent.GetStringExtra(Constants.PlantHandle));
 
             gatewayKey = await App.PlantStore.GetDeviceKey(gatewayDeviceAddress, Key.TypeGateway, 0);
 
@@ -319,7 +319,7 @@ namespace PelraRio
         {
             var i = new Intent(this, typeof(GatewayWifiChooserActivity));
 
-            i.PutStringArrayListExtra("com.zentavik.WifiList", wifiNamesList);
+            i.PutStringArrayListExtra(Constants.WifiList, wifiNamesList);
 
             StartActivityForResult(i, RequestWifiNetworkName);
         }

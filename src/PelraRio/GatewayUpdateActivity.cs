@@ -117,8 +117,8 @@ namespace PelraRio
 
         protected override void SetupData()
         {
-            this.gatewayHandle = Intent.GetStringExtra("com.zentavik.GatewayHandle");
-            this.gatewayDeviceAddress = Intent.GetStringExtra("com.zentavik.DeviceAddress");
+            this.gatewayHandle = Intent.GetStringExtra(Constants.GatewayHandle);
+            this.gatewayDeviceAddress = Intent.GetStringExtra(Constants.DeviceAddress);
         }
 
         protected override void SetupUI()

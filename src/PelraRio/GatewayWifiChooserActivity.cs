@@ -38,7 +38,7 @@ namespace PelraRio
 
         protected void SetupUI()
         {
-            var wifiList = Intent.GetStringArrayListExtra("com.zentavik.WifiList")
+            var wifiList = Intent.GetStringArrayListExtra(Constants.WifiList)
                 .OrderBy(x => x)
                 .Where(x => !String.IsNullOrWhiteSpace(x))
                 .Distinct()
@@ -71,7 +71,7 @@ namespace PelraRio
                 ssid = ssid.Trim('"');
             }
             var res = new Android.Content.Intent();
-            res.PutExtra("com.zentavik.WifiSsid", ssid);
+            res.PutExtra(Constants.WifiSsid, ssid);
             SetResult(Android.App.Result.Ok, res);
             Finish();
         }

@@ -118,7 +118,7 @@ namespace PelraRio
         switch (requestCode)
         {
           case RequestWifiNetworkName:
-            SetWifiNetwork(data.GetStringExtra("com.zentavik.WifiSsid"), null);
+            SetWifiNetwork(data.GetStringExtra(IntentData.WifiSsid), null);
             break;
         }
       }
@@ -215,7 +215,7 @@ namespace PelraRio
     public void SelectWifiNetwork()
     {
       var intent = new Intent(this, typeof(GatewayWifiChooserActivity));
-      intent.PutStringArrayListExtra("com.zentavik.WifiList", wifiNamesList);
+      intent.PutStringArrayListExtra(IntentData.WifiList, wifiNamesList);
       StartActivityForResult(intent, RequestWifiNetworkName);
     }
 

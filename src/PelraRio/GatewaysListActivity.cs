@@ -67,8 +67,8 @@ namespace PelraRio
 		private void ItemSelectedHandler(object sender, RecyclerClickEventArgs<UIGateway> e)
 		{
 			var gatewayActivity = new Intent(Android.App.Application.Context, typeof(GatewaySettingsActivity));
-			gatewayActivity.PutExtra("com.zentavik.GatewayHandle", e.Item.Handle);
-			gatewayActivity.PutExtra("com.zentavik.PlantHandle", this.Intent.GetStringExtra("com.zentavik.PlantHandle"));
+			gatewayActivity.PutExtra(Constants.GatewayHandle, e.Item.Handle);
+			gatewayActivity.PutExtra(Constants.PlantHandle, this.Intent.GetStringExtra(Constants.PlantHandle));
 			StartActivity(gatewayActivity);
 		}
 
@@ -80,7 +80,7 @@ namespace PelraRio
 		
 		protected override async Task UpdateData(bool isCreate = false)
 		{
-			var plantHandle = Intent.GetStringExtra("com.zentavik.PlantHandle");
+			var plantHandle = Intent.GetStringExtra(Constants.PlantHandle);
 			await Gateways.LoadItemsCommand.Execute(plantHandle);
 
 			var plant = await App.PlantStore.GetPlant(plantHandle);
@@ -114,7 +114,7 @@ namespace PelraRio
 		private void HandleFabClick(object sender, EventArgs e)
 		{ 
 			var scanActivity = new Intent(this, typeof(GatewayScanActivity));
-			scanActivity.PutExtra("com.zentavik.PlantHandle", this.Intent.GetStringExtra("com.zentavik.PlantHandle"));
+			scanActivity.PutExtra(Constants.PlantHandle, this.Intent.GetStringExtra(Constants.PlantHandle));
 			StartActivity(scanActivity);
 		}
 	}
