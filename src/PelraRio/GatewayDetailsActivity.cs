@@ -75,7 +75,7 @@ namespace PelraRio
 
         private void HandleScanResultReceived(object sender, ScanResultEventArgs e)
         {
-            if (e.Device.Tag == "GATEWAY" && 
+            if (e.Device.Tag == DeviceInfo.FinderGateway && 
                 e.Device.Address == this.gatewayDeviceAddress && 
                 e.IsRepeater == false && this.model.UIGateway != null)
             {

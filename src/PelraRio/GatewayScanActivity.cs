@@ -156,7 +156,7 @@ namespace PelraRio
 
         private async void HandleScanResultReceived(object sender, ScanResultEventArgs e)
         {
-            if (CanUpdateUI && Gateways != null && e.Device.Tag == "GATEWAY" && !e.IsRepeater)
+            if (CanUpdateUI && Gateways != null && e.Device.Tag == DeviceInfo.FinderGateway && !e.IsRepeater)
             {
                 await Gateways.UpdateItemFromDeviceCommand.Execute(
                     new UIItemDeviceUpdate(e.Device, ((Android.Bluetooth.LE.ScanResult)e.Result).Device.Address));

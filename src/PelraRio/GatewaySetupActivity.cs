@@ -197,7 +197,7 @@ namespace PelraRio
             gatewayDevice = new Device()
             {
                 Address = gatewayDeviceAddress,
-                Tag = "GATEWAY"
+                Tag = DeviceInfo.FinderGateway
             };
 
             gatewayDevice.Data = gatewayDevice.AddressBytes.Skip(2).ToArray();
@@ -293,7 +293,7 @@ namespace PelraRio
 
         void HandleScanResultReceived(object sender, ScanResultEventArgs e)
         {
-            if (e.Device.Tag == "GATEWAY")
+            if (e.Device.Tag == DeviceInfo.FinderGateway)
             {
                 if (e.Device.Address == gatewayDeviceAddress && !e.IsRepeater)
                 {

@@ -196,7 +196,7 @@ namespace PelraRio
 
         public async Task<bool> CheckForUpdates()
         {
-            var res = await App.Api.CheckFirmwareUpdate("GATEWAY", this.gatewayHandle, this.GatewayVersion);
+            var res = await App.Api.CheckFirmwareUpdate(DeviceInfo.FinderGateway, this.gatewayHandle, this.GatewayVersion);
             this.FirmwareUpdate = null;
             if (res != null && res.IsOk)
                 this.FirmwareUpdate = res.Data;
