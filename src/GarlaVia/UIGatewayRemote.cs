@@ -24,7 +24,7 @@ namespace GarlaVia {
 
         public string UIAction => null;
 
-        public string UIItemType => "REMOTE";
+        public string UIItemType => UIListItemType.Remote;
 
         public string UIColor => null;
 

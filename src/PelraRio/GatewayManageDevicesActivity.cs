@@ -110,7 +110,7 @@ namespace PelraRio
 
         private void CheckIfSameDevice(GatewayRemoteItem item)
         {
-            if (item.ItemType == "REMOTE")
+            if (item.ItemType == UIListItemType.Remote)
             {
                 GatewayRemoteItem dupItem = gatewayViewModel.Items.FirstOrDefault(x => (x.Remote?.DeviceHandle == item.Remote.DeviceHandle) && (x.Remote?.Handle != item.Remote.Handle));
                 if (dupItem != null)

@@ -25,7 +25,7 @@ namespace PelraRio
                 UITitle = "action_name",
                 UIText = "action_appearance_gateway_subtitle",
                 UIIcon = "ic_list_appearance",
-                UIItemType = "L10N-ITEM",
+                UIItemType = UIListItemType.LocalizableItem,
                 UIAction = "ic_chevron_right",
             },
             new UIListItem<MenuItemData>()
@@ -34,7 +34,7 @@ namespace PelraRio
                 UITitle = "action_devices",
                 UIText = "action_devices_subtitle",
                 UIIcon = "ic_list_devices",
-                UIItemType = "L10N-ITEM",
+                UIItemType = UIListItemType.LocalizableItem,
                 UIAction = "ic_chevron_right",
             },
             new UIListItem<MenuItemData>()
@@ -43,19 +43,19 @@ namespace PelraRio
                 UITitle = "action_about",
                 UIText = "action_about_subtitle",
                 UIIcon = "ic_list_info",
-                UIItemType = "L10N-ITEM",
+                UIItemType = UIListItemType.LocalizableItem,
                 UIAction = "ic_chevron_right",
             },
             new UIListItem<MenuItemData>()
             {
                 Id = "spacer1",
-                UIItemType = "SPACER",
+                UIItemType = UIListItemType.Spacer,
             },
             new UIListItem<MenuItemData>()
             {
                 Id = "action-delete",
                 UITitle = "action_remove",
-                UIItemType = "L10N-ITEM-DELETE",
+                UIItemType = UIListItemType.LocalizableItemDelete,
             },
         };
     }

@@ -37,8 +37,8 @@ namespace PelraRio
             this.AssignAllDevicesToGateway = new Command(ExecuteAssignAllDevices);
         }
 
-        public int DevicesCount { get => Items.Count((x) => x.ItemType == "REMOTE"); }
-        public int AssignedDevicesCount { get => Items.Count((x) => x.ItemType == "REMOTE" && x.Assigned == 1); }
+        public int DevicesCount { get => Items.Count((x) => x.ItemType == UIListItemType.Remote); }
+        public int AssignedDevicesCount { get => Items.Count((x) => x.ItemType == UIListItemType.Remote && x.Assigned == 1); }
 
         private async Task ExecuteLoadGateway(string gatewayBleAddress = null)
         {
@@ -72,7 +72,7 @@ namespace PelraRio
                 {
                     items.Add(new GatewayRemoteItem()
                     {
-                        ItemType = "GATEWAY-MATCHED-DEVICES",
+                        ItemType = UIListItemType.GatewayAssignedDevicesHeader,
                         GatewayName = "gateway_devices_list_header_assigned",
                     });
                     items.AddRange(assignedItems);
@@ -82,7 +82,7 @@ namespace PelraRio
                 {
                     items.Add(new GatewayRemoteItem()
                     {
-                        ItemType = "GATEWAY-UNMATCHED-DEVICES",
+                        ItemType = UIListItemType.GatewayUnassignedDevicesHeader,
                         GatewayName = "gateway_devices_list_header_unassigned",
                     });
                     items.AddRange(unassignedItems);
@@ -97,7 +97,7 @@ namespace PelraRio
                     {
                         items.Add(new GatewayRemoteItem()
                         {
-                            ItemType = "OTHER-GATEWAY-DEVICES",
+                            ItemType = UIListItemType.OtherGatewayDevicesHeader,
                             GatewayName = gateway.Name,
                         });
                         items.AddRange(otherGatewayItems);
@@ -156,7 +156,7 @@ namespace PelraRio
 
                         items.Add(new GatewayRemoteItem()
                         {
-                            ItemType = "ROOM",
+                            ItemType = UIListItemType.Room,
                             Room = room,
                             Color = room.Color,
                         });
@@ -167,7 +167,7 @@ namespace PelraRio
 
                     items.Add(new GatewayRemoteItem()
                     {
-                        ItemType = "REMOTE",
+                        ItemType = UIListItemType.Remote,
                         Color = deviceColor,
                         UIRemote = uiRemote,
                         OutOfRange = false,
@@ -182,7 +182,7 @@ namespace PelraRio
                 items.Add(new GatewayRemoteItem()
                 {
                     Room = new Room() { Name = "remotecustomization_unmatched" },
-                    ItemType = "L10N-HEADER",
+                    ItemType = UIListItemType.LocalizableHeader,
                 });
 
                 foreach (var r in remotesWithoutRooms)
@@ -194,7 +194,7 @@ namespace PelraRio
                         items.Add(new GatewayRemoteItem()
                         {
                             UIRemote = uiRemote,
-                            ItemType = "REMOTE",
+                            ItemType = UIListItemType.Remote,
                             Color = "blue_grey",
                             Assigned = await this.CheckIfAssigned(r.DeviceHandle),
                          });

@@ -63,7 +63,7 @@ namespace PelraRio
 
         public string UIAction => null;
 
-        public string UIItemType => "GATEWAY";
+        public string UIItemType => UIListItemType.Gateway;
 
         public bool UISelectedState { get; set; }
 

@@ -58,19 +58,19 @@ namespace PelraRio
             var item = GetItem(position);
             switch (item.ItemType)
             {
-                case "L10N-HEADER":
+                case UIListItemType.LocalizableHeader:
                     return ItemTypeNoRoomHeader;
-                case "ROOM":
+                case UIListItemType.Room:
                     return ItemTypeRoomHeader;
-                case "REMOTE":
+                case UIListItemType.Remote:
                     if (item.OutOfRange)
                         return ItemTypeOutOfRange;
                     return ItemTypeRemote;
-                case "GATEWAY-MATCHED-DEVICES":
-                case "GATEWAY-UNMATCHED-DEVICES":
-                case "OTHER-GATEWAY-DEVICES":
+                case UIListItemType.GatewayAssignedDevicesHeader:
+                case UIListItemType.GatewayUnassignedDevicesHeader:
+                case UIListItemType.OtherGatewayDevicesHeader:
                     return ItemTypeGatewayHeader;
-                case "EMPTY":
+                case UIListItemType.Empty:
                     return ItemTypeEmpty;
                 default:
                     return base.GetItemViewType(position);
@@ -190,7 +190,7 @@ namespace PelraRio
 
             public void Update(GatewayRemoteItem item)
             {
-                if (item.ItemType == "ROOM")
+                if (item.ItemType == UIListItemType.Room)
                 {
                     this.littleColoredDot.SetColorFilter(
                     UXSupport.GetColorResource(
@@ -202,22 +202,22 @@ namespace PelraRio
                         UXSupport.GetStringResource(this.ItemView.Context, item.Room.Name, item.Room.Name);
                 }
                 // The last element when the device list is empty
-                else if (item.ItemType == "EMPTY")
+                else if (item.ItemType == UIListItemType.Empty)
                 {
                     this.title.Text = this.ItemView.Resources.GetText(Resource.String.gateway_no_devices_in_range_msg);
                 }
-                else if (item.ItemType == "L10N-HEADER")
+                else if (item.ItemType == UIListItemType.LocalizableHeader)
                 {
                     this.title.Text =
                         UXSupport.GetStringResource(this.ItemView.Context, item.Room.Name, item.Room.Name);
 
                 }
-                if (item.ItemType == "GATEWAY-MATCHED-DEVICES" ||
-                    item.ItemType == "GATEWAY-UNMATCHED-DEVICES")
+                if (item.ItemType == UIListItemType.GatewayAssignedDevicesHeader ||
+                    item.ItemType == UIListItemType.GatewayUnassignedDevicesHeader)
                 {
                     this.title.Text = UXSupport.GetStringResource(this.ItemView.Context, item.GatewayName, item.GatewayName);
                 }
-                if (item.ItemType == "OTHER-GATEWAY-DEVICES")
+                if (item.ItemType == UIListItemType.OtherGatewayDevicesHeader)
                 {
                     this.title.Text = this.ItemView.Context.GetFormatedText(Resource.String.gateway_remote_title_part_of_another_gateway, item.GatewayName);
                 }
