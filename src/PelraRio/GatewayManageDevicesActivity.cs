@@ -92,8 +92,8 @@ namespace PelraRio
         {
             if (item != null)
             {
-                if (item.Assigned == GatewayRemoteItem.AssignmentState.Matched ||
-                    item.Assigned == GatewayRemoteItem.AssignmentState.Found)
+                if (item.Assigned == GatewayRemoteItem.AssignmentState.AssignedToOtherGateway ||
+                    item.Assigned == GatewayRemoteItem.AssignmentState.NotAssigned)
                 {
                     await gatewayViewModel.AssignDeviceToGateway.Execute(item);
                     CheckIfSameDevice(item);

@@ -38,7 +38,7 @@ namespace PelraRio
         }
 
         public int DevicesCount { get => Items.Count((x) => x.ItemType == UIListItemType.Remote); }
-        public int AssignedDevicesCount { get => Items.Count((x) => x.ItemType == UIListItemType.Remote && x.Assigned == 1); }
+        public int AssignedDevicesCount { get => Items.Count((x) => x.ItemType == UIListItemType.Remote && x.Assigned == GatewayRemoteItem.AssignmentState.Assigned); }
 
         private async Task ExecuteLoadGateway(string gatewayBleAddress = null)
         {
@@ -218,7 +218,7 @@ namespace PelraRio
                 var devices = this.Items.Where((x) => x.Remote != null && x.Remote.Handle == item.Remote.Handle).ToList();
                 foreach (var gwRemoteItem in devices)
                 {
-                    gwRemoteItem.Assigned = 0;
+                    gwRemoteItem.Assigned = GatewayRemoteItem.AssignmentState.NotAssigned;
                     var device = await App.PlantStore.GetDevice(gwRemoteItem.Remote.DeviceHandle);
                     device.GatewayHandle = null;
                     await App.PlantStore.UpdateDevice(device);
@@ -250,7 +250,7 @@ namespace PelraRio
                 var devices = this.Items.Where((x) => x.Remote != null && x.Remote.Handle == item.Remote.Handle).ToList();
                 foreach (var gwRemoteItem in devices)
                 {
-                    gwRemoteItem.Assigned = 1;
+                    gwRemoteItem.Assigned = GatewayRemoteItem.AssignmentState.Assigned;
                     var device = await App.PlantStore.GetDevice(gwRemoteItem.Remote.DeviceHandle);
                     device.GatewayHandle = this.gatewayHandle;
                     await App.PlantStore.UpdateDevice(device);
@@ -279,11 +279,11 @@ namespace PelraRio
             try
             {
 
-                var remotes = this.Items.Where((x) => x.Remote != null && x.Assigned==0).ToList();
+                var remotes = this.Items.Where((x) => x.Remote != null && x.Assigned==GatewayRemoteItem.AssignmentState.NotAssigned).ToList();
 
                 foreach (var gwRemoteItem in remotes)
                 {
-                    gwRemoteItem.Assigned = 1;
+                    gwRemoteItem.Assigned = GatewayRemoteItem.AssignmentState.Assigned;
                     var device = await App.PlantStore.GetDevice(gwRemoteItem.Remote.DeviceHandle);
                     device.GatewayHandle = this.gatewayHandle;
                     await App.PlantStore.UpdateDevice(device);
@@ -307,9 +307,9 @@ namespace PelraRio
         private async Task<int> CheckIfAssigned(string deviceHandle)
         {
             var device = await App.PlantStore.GetDevice(deviceHandle);
-            if (device.GatewayHandle == null) return 0;
-            if (device.GatewayHandle == this.gatewayHandle) return 1;
-            return 2;
+            if (device.GatewayHandle == null) return GatewayRemoteItem.AssignmentState.NotAssigned;
+            if (device.GatewayHandle == this.gatewayHandle) return GatewayRemoteItem.AssignmentState.Assigned;
+            return GatewayRemoteItem.AssignmentState.AssignedToOtherGateway;
 
         }
 
@@ -320,7 +320,7 @@ namespace PelraRio
         // Assigned: 0 to no gateway, 1 to this gateway, 2 to another one
         public static class AssignmentState
         {
-            public const int Found = 0, Assigned = 1, Matched = 2;
+            public const int NotAssigned = 0, Assigned = 1, AssignedToOtherGateway = 2;
         }
 
         public enum Assignment

@@ -143,8 +143,8 @@ namespace PelraRio
             {
                 switch (item.Assigned)
                 {
-                    case GatewayRemoteItem.AssignmentState.Matched:
-                    case GatewayRemoteItem.AssignmentState.Found:
+                    case GatewayRemoteItem.AssignmentState.AssignedToOtherGateway:
+                    case GatewayRemoteItem.AssignmentState.NotAssigned:
                         action.SetImageResource(Resource.Drawable.Add);
                         break;
                     case GatewayRemoteItem.AssignmentState.Assigned:
