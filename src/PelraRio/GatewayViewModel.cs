@@ -33,7 +33,7 @@ namespace PelraRio
             this.UpdateGateway = new Command<GatewayUpdateData>(ExecuteUpdateGateway);
             this.LoadDevicesCommand = new Command(ExecuteLoadDevices);
             this.AssignDeviceToGateway = new Command<GatewayRemoteItem>(ExecuteAssignDevice);
-            this.UnassignDeviceToGateway = new Command<GatewayRemoteItem>(ExecuteUnassingDevice);
+            this.UnassignDeviceToGateway = new Command<GatewayRemoteItem>(ExecuteUnassignDevice);
             this.AssignAllDevicesToGateway = new Command(ExecuteAssignAllDevices);
         }
 
@@ -90,9 +90,7 @@ namespace PelraRio
 
                 foreach(var gateway in otherGateways)
                 {
-                    var otherGatewayItems = new List<GatewayRemoteItem>();
-
-                    otherGatewayItems = await this.GetOtherGatewaysItems(uiRemotes, gateway.Handle);
+                    var otherGatewayItems = await this.GetOtherGatewaysItems(uiRemotes, gateway.Handle);
                     if (otherGatewayItems.Count != 0)
                     {
                         items.Add(new GatewayRemoteItem()
@@ -119,37 +117,37 @@ namespace PelraRio
 
         private async Task<List<GatewayRemoteItem>> GetAssignedItems(IList<IUIRemote> uiRemotes)
         {
-            var rrs = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, this.gatewayHandle);
-            return await this.BuildList(uiRemotes, rrs, this.gatewayHandle);
+            var roomRemotes = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, this.gatewayHandle);
+            return await this.BuildList(uiRemotes, roomRemotes, this.gatewayHandle);
         }
 
 
         private async Task<List<GatewayRemoteItem>> GetUnassignedItems(IList<IUIRemote> uiRemotes)
         {
-            var rrs = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, null);
-            return await this.BuildList(uiRemotes, rrs, null);
+            var roomRemotes = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, null);
+            return await this.BuildList(uiRemotes, roomRemotes, null);
         }
 
         
         private async Task<List<GatewayRemoteItem>> GetOtherGatewaysItems(IList<IUIRemote> uiRemotes, string otherGatewayHandle)
         {
-            var rrs = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, otherGatewayHandle);
-            return await this.BuildList(uiRemotes, rrs, otherGatewayHandle);
+            var roomRemotes = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, otherGatewayHandle);
+            return await this.BuildList(uiRemotes, roomRemotes, otherGatewayHandle);
         }
 
-        private async Task<List<GatewayRemoteItem>> BuildList(IList<IUIRemote> uiRemotes, List<RoomRemote> rrs, string gwhandle)
+        private async Task<List<GatewayRemoteItem>> BuildList(IList<IUIRemote> uiRemotes, List<RoomRemote> roomRemotes, string gwhandle)
         {
             var items = new List<GatewayRemoteItem>();
             string oldHandle = null;
             string deviceColor = "blue_grey";
 
-            foreach (var rr in rrs)
+            foreach (var roomRemote in roomRemotes)
             {
-                var uiRemote = uiRemotes.SingleOrDefault(x => x.Remote.Handle == rr.RemoteHandle);
+                var uiRemote = uiRemotes.SingleOrDefault(x => x.Remote.Handle == roomRemote.RemoteHandle);
 
                 if (uiRemote != null)
                 {
-                    var newHandle = rr.RoomHandle;
+                    var newHandle = roomRemote.RoomHandle;
                     if (oldHandle != newHandle || oldHandle == null)
                     {
                         Room room = await App.PlantStore.GetRoom(newHandle);
@@ -205,7 +203,7 @@ namespace PelraRio
         }
 
 
-        private async Task ExecuteUnassingDevice(GatewayRemoteItem item)
+        private async Task ExecuteUnassignDevice(GatewayRemoteItem item)
         {
             
             if (IsBusy)
