@@ -16,7 +16,7 @@ namespace PelraRio
         private bool isRebooting = false;
         private string gatewayDeviceAddress;
         private string gatewayHandle;
-        private TaskCompletionSource<bool> tsc;
+        private TaskCompletionSource<bool> upgradeCompletion;
         private Action<int> progressUpdate;
 
         protected override int LayoutResource => Resource.Layout.activity_gateway_update;
@@ -62,10 +62,10 @@ namespace PelraRio
             {
                 RunOnUiThread(CheckGatewayState);
 
-                if (this.isRebooting && this.tsc != null)
+                if (this.isRebooting && this.upgradeCompletion != null)
                 {
-                    this.tsc.TrySetResult(true);
-                    this.tsc = null;
+                    this.upgradeCompletion.TrySetResult(true);
+                    this.upgradeCompletion = null;
                     this.isRebooting = false;
                 }
             }
@@ -77,16 +77,16 @@ namespace PelraRio
                 e.ApplicationMessage.Payload.Length > 0 && 
                 !this.isRebooting)
             {
-                int pro = e.ApplicationMessage.Payload.FirstSpan[0];
-                if (pro >= 100)
+                int progress = e.ApplicationMessage.Payload.FirstSpan[0];
+                if (progress >= 100)
                 {
-                    if (this.tsc != null)
+                    if (this.upgradeCompletion != null)
                     {
-                        this.tsc.TrySetResult(true);
-                        this.tsc = null;
+                        this.upgradeCompletion.TrySetResult(true);
+                        this.upgradeCompletion = null;
                     }
                 }
-                this.progressUpdate?.Invoke(pro);
+                this.progressUpdate?.Invoke(progress);
             }
         }
 
@@ -206,15 +206,15 @@ namespace PelraRio
         public async Task<bool> DownloadFirmware(Action<int> progressUpdate)
         {
             var url = new Uri(this.FirmwareUpdate.DownloadUrl);
-            var m2mcmd = $"{this.FirmwareUpdate.DownloadUrl} {url.Host} {url.Port}";
-            this.tsc = new TaskCompletionSource<bool>();
-            await App.MqttService.SendToToolboxServer(this.gatewayHandle, "upgrade/url", m2mcmd);
+            var urlCommand = $"{this.FirmwareUpdate.DownloadUrl} {url.Host} {url.Port}";
+            this.upgradeCompletion = new TaskCompletionSource<bool>();
+            await App.MqttService.SendToToolboxServer(this.gatewayHandle, "upgrade/url", urlCommand);
 
             this.progressUpdate = progressUpdate;
             this.progressUpdate?.Invoke(0);
             try
             {
-                return await this.tsc.Task;
+                return await this.upgradeCompletion.Task;
             }
             catch (Exception ex)
             {
@@ -226,14 +226,14 @@ namespace PelraRio
         public async Task<bool> UpdateFirmware(Action<int> progressUpdate)
         {
             this.isRebooting = true;
-            this.tsc = new TaskCompletionSource<bool>();
+            this.upgradeCompletion = new TaskCompletionSource<bool>();
             await App.MqttService.SendToToolboxServer(this.gatewayHandle, "upgrade/apply", "r");
 
             this.progressUpdate = progressUpdate;
             this.progressUpdate?.Invoke(0);
             try
             {
-                return await this.tsc.Task;
+                return await this.upgradeCompletion.Task;
             }
             catch (Exception ex)
             {
