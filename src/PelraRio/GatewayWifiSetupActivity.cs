@@ -247,7 +247,7 @@ namespace PelraRio
       switch (nextStep)
       {
         case StepStart:
-          ReplaceFragment(Resource.Id.container, GatewaySetupStepFragment.Create(StepStart));
+          ReplaceFragment(Resource.Id.container, GatewaySetupStepFragment.Create(GatewaySetupStepFragment.StepConnecting));
           HideStepper();
           nextStep = StepWifi;
           await UpdateData(true);
