@@ -40,33 +40,33 @@ namespace PelraRio
 
         private void HandleWifiButtonClick(object sender, EventArgs e)
         {
-            var activity = this.Activity as GatewaySetupActivity;
-            activity?.SelectWifiNetwork();
-            var activity2 = this.Activity as GatewayWifiSetupActivity;
-            activity2?.SelectWifiNetwork();
+            var setupActivity = this.Activity as GatewaySetupActivity;
+            setupActivity?.SelectWifiNetwork();
+            var wifiSetupActivity = this.Activity as GatewayWifiSetupActivity;
+            wifiSetupActivity?.SelectWifiNetwork();
         }
 
         private void HandlePasswordChanged(object sender, EventArgs e)
         {
-            var activity = this.Activity as GatewaySetupActivity;
-            activity?.SetWifiNetwork(null, this.wifiPassword.EditText.Text);
-            var activity2 = this.Activity as GatewayWifiSetupActivity;
-            activity2?.SetWifiNetwork(null, this.wifiPassword.EditText.Text);
+            var setupActivity = this.Activity as GatewaySetupActivity;
+            setupActivity?.SetWifiNetwork(null, this.wifiPassword.EditText.Text);
+            var wifiSetupActivity = this.Activity as GatewayWifiSetupActivity;
+            wifiSetupActivity?.SetWifiNetwork(null, this.wifiPassword.EditText.Text);
         }
 
         private void UpdateUI()
         {
-            var activity = this.Activity as GatewaySetupActivity;
-            if (activity != null)
+            var setupActivity = this.Activity as GatewaySetupActivity;
+            if (setupActivity != null)
             {
-                this.wifiName.EditText.Text = activity.WifiSsid;
-                this.wifiPassword.EditText.Text = activity.WifiPassword;
+                this.wifiName.EditText.Text = setupActivity.WifiSsid;
+                this.wifiPassword.EditText.Text = setupActivity.WifiPassword;
             }
-            var activity2 = this.Activity as GatewayWifiSetupActivity;
-            if (activity2 != null)
+            var wifiSetupActivity = this.Activity as GatewayWifiSetupActivity;
+            if (wifiSetupActivity != null)
             {
-                this.wifiName.EditText.Text = activity2.WifiSsid;
-                this.wifiPassword.EditText.Text = activity2.WifiPassword;
+                this.wifiName.EditText.Text = wifiSetupActivity.WifiSsid;
+                this.wifiPassword.EditText.Text = wifiSetupActivity.WifiPassword;
             }
         }
     }
