@@ -72,8 +72,7 @@ namespace PelraRio
             GatewaySetupActivity activity = Activity as GatewaySetupActivity;
             if (null != activity)
             {
-                string formated = UXSupport.GetFormatedText(activity, Resource.String.SetupWIFIErrorTitle, activity.WifiSsid);
-                title.Text = formated;
+                title.Text = UXSupport.GetFormatedText(activity, Resource.String.SetupWIFIErrorTitle, activity.WifiSsid);
             }
             text.SetText(Resource.String.SetupWIFIErrorIntro);
             icon.SetImageResource(Resource.Mipmap.config_error);

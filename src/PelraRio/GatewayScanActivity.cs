@@ -134,8 +134,7 @@ namespace PelraRio
 
                 if (gw.IsConfigured)
                 {
-                    var t = this.GetFormatedText(Resource.String.gateway_scan_found_new, gw.UITitle);
-                    description.Text = t;
+                    description.Text = this.GetFormatedText(Resource.String.gateway_scan_found_new, gw.UITitle);
                 }
                 else
                 {

@@ -61,8 +61,7 @@ namespace PelraRio
                 {
                     if (gatewayVM.UIGateway != null)
                     {
-                        var gw = gatewayVM.UIGateway;
-                        await advertiser.SendAwake(new GarlaVia.Model.Device { Address = gw.Device.Address }, 3, 800);
+                        await advertiser.SendAwake(new GarlaVia.Model.Device { Address = gatewayVM.UIGateway.Device.Address }, 3, 800);
                     }
                 }
                 handler = keepAwakeHandler ?? new Handler();
