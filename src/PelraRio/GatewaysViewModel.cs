@@ -72,16 +72,16 @@ namespace PelraRio
         private async Task UpdateItemFromDevice(UIItemDeviceUpdate data)
         {
             long now = DateTime.Now.Ticks;
-            UIGateway[] arr = Items.Where(x => x.UpdateId == data.UpdateId).ToArray();
-            if (arr.Length > 0)
+            UIGateway[] matchingItems = Items.Where(x => x.UpdateId == data.UpdateId).ToArray();
+            if (matchingItems.Length > 0)
             {
-                foreach (UIGateway item in arr)
+                foreach (UIGateway item in matchingItems)
                 {
-                    bool hasValue = lastSeen.TryGetValue(item.Id, out long l);
+                    bool hasValue = lastSeen.TryGetValue(item.Id, out long lastSeenTicks);
 
                     int duplicationTime = 3000000;
-                    App.Platform.Debug("Update from physical device: {0}, last seen = {1}", data.UpdateId, (l == 0 ? 0 : now - l));
-                    if (!hasValue || now - l > duplicationTime)
+                    App.Platform.Debug("Update from physical device: {0}, last seen = {1}", data.UpdateId, (lastSeenTicks == 0 ? 0 : now - lastSeenTicks));
+                    if (!hasValue || now - lastSeenTicks > duplicationTime)
                     {
                         lastSeen[item.Id] = now;
 
@@ -97,10 +97,10 @@ namespace PelraRio
                 IsBusy = true;
                 try
                 {
-                    Device g = await App.PlantStore.GetGatewayByAddress(data.Device.Address);
-                    if (g != null)
+                    Device gateway = await App.PlantStore.GetGatewayByAddress(data.Device.Address);
+                    if (gateway != null)
                     {
-                        Items.Add(new UIGateway(g, data.BleAddress));
+                        Items.Add(new UIGateway(gateway, data.BleAddress));
                     }
                     else
                     {
