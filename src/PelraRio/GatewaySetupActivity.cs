@@ -126,7 +126,7 @@ namespace PelraRio
 
         async Task KeepAwake()
         {
-            Handler kh = null;
+            Handler newKeepAwakeHandler = null;
 
             if (CanUpdateUI)
             {
@@ -140,15 +140,15 @@ namespace PelraRio
                     await advertiser.SendAwake(new Device() { Address = gatewayDeviceAddress }, 3, 800);
                 }
 
-                kh = keepAwakeHandler ?? new Handler();
+                newKeepAwakeHandler = keepAwakeHandler ?? new Handler();
 
-                kh.PostDelayed(async () =>
+                newKeepAwakeHandler.PostDelayed(async () =>
                 {
                     await KeepAwake();
                 }, 12 * 1000);
             }
 
-            keepAwakeHandler = kh;
+            keepAwakeHandler = newKeepAwakeHandler;
         }
 
         #endregion
@@ -317,11 +317,11 @@ namespace PelraRio
 
         public void SelectWifiNetwork()
         {
-            var i = new Intent(this, typeof(GatewayWifiChooserActivity));
+            var intent = new Intent(this, typeof(GatewayWifiChooserActivity));
 
-            i.PutStringArrayListExtra(Constants.WifiList, wifiNamesList);
+            intent.PutStringArrayListExtra(Constants.WifiList, wifiNamesList);
 
-            StartActivityForResult(i, RequestWifiNetworkName);
+            StartActivityForResult(intent, RequestWifiNetworkName);
         }
 
         async void HandleButtonBackClick(object sender, System.EventArgs e)
