@@ -100,18 +100,18 @@ namespace PelraRio
             Toolbar.SetNavigationIcon(Resource.Drawable.ic_arrow_back_white_24dp);
 
             var dataButton = FindViewById<ConstraintLayout>(Resource.Id.button_data);
-            var dataTb = dataButton.FindViewById<TextView>(Resource.Id.textview_title);
-            dataTb.Text = this.Resources.GetText(Resource.String.data_manage_button);
+            var dataTitle = dataButton.FindViewById<TextView>(Resource.Id.textview_title);
+            dataTitle.Text = this.Resources.GetText(Resource.String.data_manage_button);
             dataButton.Visibility = ViewStates.Gone;
 
             var featuresButton = FindViewById<ConstraintLayout>(Resource.Id.button_features);
-            var featuresTb = featuresButton.FindViewById<TextView>(Resource.Id.textview_title);
-            featuresTb.Text = this.Resources.GetText(Resource.String.features_manage_button);
+            var featuresTitle = featuresButton.FindViewById<TextView>(Resource.Id.textview_title);
+            featuresTitle.Text = this.Resources.GetText(Resource.String.features_manage_button);
             featuresButton.Visibility = ViewStates.Gone;
 
             var detailsButton = FindViewById<ConstraintLayout>(Resource.Id.button_details);
-            var detailsTb = detailsButton.FindViewById<TextView>(Resource.Id.textview_title);
-            detailsTb.Text = this.Resources.GetText(Resource.String.details_manage_button);
+            var detailsTitle = detailsButton.FindViewById<TextView>(Resource.Id.textview_title);
+            detailsTitle.Text = this.Resources.GetText(Resource.String.details_manage_button);
             detailsButton.Visibility = ViewStates.Gone;
 
             this.updatesButton = FindViewById<ConstraintLayout>(Resource.Id.button_fwupdate);
