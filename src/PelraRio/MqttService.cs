@@ -143,8 +143,8 @@ namespace PelraRio
 
             this.userCertificate = Convert.FromBase64String(userPfx);
 
-            var x = string.Join("", caCertificate.Trim().Split('\n').Skip(1).SkipLast(1));
-            this.caCertificate = Convert.FromBase64String(x);
+            var caBase64 = string.Join("", caCertificate.Trim().Split('\n').Skip(1).SkipLast(1));
+            this.caCertificate = Convert.FromBase64String(caBase64);
         }
 
         public void SetPlantHandle(string plantHandle)
