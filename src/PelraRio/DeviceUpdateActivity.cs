@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
-using Android.Support.V4.App;
 using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
