@@ -75,7 +75,7 @@ namespace PelraRio
 
         private void HandleScanResultReceived(object sender, ScanResultEventArgs e)
         {
-            if (e.Device.Tag == "GATEWAY" && 
+            if (e.Device.Tag == DeviceInfo.FinderGateway && 
                 e.Device.Address == this.gatewayDeviceAddress && 
                 e.IsRepeater == false && this.model.UIGateway != null)
             {
@@ -100,26 +100,26 @@ namespace PelraRio
             Toolbar.SetNavigationIcon(Resource.Drawable.ic_arrow_back_white_24dp);
 
             var dataButton = FindViewById<ConstraintLayout>(Resource.Id.button_data);
-            var dataTb = dataButton.FindViewById<TextView>(Resource.Id.textview_title);
-            dataTb.Text = this.Resources.GetText(Resource.String.data_manage_button);
+            var dataTitle = dataButton.FindViewById<TextView>(Resource.Id.textview_title);
+            dataTitle.Text = this.Resources.GetText(Resource.String.data_manage_button);
             dataButton.Visibility = ViewStates.Gone;
 
             var featuresButton = FindViewById<ConstraintLayout>(Resource.Id.button_features);
-            var featuresTb = featuresButton.FindViewById<TextView>(Resource.Id.textview_title);
-            featuresTb.Text = this.Resources.GetText(Resource.String.features_manage_button);
+            var featuresTitle = featuresButton.FindViewById<TextView>(Resource.Id.textview_title);
+            featuresTitle.Text = this.Resources.GetText(Resource.String.features_manage_button);
             featuresButton.Visibility = ViewStates.Gone;
 
             var detailsButton = FindViewById<ConstraintLayout>(Resource.Id.button_details);
-            var detailsTb = detailsButton.FindViewById<TextView>(Resource.Id.textview_title);
-            detailsTb.Text = this.Resources.GetText(Resource.String.details_manage_button);
+            var detailsTitle = detailsButton.FindViewById<TextView>(Resource.Id.textview_title);
+            detailsTitle.Text = this.Resources.GetText(Resource.String.details_manage_button);
             detailsButton.Visibility = ViewStates.Gone;
 
             this.updatesButton = FindViewById<ConstraintLayout>(Resource.Id.button_fwupdate);
             this.updatesButton.FindViewById<TextView>(Resource.Id.textview_title).Text = this.Resources.GetText(Resource.String.fwupdate_manage_button);
             this.updatesButton.Click += (sender, e) => {
                 var intent = new Intent(this, typeof(GatewayUpdateActivity));
-                intent.PutExtra("com.zentavik.GatewayHandle", this.model.UIGateway.Handle);
-                intent.PutExtra("com.zentavik.DeviceAddress", this.model.UIGateway.Device.Address);
+                intent.PutExtra(Constants.GatewayHandle, this.model.UIGateway.Handle);
+                intent.PutExtra(Constants.DeviceAddress, this.model.UIGateway.Device.Address);
                 this.StartActivity(intent);
             };
 
@@ -132,16 +132,16 @@ namespace PelraRio
         private void WifiSettingsButtonHandler(object sender, EventArgs e)
         {
             var intent = new Intent(this, typeof(GatewayWifiSetupActivity));
-            intent.PutExtra("com.zentavik.PlantHandle", this.model.UIGateway.Device.PlantHandle);
-            intent.PutExtra("com.zentavik.BleAddress", this.gatewayBleAddress);
-            intent.PutExtra("com.zentavik.DeviceAddress", this.model.UIGateway.Device.Address);
+            intent.PutExtra(Constants.PlantHandle, this.model.UIGateway.Device.PlantHandle);
+            intent.PutExtra(Constants.BleAddress, this.gatewayBleAddress);
+            intent.PutExtra(Constants.DeviceAddress, this.model.UIGateway.Device.Address);
             this.StartActivity(intent);
         }
 
         protected override void SetupData()
         {
-            this.gatewayDeviceAddress = Intent.GetStringExtra("com.zentavik.DeviceAddress");
-            this.model = new GatewayViewModel(Intent.GetStringExtra("com.zentavik.GatewayHandle"), null);
+            this.gatewayDeviceAddress = Intent.GetStringExtra(Constants.DeviceAddress);
+            this.model = new GatewayViewModel(Intent.GetStringExtra(Constants.GatewayHandle), null);
         }
 
         protected override async Task UpdateData(bool isCreate = false)

@@ -92,8 +92,8 @@ namespace PelraRio
         {
             if (item != null)
             {
-                if (item.Assigned == GatewayRemoteItem.AssignmentState.Matched ||
-                    item.Assigned == GatewayRemoteItem.AssignmentState.Found)
+                if (item.Assigned == GatewayRemoteItem.AssignmentState.AssignedToOtherGateway ||
+                    item.Assigned == GatewayRemoteItem.AssignmentState.NotAssigned)
                 {
                     await gatewayViewModel.AssignDeviceToGateway.Execute(item);
                     CheckIfSameDevice(item);
@@ -110,7 +110,7 @@ namespace PelraRio
 
         private void CheckIfSameDevice(GatewayRemoteItem item)
         {
-            if (item.ItemType == "REMOTE")
+            if (item.ItemType == UIListItemType.Remote)
             {
                 GatewayRemoteItem dupItem = gatewayViewModel.Items.FirstOrDefault(x => (x.Remote?.DeviceHandle == item.Remote.DeviceHandle) && (x.Remote?.Handle != item.Remote.Handle));
                 if (dupItem != null)
@@ -155,8 +155,7 @@ namespace PelraRio
             }
 
             SetTitle(gatewayViewModel.UIGateway.UITitle);
-            var demoRemotes = this.GetFormatedText(Resource.String.gateway_num_active_devices_assigned_to_gateway, gatewayViewModel.AssignedDevicesCount);
-            SetHeaderText2(demoRemotes);
+            SetHeaderText2(this.GetFormatedText(Resource.String.gateway_num_active_devices_assigned_to_gateway, gatewayViewModel.AssignedDevicesCount));
         }
     }
 }

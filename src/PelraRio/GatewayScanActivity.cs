@@ -134,8 +134,7 @@ namespace PelraRio
 
                 if (gw.IsConfigured)
                 {
-                    var t = this.GetFormatedText(Resource.String.gateway_scan_found_new, gw.UITitle);
-                    description.Text = t;
+                    description.Text = this.GetFormatedText(Resource.String.gateway_scan_found_new, gw.UITitle);
                 }
                 else
                 {
@@ -156,7 +155,7 @@ namespace PelraRio
 
         private async void HandleScanResultReceived(object sender, ScanResultEventArgs e)
         {
-            if (CanUpdateUI && Gateways != null && e.Device.Tag == "GATEWAY" && !e.IsRepeater)
+            if (CanUpdateUI && Gateways != null && e.Device.Tag == DeviceInfo.FinderGateway && !e.IsRepeater)
             {
                 await Gateways.UpdateItemFromDeviceCommand.Execute(
                     new UIItemDeviceUpdate(e.Device, ((Android.Bluetooth.LE.ScanResult)e.Result).Device.Address));

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Console = System.Console;
 
 namespace PelraRio
 {
@@ -127,7 +126,7 @@ namespace PelraRio
 
         async Task KeepAwake()
         {
-            Handler kh = null;
+            Handler newKeepAwakeHandler = null;
 
             if (CanUpdateUI)
             {
@@ -141,15 +140,15 @@ namespace PelraRio
                     await advertiser.SendAwake(new Device() { Address = gatewayDeviceAddress }, 3, 800);
                 }
 
-                kh = keepAwakeHandler ?? new Handler();
+                newKeepAwakeHandler = keepAwakeHandler ?? new Handler();
 
-                kh.PostDelayed(async () =>
+                newKeepAwakeHandler.PostDelayed(async () =>
                 {
                     await KeepAwake();
                 }, 12 * 1000);
             }
 
-            keepAwakeHandler = kh;
+            keepAwakeHandler = newKeepAwakeHandler;
         }
 
         #endregion
@@ -183,7 +182,7 @@ namespace PelraRio
 
             if (resultCode == Result.Ok && requestCode == RequestWifiNetworkName)
             {
-                SetWifiNetwork(data.GetStringExtra("com.zentavik.WifiSsid"), null);
+                SetWifiNetwork(data.GetStringExtra(Constants.WifiSsid), null);
             }
         }
 
@@ -198,7 +197,7 @@ namespace PelraRio
             gatewayDevice = new Device()
             {
                 Address = gatewayDeviceAddress,
-                Tag = "GATEWAY"
+                Tag = DeviceInfo.FinderGateway
             };
 
             gatewayDevice.Data = gatewayDevice.AddressBytes.Skip(2).ToArray();
@@ -229,7 +228,7 @@ namespace PelraRio
 
             wifiNamesList.Clear();
 
-            plant = await App.PlantStore.GetPlant(Intent.GetStringExtra("com.zentavik.PlantHandle"));
+            plant = await App.PlantStore.GetPlant(Intent.GetStringExtra(Constants.PlantHandle));
 
             gatewayKey = await App.PlantStore.GetDeviceKey(gatewayDeviceAddress, Key.TypeGateway, 0);
 
@@ -294,7 +293,7 @@ namespace PelraRio
 
         void HandleScanResultReceived(object sender, ScanResultEventArgs e)
         {
-            if (e.Device.Tag == "GATEWAY")
+            if (e.Device.Tag == DeviceInfo.FinderGateway)
             {
                 if (e.Device.Address == gatewayDeviceAddress && !e.IsRepeater)
                 {
@@ -318,11 +317,11 @@ namespace PelraRio
 
         public void SelectWifiNetwork()
         {
-            var i = new Intent(this, typeof(GatewayWifiChooserActivity));
+            var intent = new Intent(this, typeof(GatewayWifiChooserActivity));
 
-            i.PutStringArrayListExtra("com.zentavik.WifiList", wifiNamesList);
+            intent.PutStringArrayListExtra(Constants.WifiList, wifiNamesList);
 
-            StartActivityForResult(i, RequestWifiNetworkName);
+            StartActivityForResult(intent, RequestWifiNetworkName);
         }
 
         async void HandleButtonBackClick(object sender, System.EventArgs e)

@@ -33,12 +33,12 @@ namespace PelraRio
             this.UpdateGateway = new Command<GatewayUpdateData>(ExecuteUpdateGateway);
             this.LoadDevicesCommand = new Command(ExecuteLoadDevices);
             this.AssignDeviceToGateway = new Command<GatewayRemoteItem>(ExecuteAssignDevice);
-            this.UnassignDeviceToGateway = new Command<GatewayRemoteItem>(ExecuteUnassingDevice);
+            this.UnassignDeviceToGateway = new Command<GatewayRemoteItem>(ExecuteUnassignDevice);
             this.AssignAllDevicesToGateway = new Command(ExecuteAssignAllDevices);
         }
 
-        public int DevicesCount { get => Items.Count((x) => x.ItemType == "REMOTE"); }
-        public int AssignedDevicesCount { get => Items.Count((x) => x.ItemType == "REMOTE" && x.Assigned == 1); }
+        public int DevicesCount { get => Items.Count((x) => x.ItemType == UIListItemType.Remote); }
+        public int AssignedDevicesCount { get => Items.Count((x) => x.ItemType == UIListItemType.Remote && x.Assigned == GatewayRemoteItem.AssignmentState.Assigned); }
 
         private async Task ExecuteLoadGateway(string gatewayBleAddress = null)
         {
@@ -72,7 +72,7 @@ namespace PelraRio
                 {
                     items.Add(new GatewayRemoteItem()
                     {
-                        ItemType = "GATEWAY-MATCHED-DEVICES",
+                        ItemType = UIListItemType.GatewayAssignedDevicesHeader,
                         GatewayName = "gateway_devices_list_header_assigned",
                     });
                     items.AddRange(assignedItems);
@@ -82,7 +82,7 @@ namespace PelraRio
                 {
                     items.Add(new GatewayRemoteItem()
                     {
-                        ItemType = "GATEWAY-UNMATCHED-DEVICES",
+                        ItemType = UIListItemType.GatewayUnassignedDevicesHeader,
                         GatewayName = "gateway_devices_list_header_unassigned",
                     });
                     items.AddRange(unassignedItems);
@@ -90,14 +90,12 @@ namespace PelraRio
 
                 foreach(var gateway in otherGateways)
                 {
-                    var otherGatewayItems = new List<GatewayRemoteItem>();
-
-                    otherGatewayItems = await this.GetOtherGatewaysItems(uiRemotes, gateway.Handle);
+                    var otherGatewayItems = await this.GetOtherGatewaysItems(uiRemotes, gateway.Handle);
                     if (otherGatewayItems.Count != 0)
                     {
                         items.Add(new GatewayRemoteItem()
                         {
-                            ItemType = "OTHER-GATEWAY-DEVICES",
+                            ItemType = UIListItemType.OtherGatewayDevicesHeader,
                             GatewayName = gateway.Name,
                         });
                         items.AddRange(otherGatewayItems);
@@ -119,44 +117,44 @@ namespace PelraRio
 
         private async Task<List<GatewayRemoteItem>> GetAssignedItems(IList<IUIRemote> uiRemotes)
         {
-            var rrs = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, this.gatewayHandle);
-            return await this.BuildList(uiRemotes, rrs, this.gatewayHandle);
+            var roomRemotes = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, this.gatewayHandle);
+            return await this.BuildList(uiRemotes, roomRemotes, this.gatewayHandle);
         }
 
 
         private async Task<List<GatewayRemoteItem>> GetUnassignedItems(IList<IUIRemote> uiRemotes)
         {
-            var rrs = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, null);
-            return await this.BuildList(uiRemotes, rrs, null);
+            var roomRemotes = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, null);
+            return await this.BuildList(uiRemotes, roomRemotes, null);
         }
 
         
         private async Task<List<GatewayRemoteItem>> GetOtherGatewaysItems(IList<IUIRemote> uiRemotes, string otherGatewayHandle)
         {
-            var rrs = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, otherGatewayHandle);
-            return await this.BuildList(uiRemotes, rrs, otherGatewayHandle);
+            var roomRemotes = await App.PlantStore.GetGatewayRoomRemotes(this.plantHandle, otherGatewayHandle);
+            return await this.BuildList(uiRemotes, roomRemotes, otherGatewayHandle);
         }
 
-        private async Task<List<GatewayRemoteItem>> BuildList(IList<IUIRemote> uiRemotes, List<RoomRemote> rrs, string gwhandle)
+        private async Task<List<GatewayRemoteItem>> BuildList(IList<IUIRemote> uiRemotes, List<RoomRemote> roomRemotes, string gwhandle)
         {
             var items = new List<GatewayRemoteItem>();
             string oldHandle = null;
             string deviceColor = "blue_grey";
 
-            foreach (var rr in rrs)
+            foreach (var roomRemote in roomRemotes)
             {
-                var uiRemote = uiRemotes.SingleOrDefault(x => x.Remote.Handle == rr.RemoteHandle);
+                var uiRemote = uiRemotes.SingleOrDefault(x => x.Remote.Handle == roomRemote.RemoteHandle);
 
                 if (uiRemote != null)
                 {
-                    var newHandle = rr.RoomHandle;
+                    var newHandle = roomRemote.RoomHandle;
                     if (oldHandle != newHandle || oldHandle == null)
                     {
                         Room room = await App.PlantStore.GetRoom(newHandle);
 
                         items.Add(new GatewayRemoteItem()
                         {
-                            ItemType = "ROOM",
+                            ItemType = UIListItemType.Room,
                             Room = room,
                             Color = room.Color,
                         });
@@ -167,7 +165,7 @@ namespace PelraRio
 
                     items.Add(new GatewayRemoteItem()
                     {
-                        ItemType = "REMOTE",
+                        ItemType = UIListItemType.Remote,
                         Color = deviceColor,
                         UIRemote = uiRemote,
                         OutOfRange = false,
@@ -182,7 +180,7 @@ namespace PelraRio
                 items.Add(new GatewayRemoteItem()
                 {
                     Room = new Room() { Name = "remotecustomization_unmatched" },
-                    ItemType = "L10N-HEADER",
+                    ItemType = UIListItemType.LocalizableHeader,
                 });
 
                 foreach (var r in remotesWithoutRooms)
@@ -194,7 +192,7 @@ namespace PelraRio
                         items.Add(new GatewayRemoteItem()
                         {
                             UIRemote = uiRemote,
-                            ItemType = "REMOTE",
+                            ItemType = UIListItemType.Remote,
                             Color = "blue_grey",
                             Assigned = await this.CheckIfAssigned(r.DeviceHandle),
                          });
@@ -205,7 +203,7 @@ namespace PelraRio
         }
 
 
-        private async Task ExecuteUnassingDevice(GatewayRemoteItem item)
+        private async Task ExecuteUnassignDevice(GatewayRemoteItem item)
         {
             
             if (IsBusy)
@@ -218,7 +216,7 @@ namespace PelraRio
                 var devices = this.Items.Where((x) => x.Remote != null && x.Remote.Handle == item.Remote.Handle).ToList();
                 foreach (var gwRemoteItem in devices)
                 {
-                    gwRemoteItem.Assigned = 0;
+                    gwRemoteItem.Assigned = GatewayRemoteItem.AssignmentState.NotAssigned;
                     var device = await App.PlantStore.GetDevice(gwRemoteItem.Remote.DeviceHandle);
                     device.GatewayHandle = null;
                     await App.PlantStore.UpdateDevice(device);
@@ -250,7 +248,7 @@ namespace PelraRio
                 var devices = this.Items.Where((x) => x.Remote != null && x.Remote.Handle == item.Remote.Handle).ToList();
                 foreach (var gwRemoteItem in devices)
                 {
-                    gwRemoteItem.Assigned = 1;
+                    gwRemoteItem.Assigned = GatewayRemoteItem.AssignmentState.Assigned;
                     var device = await App.PlantStore.GetDevice(gwRemoteItem.Remote.DeviceHandle);
                     device.GatewayHandle = this.gatewayHandle;
                     await App.PlantStore.UpdateDevice(device);
@@ -279,11 +277,11 @@ namespace PelraRio
             try
             {
 
-                var remotes = this.Items.Where((x) => x.Remote != null && x.Assigned==0).ToList();
+                var remotes = this.Items.Where((x) => x.Remote != null && x.Assigned==GatewayRemoteItem.AssignmentState.NotAssigned).ToList();
 
                 foreach (var gwRemoteItem in remotes)
                 {
-                    gwRemoteItem.Assigned = 1;
+                    gwRemoteItem.Assigned = GatewayRemoteItem.AssignmentState.Assigned;
                     var device = await App.PlantStore.GetDevice(gwRemoteItem.Remote.DeviceHandle);
                     device.GatewayHandle = this.gatewayHandle;
                     await App.PlantStore.UpdateDevice(device);
@@ -307,9 +305,9 @@ namespace PelraRio
         private async Task<int> CheckIfAssigned(string deviceHandle)
         {
             var device = await App.PlantStore.GetDevice(deviceHandle);
-            if (device.GatewayHandle == null) return 0;
-            if (device.GatewayHandle == this.gatewayHandle) return 1;
-            return 2;
+            if (device.GatewayHandle == null) return GatewayRemoteItem.AssignmentState.NotAssigned;
+            if (device.GatewayHandle == this.gatewayHandle) return GatewayRemoteItem.AssignmentState.Assigned;
+            return GatewayRemoteItem.AssignmentState.AssignedToOtherGateway;
 
         }
 
@@ -320,7 +318,7 @@ namespace PelraRio
         // Assigned: 0 to no gateway, 1 to this gateway, 2 to another one
         public static class AssignmentState
         {
-            public const int Found = 0, Assigned = 1, Matched = 2;
+            public const int NotAssigned = 0, Assigned = 1, AssignedToOtherGateway = 2;
         }
 
         public enum Assignment
