@@ -91,7 +91,7 @@ namespace GarlaVia
 
         public string Id => Tag;
         public string UpdateId => null;
-        public string UIItemType => "L10N-ITEM";
+        public string UIItemType => UIListItemType.LocalizableItem;
         public string UITitle => Name;
         public string UIText => Description;
         public string UIIcon => null;
@@ -110,7 +110,7 @@ namespace GarlaVia
 
         public string Id => Series;
         public string UpdateId => null;
-        public string UIItemType => "L10N-HEADER";
+        public string UIItemType => UIListItemType.LocalizableHeader;
         public string UITitle => Series;
         public string UIText => null;
         public string UIIcon => Hardware;

@@ -44,7 +44,7 @@ namespace GarlaVia
 
         public string UIAction => null;
 
-        public string UIItemType => "PLANT";
+        public string UIItemType => UIListItemType.Plant;
 
         public string UIColor => null;
 

@@ -44,7 +44,7 @@ namespace PelraRio
             base.SetupUI();
 
             Toolbar.SetNavigationIcon(Resource.Drawable.ic_close);
-            string title = UXSupport.GetFormatedText(this, Resource.String.ask_pin_title, Intent.GetStringExtra("com.zentavik.ActivityTitle"));
+            string title = UXSupport.GetFormatedText(this, Resource.String.ask_pin_title, Intent.GetStringExtra(Constants.ActivityTitle));
             SetTitle(title, true);
 
             button0 = FindViewById<Button>(Resource.Id.n0);
@@ -107,7 +107,7 @@ namespace PelraRio
             if (pinIndex == pinFields.Length)
             {
                 Intent intent = new Intent();
-                intent.PutExtra("com.zentavik.PIN", string.Join("", pin));
+                intent.PutExtra(Constants.Pin, string.Join("", pin));
                 SetResult(Result.Ok, intent);
                 Finish();
             }

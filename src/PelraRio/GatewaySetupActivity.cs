@@ -190,9 +190,9 @@ namespace PelraRio
 
         protected override void SetupData()
         {
-            gatewayBleAddress = Intent.GetStringExtra("com.zentavik.BleAddress");
-            gatewayDeviceAddress = Intent.GetStringExtra("com.zentavik.DeviceAddress");
-            gatewayFlags = (GatewayFlags)Intent.GetIntExtra("com.zentavik.DeviceFlags", 0);
+            gatewayBleAddress = Intent.GetStringExtra(Constants.BleAddress);
+            gatewayDeviceAddress = Intent.GetStringExtra(Constants.DeviceAddress);
+            gatewayFlags = (GatewayFlags)Intent.GetIntExtra(Constants.DeviceFlags, 0);
 
             gatewayDevice = new Device()
             {

@@ -84,7 +84,7 @@ namespace PelraRio
 
         public void HandleItemClick(IUIListItem listItem)
         {
-            if (listItem.UIItemType == "PLANT-SHARED")
+            if (listItem.UIItemType == UIListItemType.PlantShared)
             {
                 UIPlantShared item = listItem as UIPlantShared;
                 if (item.PlantShared.Status == "PENDING")
@@ -116,7 +116,7 @@ namespace PelraRio
 
             if (requestCode == RequestPin && resultCode == Result.Ok)
             {
-                await AcceptPlantSharedFinish(data.GetStringExtra("com.zentavik.PIN"));
+                await AcceptPlantSharedFinish(data.GetStringExtra(Constants.Pin));
             }
         }
 
@@ -125,7 +125,7 @@ namespace PelraRio
             if (receivedPlant.HasPin)
             {
                 Intent intent = new Intent(this, typeof(AskPinActivity));
-                intent.PutExtra("com.zentavik.ActivityTitle", receivedPlant.PlantName);
+                intent.PutExtra(Constants.ActivityTitle, receivedPlant.PlantName);
                 StartActivityForResult(intent, RequestPin);
             }
             else

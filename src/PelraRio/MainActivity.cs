@@ -292,7 +292,7 @@ namespace PelraRio
             SetToolbarActionSettings(Resource.Drawable.ic_action_settings, () =>
             {
                 Intent intent = new Intent(this, typeof(PlantSettingsActivity));
-                intent.PutExtra("com.zentavik.PlantHandle", Plant.Handle);
+                intent.PutExtra(Constants.PlantHandle, Plant.Handle);
                 StartActivity(intent);
             });
 
@@ -1002,7 +1002,7 @@ namespace PelraRio
             var remotes = new MainRemotesFragment();
 
             remotes.Arguments = remotes.Arguments ?? new Bundle();
-            remotes.Arguments.PutString("com.zentavik.RoomHandle", room.Room.Handle);
+            remotes.Arguments.PutString(Constants.RoomHandle, room.Room.Handle);
 
             ReplaceFragment(Resource.Id.layoutContent, remotes, "REMOTES", "BACKSTACK_ROOM_REMOTES");
         }
@@ -1021,7 +1021,7 @@ namespace PelraRio
 				return;
 			}
 
-			if (remote.UIItemType == "VIRTUAL-BUTTON")
+			if (remote.UIItemType == UIListItemType.VirtualButton)
 			{
                 await VirtualButtonClick(remote);
                 return;
@@ -1097,7 +1097,7 @@ namespace PelraRio
 				return;
 			}
 
-			if (remote.UIItemType == "VIRTUAL-BUTTON")
+			if (remote.UIItemType == UIListItemType.VirtualButton)
 			{                
                 await VirtualButtonClick(remote);
                 return;
@@ -1181,7 +1181,7 @@ namespace PelraRio
                 throw new ArgumentNullException(nameof(remote));
             }
 
-            if (remote.UIItemType == "VIRTUAL-BUTTON")
+            if (remote.UIItemType == UIListItemType.VirtualButton)
             {
                 var virtualButton = (UIVirtualButton)remote;
 
@@ -1269,7 +1269,7 @@ namespace PelraRio
         public void StartRegisterActivityAction()
         {
             Intent registerActivity = new Intent(Application, typeof(RegisterActivity));
-            registerActivity.PutExtra("com.zentavik.CommonShowToolbar", true);
+            registerActivity.PutExtra(Constants.CommonShowToolbar, true);
             StartActivity(registerActivity);
         }
 

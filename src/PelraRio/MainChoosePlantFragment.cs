@@ -97,7 +97,7 @@ namespace PelraRio
 
         private async void ExecuteMenuAction(IUIListItem menuItem)
         {
-            if (menuItem.UIItemType == "PLANT")
+            if (menuItem.UIItemType == UIListItemType.Plant)
             {
                 MainActivity hostActivity = Activity as MainActivity;
                 if (hostActivity != null)

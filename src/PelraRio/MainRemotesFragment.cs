@@ -29,7 +29,7 @@ namespace PelraRio
             if (mainActivity == null)
                 throw new NotSupportedException("MainRemotesFragment should be attached to MainActivity");
 
-            var roomHandle = Arguments?.GetString("com.zentavik.RoomHandle");
+            var roomHandle = Arguments?.GetString(Constants.RoomHandle);
             if (roomHandle != null)
                 viewModel = mainActivity.RemotesFactory.GetMainViewModel(roomHandle);
             else
@@ -119,11 +119,11 @@ namespace PelraRio
                 var item = fragment.viewModel.Items[position];
                 switch (item.UIItemType)
                 {
-                    case "L10N-HEADER":
+                    case UIListItemType.LocalizableHeader:
                         return 2;
-                    case "ROOM":
+                    case UIListItemType.Room:
                         return 1;
-                    case "VIRTUAL-BUTTON":
+                    case UIListItemType.VirtualButton:
                         return 1;
                     default:
                         return item is IUIRemote remote && remote.UIChannelsCount == 2
@@ -173,10 +173,10 @@ namespace PelraRio
                 switch (item)
                 {
                     case IUIRemote remote:
-                        if (remote.UIItemType == "VIRTUAL-BUTTON")
+                        if (remote.UIItemType == UIListItemType.VirtualButton)
                           return ItemTypeVirtualButton;
                         
-                        if (remote.UIItemType == "ROOM")
+                        if (remote.UIItemType == UIListItemType.Room)
                           return ItemTypeRoom;
 
                         switch (remote.Device.Tag)
@@ -198,7 +198,7 @@ namespace PelraRio
 
                         break;
                     case UIRoom room:
-                        if (room.UIItemType == "ROOM") return ItemTypeRoom;
+                        if (room.UIItemType == UIListItemType.Room) return ItemTypeRoom;
                         break;
                 }
 

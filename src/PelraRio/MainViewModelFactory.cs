@@ -69,12 +69,12 @@ namespace PelraRio
 
         public int GetRemotesCount(string roomHandle = "")
         {
-            return itemsByRoom.TryGetValue(roomHandle, out var items) ? items.OfType<IUIRemote>().Where(x => x.UIItemType == "REMOTE").Sum(x => x.UIDevicesCount) : 0;
+            return itemsByRoom.TryGetValue(roomHandle, out var items) ? items.OfType<IUIRemote>().Where(x => x.UIItemType == UIListItemType.Remote).Sum(x => x.UIDevicesCount) : 0;
         }
 
         public int GetScenarioCount(string roomHandle = "")
         {
-            return itemsByRoom.TryGetValue(roomHandle, out var items) ? items.Count(x => x.UIItemType == "VIRTUAL-BUTTON") : 0;
+            return itemsByRoom.TryGetValue(roomHandle, out var items) ? items.Count(x => x.UIItemType == UIListItemType.VirtualButton) : 0;
         }
 
         public PlantViewModel Plant { get; }

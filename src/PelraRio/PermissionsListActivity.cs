@@ -45,7 +45,7 @@ namespace PelraRio
         #region Data
         protected override void SetupData()
         {
-            plantHandle = Intent.GetStringExtra("com.zentavik.PlantHandle");
+            plantHandle = Intent.GetStringExtra(Constants.PlantHandle);
             Techs = new UsersViewModel();
         }
         #endregion
@@ -228,8 +228,8 @@ namespace PelraRio
         public void ExecuteMenuAction(PlantUser menuItem)
         {
             var intent = new Intent(Application, typeof(PermissionsEditActivity));
-            intent.PutExtra("com.zentavik.PlantHandle", plantHandle);
-            intent.PutExtra("com.zentavik.Id", menuItem.Id);
+            intent.PutExtra(Constants.PlantHandle, plantHandle);
+            intent.PutExtra(Constants.Id, menuItem.Id);
             StartActivity(intent);
         }
 

@@ -47,7 +47,7 @@ namespace PelraRio
 
         protected override void SetupData()
         {
-            plantHandle = this.Intent.GetStringExtra("com.zentavik.PlantHandle");
+            plantHandle = this.Intent.GetStringExtra(Constants.PlantHandle);
             Rooms = new RoomsViewModel(plantHandle);
             Plant = new PlantViewModel();
         }
@@ -119,15 +119,15 @@ namespace PelraRio
         public void ExecuteMenuAction(IUIListItem menuItem)
         {
             Intent intent = new Intent(this.Application, typeof(RoomSettingsActivity));
-            intent.PutExtra("com.zentavik.RoomHandle", menuItem.Id);
-            intent.PutExtra("com.zentavik.PlantHandle", plantHandle);
+            intent.PutExtra(Constants.RoomHandle, menuItem.Id);
+            intent.PutExtra(Constants.PlantHandle, plantHandle);
             StartActivity(intent);
         }
 
         public void FabAction()
         {
             Intent intent = new Intent(this.Application, typeof(RoomNewActivity));
-            intent.PutExtra("com.zentavik.PlantHandle", plantHandle);
+            intent.PutExtra(Constants.PlantHandle, plantHandle);
             StartActivity(intent);
         }
 

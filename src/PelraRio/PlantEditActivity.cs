@@ -47,7 +47,7 @@ namespace PelraRio
 
         protected override void SetupData()
         {
-            plantHandle = this.Intent.GetStringExtra("com.zentavik.PlantHandle");
+            plantHandle = this.Intent.GetStringExtra(Constants.PlantHandle);
             this.Plant = new PlantViewModel();
         }
 
@@ -64,14 +64,14 @@ namespace PelraRio
             nameButton.Click += (sender, e) =>
             {
                 Intent intent = new Intent(this, typeof(PlantEditNameActivity));
-                intent.PutExtra("com.zentavik.PlantHandle", plantHandle);
+                intent.PutExtra(Constants.PlantHandle, plantHandle);
                 StartActivity(intent);
             };
 
             iconButton.Click += (sender, e) =>
             {
                 Intent intent = new Intent(this, typeof(PlantEditIconActivity));
-                intent.PutExtra("com.zentavik.PlantHandle", plantHandle);
+                intent.PutExtra(Constants.PlantHandle, plantHandle);
                 StartActivity(intent);
             };
         }

@@ -52,7 +52,7 @@ namespace PelraRio
 
         protected override void SetupData()
         {
-            plantHandle = Intent.GetStringExtra("com.zentavik.PlantHandle");
+            plantHandle = Intent.GetStringExtra(Constants.PlantHandle);
             Plant = new PlantViewModel();
             IconViewModel = new IconViewModel("plant");
             plantData = new PlantUpdateData(plantHandle);

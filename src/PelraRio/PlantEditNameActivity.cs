@@ -47,7 +47,7 @@ namespace PelraRio
 
         protected override void SetupData()
         {
-            this.plantHandle = Intent.GetStringExtra("com.zentavik.PlantHandle");
+            this.plantHandle = Intent.GetStringExtra(Constants.PlantHandle);
             this.plantData = new PlantUpdateData(this.plantHandle);
             this.Plant = new PlantViewModel();
         }

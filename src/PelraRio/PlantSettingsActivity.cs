@@ -66,7 +66,7 @@ namespace PelraRio
 
 		protected override async Task UpdateData(bool isCreate = false)
 		{
-			await plantViewModel.LoadPlantCommand.Execute(Intent.GetStringExtra("com.zentavik.PlantHandle"));
+			await plantViewModel.LoadPlantCommand.Execute(Intent.GetStringExtra(Constants.PlantHandle));
 			await settingsViewModel.UpdateItems.Execute(plantViewModel.Item.Plant);
 		}
 
@@ -89,32 +89,32 @@ namespace PelraRio
 			{
 				case "action-appearance":
 					intent = new Intent(Application, typeof(PlantEditActivity));
-					intent.PutExtra("com.zentavik.PlantHandle", plantViewModel.Item.Id);
+					intent.PutExtra(Constants.PlantHandle, plantViewModel.Item.Id);
 					StartActivity(intent);
 					break;
 				case "action-rooms":
 					intent = new Intent(Application, typeof(PlantDetailsActivity));
-					intent.PutExtra("com.zentavik.PlantHandle", plantViewModel.Item.Id);
+					intent.PutExtra(Constants.PlantHandle, plantViewModel.Item.Id);
 					StartActivity(intent);
 					break;
 				case "action-devices":
 					intent = new Intent(Application, typeof(RemoteCustomizationActivity));
-					intent.PutExtra("com.zentavik.PlantHandle", plantViewModel.Item.Id);
+					intent.PutExtra(Constants.PlantHandle, plantViewModel.Item.Id);
 					StartActivity(intent);
 					break;
 				case "action-share":
 					intent = new Intent(Android.App.Application.Context, typeof(ShareListActivity));
-					intent.PutExtra("com.zentavik.PlantHandle", plantViewModel.Item.Id);
+					intent.PutExtra(Constants.PlantHandle, plantViewModel.Item.Id);
 					StartActivity(intent);
 					break;
 				case "action-gateways":
 					intent = new Intent(Android.App.Application.Context, typeof(GatewaysListActivity));
-					intent.PutExtra("com.zentavik.PlantHandle", plantViewModel.Item.Id);
+					intent.PutExtra(Constants.PlantHandle, plantViewModel.Item.Id);
 					StartActivity(intent);
 					break;
 				case "action-tech-support":
 					intent = new Intent(Android.App.Application.Context, typeof(PermissionsListActivity));
-					intent.PutExtra("com.zentavik.PlantHandle", plantViewModel.Item.Id);
+					intent.PutExtra(Constants.PlantHandle, plantViewModel.Item.Id);
 					StartActivity(intent);
 					break;
 				case "action-delete":

@@ -55,7 +55,7 @@ namespace PelraRio
                 UITitle = "action_appearance",
                 UIText = "action_appearance_plant_subtitle",
                 UIIcon = "ic_list_appearance",
-                UIItemType = "L10N-ITEM",
+                UIItemType = UIListItemType.LocalizableItem,
                 UIAction = "ic_chevron_right",
             },
             new UIListItem<GarlaVia.MenuItemData>()
@@ -64,7 +64,7 @@ namespace PelraRio
                 UITitle = "action_rooms",
                 UIText = "action_rooms_subtitle",
                 UIIcon = "ic_list_rooms",
-                UIItemType = "L10N-ITEM",
+                UIItemType = UIListItemType.LocalizableItem,
                 UIAction = "ic_chevron_right",
             },
             new UIListItem<GarlaVia.MenuItemData>()
@@ -73,7 +73,7 @@ namespace PelraRio
                 UITitle = "action_devices",
                 UIText = "action_devices_subtitle",
                 UIIcon = "ic_list_devices",
-                UIItemType = "L10N-ITEM",
+                UIItemType = UIListItemType.LocalizableItem,
                 UIAction = "ic_chevron_right",
             },
             new UIListItem<GarlaVia.MenuItemData>()
@@ -82,7 +82,7 @@ namespace PelraRio
                 UITitle = "action_share",
                 UIText = "action_share_subtitle",
                 UIIcon = "ic_list_share",
-                UIItemType = "L10N-ITEM",
+                UIItemType = UIListItemType.LocalizableItem,
                 UIAction = "ic_chevron_right",
             },
             new UIListItem<GarlaVia.MenuItemData>()
@@ -91,7 +91,7 @@ namespace PelraRio
                 UITitle = "action_gateways",
                 UIText = "action_gateways_subtitle",
                 UIIcon = "ic_list_gateways",
-                UIItemType = "L10N-ITEM",
+                UIItemType = UIListItemType.LocalizableItem,
                 UIAction = "ic_chevron_right",
             },
             new UIListItem<GarlaVia.MenuItemData>()
@@ -100,19 +100,19 @@ namespace PelraRio
                 UITitle = "action_tech_support",
                 UIText = "action_tech_support_subtitle",
                 UIIcon = "ic_list_technicians",
-                UIItemType = "L10N-ITEM",
+                UIItemType = UIListItemType.LocalizableItem,
                 UIAction = "ic_chevron_right",
             },
             new UIListItem<GarlaVia.MenuItemData>()
             {
                 Id = "spacer1",
-                UIItemType = "SPACER",
+                UIItemType = UIListItemType.Spacer,
             },
             new UIListItem<GarlaVia.MenuItemData>()
             {
                 Id = "action-delete",
                 UITitle = "action_delete",
-                UIItemType = "L10N-ITEM-DELETE",
+                UIItemType = UIListItemType.LocalizableItemDelete,
             },
         };
     }

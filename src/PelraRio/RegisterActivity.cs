@@ -34,7 +34,7 @@ namespace PelraRio
 
             SetTitle(Resource.String.create_your_profile_title, false);
 
-            showToolbar = Intent.GetBooleanExtra("com.zentavik.CommonShowToolbar", false);
+            showToolbar = Intent.GetBooleanExtra(Constants.CommonShowToolbar, false);
             if (showToolbar)
             {
                 Toolbar.SetNavigationIcon(Resource.Drawable.icon_arrow_back_black_24dp);

@@ -151,11 +151,11 @@ namespace PelraRio
             public override int GetItemViewType(int position)
             {
                 switch (GetItem(position).UIItemType){
-                    case "ROOM":
+                    case UIListItemType.Room:
                         return ItemTypeTitle;
-                    case "L10N-HEADER":
+                    case UIListItemType.LocalizableHeader:
                         return ItemTypeTitleNoColor;
-                    case "REMOTE":
+                    case UIListItemType.Remote:
                         return ItemTypeRemote;
                     default:
                         return ItemTypeTitle;

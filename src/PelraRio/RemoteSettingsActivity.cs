@@ -45,9 +45,9 @@ namespace PelraRio
 
 		protected override void SetupData()
 		{
-			roomHandle = Intent.GetStringExtra("com.zentavik.RoomHandle");
-			remoteHandle = Intent.GetStringExtra("com.zentavik.RemoteHandle");
-			userRole = Intent.GetStringExtra("com.zentavik.UserRole");
+			roomHandle = Intent.GetStringExtra(Constants.RoomHandle);
+			remoteHandle = Intent.GetStringExtra(Constants.RemoteHandle);
+			userRole = Intent.GetStringExtra(Constants.UserRole);
 			remote = new RemoteViewModel();
 			room = new RoomDetailsViewModel();
 
@@ -114,13 +114,13 @@ namespace PelraRio
 			{
 				case "action-appearance":
 					intent = new Intent(Application, typeof(RemoteEditActivity));
-					intent.PutExtra("com.zentavik.RemoteHandle", remoteHandle);
+					intent.PutExtra(Constants.RemoteHandle, remoteHandle);
 					intent.PutExtra("roomColor", room.UIRoom?.UIColor ?? Intent.GetStringExtra("roomColor"));
 					StartActivity(intent);
 					break;
 				case "action-update":
 					intent = new Intent(Application, typeof(DeviceUpdateActivity));
-					intent.PutExtra("com.zentavik.DeviceHandle", remote.Item.Remote.DeviceHandle);
+					intent.PutExtra(Constants.DeviceHandle, remote.Item.Remote.DeviceHandle);
 					StartActivity(intent);
 					break;
 				case "action-delete":
@@ -132,7 +132,7 @@ namespace PelraRio
 
         public async void Ok()
         {
-			var roomRemote = new RoomRemote { RoomHandle = Intent.GetStringExtra("com.zentavik.RoomHandle"), RemoteHandle = remoteHandle };
+			var roomRemote = new RoomRemote { RoomHandle = Intent.GetStringExtra(Constants.RoomHandle), RemoteHandle = remoteHandle };
 			await room.RemoveRemoteFromRoomCommand.Execute(roomRemote);
             var plant = await App.PlantStore.GetActivePlant();
             await App.Api.UpdatePlant(PlantUpdateInfo.CreateForYesly(plant));

@@ -31,7 +31,7 @@ namespace PelraRio
                 UITitle = "action_appearance",
                 UIText = "action_appearance_remote_subtitle",
                 UIIcon = "ic_list_appearance",
-                UIItemType = "L10N-ITEM",
+                UIItemType = UIListItemType.LocalizableItem,
                 UIAction = "ic_chevron_right",
             },
             new UIListItem<MenuItemData>()
@@ -40,19 +40,19 @@ namespace PelraRio
                 UITitle = "action_updates",
                 UIText = "action_updates_remote_subtitle",
                 UIIcon = "ic_list_technicians",
-                UIItemType = "L10N-ITEM",
+                UIItemType = UIListItemType.LocalizableItem,
                 UIAction = "ic_chevron_right",
             },
             new UIListItem<MenuItemData>()
             {
                 Id = "spacer1",
-                UIItemType = "SPACER",
+                UIItemType = UIListItemType.Spacer,
             },
             new UIListItem<MenuItemData>()
             {
                 Id = "action-delete",
                 UITitle = "action_remove_remote",
-                UIItemType = "L10N-ITEM-DELETE",
+                UIItemType = UIListItemType.LocalizableItemDelete,
             },
         };
 
@@ -62,7 +62,7 @@ namespace PelraRio
 
             if (!this.includeRemoveItem)
             {
-                items = items.Where(x => x.UIItemType != "L10N-ITEM-DELETE" && x.UIItemType != "SPACER");
+                items = items.Where(x => x.UIItemType != UIListItemType.LocalizableItemDelete && x.UIItemType != UIListItemType.Spacer);
             }
 
             if (remote.IsLinkedToVirtualButton || !this.canUpdateFirmware)

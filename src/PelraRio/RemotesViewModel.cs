@@ -25,7 +25,7 @@ namespace PelraRio
 
         public int RoomRemotesDeviceCount => RoomRemotes.Count(x => x.Remote != null && x.Remote.UIChannelsCount > 0);
         public int RoomRemotesScenariosCount => RoomRemotes.Count(x => x.Remote != null && x.Remote.UIChannelsCount == 0);
-        public int RemotesCount => RoomRemotes.Count(x => x.UIItemType == "REMOTE");
+        public int RemotesCount => RoomRemotes.Count(x => x.UIItemType == UIListItemType.Remote);
 
         public RemotesViewModel()
         {
@@ -62,7 +62,7 @@ namespace PelraRio
                                         
                     if (oldHandle != newHandle || oldHandle == null)
                     {
-                        items.Add(new RoomRemoteItem() { UITitle = room.Name, UIItemType = "ROOM", Color = room.Color });
+                        items.Add(new RoomRemoteItem() { UITitle = room.Name, UIItemType = UIListItemType.Room, Color = room.Color });
                         deviceColor = room.Color;
                     }
                     oldHandle = newHandle;
@@ -74,7 +74,7 @@ namespace PelraRio
                         Room = room,
                         Remote = remote,
                         Color = deviceColor,
-                        UIItemType = "REMOTE",
+                        UIItemType = UIListItemType.Remote,
                         UIIcon = remote.UIIcon1,
                         UITitle = (remote.UIChannelsCount == 2 && !remote.IsShutter(0)) ? remote.UITitle1 + " / " + remote.UITitle2 : remote.UITitle1,
                         UIColor = deviceColor
@@ -85,7 +85,7 @@ namespace PelraRio
                 List<IUIRemote> remotes = await App.PlantStore.GetUIRemotesNotInRooms(plantHandle);
                 if (remotes.Count > 0)
                 {
-                    items.Add(new RoomRemoteItem() { UITitle = "remotecustomization_unmatched", UIItemType = "L10N-HEADER" });
+                    items.Add(new RoomRemoteItem() { UITitle = "remotecustomization_unmatched", UIItemType = UIListItemType.LocalizableHeader });
                     foreach (IUIRemote remote in remotes)
                     {
                         items.Add(new RoomRemoteItem()
@@ -93,7 +93,7 @@ namespace PelraRio
                             Id = remote.Remote.Handle,
                             Remote = remote,
                             Color = "blue_grey",
-                            UIItemType = "REMOTE",
+                            UIItemType = UIListItemType.Remote,
                             UIIcon = remote.UIIcon1,
                             UITitle = (remote.UIChannelsCount == 2 && !remote.IsShutter(0)) ? remote.UITitle1 + " / " + remote.UITitle2 : remote.UITitle1,
                             UIColor = "blue_grey"
@@ -249,14 +249,14 @@ namespace PelraRio
 
         public List<RoomRemoteItem> GetSelectedRemoteItems()
         {
-            return RoomRemotes.Where(x => x.UIItemType == "REMOTE" && x.UISelectedState).ToList();
+            return RoomRemotes.Where(x => x.UIItemType == UIListItemType.Remote && x.UISelectedState).ToList();
         }
 
         private async Task ExecuteSetRemoteItemsSelected(IList<RoomRemoteItem> selectedDevices)
         {
             if (selectedDevices == null)
             {
-                List<RoomRemoteItem> items = RoomRemotes.Where(x => x.UIItemType == "REMOTE").ToList();
+                List<RoomRemoteItem> items = RoomRemotes.Where(x => x.UIItemType == UIListItemType.Remote).ToList();
                 foreach (RoomRemoteItem item in items)
                 {
                     item.UISelectedState = true;
@@ -269,7 +269,7 @@ namespace PelraRio
 
             foreach (RoomRemoteItem item in selectedDevices)
             {
-                RoomRemoteItem remote = RoomRemotes.Where(x => x.UIItemType == "REMOTE" && item.Id == x.Id).SingleOrDefault();
+                RoomRemoteItem remote = RoomRemotes.Where(x => x.UIItemType == UIListItemType.Remote && item.Id == x.Id).SingleOrDefault();
                 remote.UISelectedState = item.UISelectedState;
             }
 

@@ -47,7 +47,7 @@ namespace PelraRio
 
         protected override void SetupData()
         {
-            roomHandle = this.Intent.GetStringExtra("com.zentavik.RoomHandle");
+            roomHandle = this.Intent.GetStringExtra(Constants.RoomHandle);
             Model = new RoomDetailsViewModel();
         }
 
@@ -124,8 +124,8 @@ namespace PelraRio
         public void ExecuteMenuAction(IUIRemote menuItem)
         {
             Intent intent = new Intent(this, typeof(RemoteSettingsActivity));
-            intent.PutExtra("com.zentavik.RoomHandle", this.roomHandle);
-            intent.PutExtra("com.zentavik.RemoteHandle", menuItem.Remote.Handle);
+            intent.PutExtra(Constants.RoomHandle, this.roomHandle);
+            intent.PutExtra(Constants.RemoteHandle, menuItem.Remote.Handle);
 
             StartActivity(intent);
         }
@@ -133,7 +133,7 @@ namespace PelraRio
         public void FabAction()
         {
             Intent intent = new Intent(this.Application, typeof(AddRemoteActivity));
-            intent.PutExtra("com.zentavik.RoomHandle", this.Intent.GetStringExtra("com.zentavik.RoomHandle"));
+            intent.PutExtra(Constants.RoomHandle, this.Intent.GetStringExtra(Constants.RoomHandle));
             StartActivity(intent);
         }
 

@@ -49,8 +49,8 @@ namespace PelraRio
 
         protected override void SetupData()
         {
-            roomHandle = this.Intent.GetStringExtra("com.zentavik.RoomHandle");
-            plantHandle = this.Intent.GetStringExtra("com.zentavik.PlantHandle");
+            roomHandle = this.Intent.GetStringExtra(Constants.RoomHandle);
+            plantHandle = this.Intent.GetStringExtra(Constants.PlantHandle);
             this.Room = new RoomViewModel();
         }
 
@@ -71,24 +71,24 @@ namespace PelraRio
             nameButton.Click += (sender, e) =>
             {
                 Intent intent = new Intent(this, typeof(RoomEditNameActivity));
-                intent.PutExtra("com.zentavik.PlantHandle", plantHandle);
-                intent.PutExtra("com.zentavik.RoomHandle", roomHandle);
+                intent.PutExtra(Constants.PlantHandle, plantHandle);
+                intent.PutExtra(Constants.RoomHandle, roomHandle);
                 StartActivity(intent);
             };
 
             iconButton.Click += (sender, e) =>
             {
                 Intent intent = new Intent(this, typeof(RoomEditIconActivity));
-                intent.PutExtra("com.zentavik.PlantHandle", plantHandle);
-                intent.PutExtra("com.zentavik.RoomHandle", roomHandle);
+                intent.PutExtra(Constants.PlantHandle, plantHandle);
+                intent.PutExtra(Constants.RoomHandle, roomHandle);
                 StartActivity(intent);
             };
 
             colorButton.Click += (sender, e) =>
             {
                 Intent intent = new Intent(this, typeof(RoomEditColorActivity));
-                intent.PutExtra("com.zentavik.PlantHandle", plantHandle);
-                intent.PutExtra("com.zentavik.RoomHandle", roomHandle);
+                intent.PutExtra(Constants.PlantHandle, plantHandle);
+                intent.PutExtra(Constants.RoomHandle, roomHandle);
                 StartActivity(intent);
             };
         }

@@ -50,8 +50,8 @@ namespace PelraRio
 
         protected override void SetupData()
         {
-            this.roomHandle = Intent.GetStringExtra("com.zentavik.RoomHandle");
-            this.plantHandle = Intent.GetStringExtra("com.zentavik.PlantHandle");
+            this.roomHandle = Intent.GetStringExtra(Constants.RoomHandle);
+            this.plantHandle = Intent.GetStringExtra(Constants.PlantHandle);
             Room = new RoomViewModel();
             ColorViewModel = new ColorViewModel();
             roomData = new RoomUpdateData(this.plantHandle)

@@ -52,8 +52,8 @@ namespace PelraRio
 
         protected override void SetupData()
         {
-            this.roomHandle = Intent.GetStringExtra("com.zentavik.RoomHandle");
-            this.plantHandle = Intent.GetStringExtra("com.zentavik.PlantHandle");
+            this.roomHandle = Intent.GetStringExtra(Constants.RoomHandle);
+            this.plantHandle = Intent.GetStringExtra(Constants.PlantHandle);
             Room = new RoomViewModel();
             IconViewModel = new IconViewModel("room");
             roomData = new RoomUpdateData(this.plantHandle);

@@ -47,7 +47,7 @@ namespace PelraRio
         protected override void SetupData()
         {
             settingsViewModel = new RoomSettingsViewModel();
-            roomHandle = Intent.GetStringExtra("com.zentavik.RoomHandle");
+            roomHandle = Intent.GetStringExtra(Constants.RoomHandle);
             Model = new RoomDetailsViewModel();
         }
 
@@ -72,7 +72,7 @@ namespace PelraRio
         {
             await settingsViewModel.UpdateItems.Execute();
             await Model.LoadRoomAndRemotesCommand.Execute(roomHandle);
-            plantName = (await App.PlantStore.GetPlant(Intent.GetStringExtra("com.zentavik.PlantHandle"))).Name;
+            plantName = (await App.PlantStore.GetPlant(Intent.GetStringExtra(Constants.PlantHandle))).Name;
         }
 
         protected override void UpdateUI(bool isResume = false)
@@ -95,13 +95,13 @@ namespace PelraRio
             {
                 case "action-appearance":
                     intent = new Intent(Application.Context, typeof(RoomEditActivity));
-                    intent.PutExtra("com.zentavik.RoomHandle", roomHandle);
-                    intent.PutExtra("com.zentavik.PlantHandle", Intent.GetStringExtra("com.zentavik.PlantHandle"));
+                    intent.PutExtra(Constants.RoomHandle, roomHandle);
+                    intent.PutExtra(Constants.PlantHandle, Intent.GetStringExtra(Constants.PlantHandle));
                     StartActivity(intent);
                     break;
                 case "action-devices":
                     intent = new Intent(Application, typeof(RoomDetailsActivity));
-                    intent.PutExtra("com.zentavik.RoomHandle", roomHandle);
+                    intent.PutExtra(Constants.RoomHandle, roomHandle);
                     StartActivity(intent);
                     break;
                 case "action-delete":

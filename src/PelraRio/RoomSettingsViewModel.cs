@@ -24,7 +24,7 @@ namespace PelraRio
                 UITitle = "action_appearance",
                 UIText = "action_appearance_room_subtitle",
                 UIIcon = "ic_list_appearance",
-                UIItemType = "L10N-ITEM",
+                UIItemType = UIListItemType.LocalizableItem,
                 UIAction = "ic_chevron_right",
             },
             new UIListItem<MenuItemData>()
@@ -33,19 +33,19 @@ namespace PelraRio
                 UITitle = "action_devices",
                 UIText = "action_devices_subtitle",
                 UIIcon = "ic_list_devices",
-                UIItemType = "L10N-ITEM",
+                UIItemType = UIListItemType.LocalizableItem,
                 UIAction = "ic_chevron_right",
             },
             new UIListItem<MenuItemData>()
             {
                 Id = "spacer1",
-                UIItemType = "SPACER",
+                UIItemType = UIListItemType.Spacer,
             },
             new UIListItem<MenuItemData>()
             {
                 Id = "action-delete",
                 UITitle = "action_remove",
-                UIItemType = "L10N-ITEM-DELETE",
+                UIItemType = UIListItemType.LocalizableItemDelete,
             },
         };
     }

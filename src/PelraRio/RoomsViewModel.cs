@@ -39,7 +39,7 @@ namespace PelraRio {
                     }
 
                     if (includeOtherDevicesItem && rooms.Count > 0) {
-                        UIListItem unassignedDevicesItem = new UIListItem{ Id = "--unassigned-devices--", UITitle = "shareroom_fake_room", UISelectedState = true, UIItemType = "ROOM-UNASSIGNED-DEVICES"};
+                        UIListItem unassignedDevicesItem = new UIListItem{ Id = "--unassigned-devices--", UITitle = "shareroom_fake_room", UISelectedState = true, UIItemType = UIListItemType.RoomUnassignedDevices};
                         items.Add(unassignedDevicesItem);
                     }
 

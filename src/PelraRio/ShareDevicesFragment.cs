@@ -92,9 +92,9 @@ namespace PelraRio
 
                 switch (item.UIItemType)
                 {
-                    case "ROOM": return ItemTypeRoomHeader;
-                    case "L10N-HEADER": return ItemTypeNoRoomHeader;
-                    case "REMOTE":
+                    case UIListItemType.Room: return ItemTypeRoomHeader;
+                    case UIListItemType.LocalizableHeader: return ItemTypeNoRoomHeader;
+                    case UIListItemType.Remote:
                     default: return ItemTypeRemote;
                 }
             }

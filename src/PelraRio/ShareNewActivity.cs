@@ -103,7 +103,7 @@ namespace PelraRio
 
         protected override async Task UpdateData(bool isCreate)
         {
-            string plantHandle = Intent.GetStringExtra("com.zentavik.PlantHandle");
+            string plantHandle = Intent.GetStringExtra(Constants.PlantHandle);
             await plantVM.LoadPlantCommand.Execute(plantHandle);
             await Model.LoadRoomRemotesCommand.Execute(plantHandle);
 

@@ -54,15 +54,15 @@ namespace PelraRio
             var item = GetItem(position);
             switch (item.UIItemType)
             {
-                case "L10N-HEADER":
+                case UIListItemType.LocalizableHeader:
                     return ItemTypeHeader;
-                case "L10N-ITEM":
+                case UIListItemType.LocalizableItem:
                     if (item.Id == "logout")
                         return ItemTypeLogout;
                     return ItemTypeItem;
-                case "L10N-ITEM-DELETE":
+                case UIListItemType.LocalizableItemDelete:
                     return ItemTypeItemDelete;
-                case "SPACER":
+                case UIListItemType.Spacer:
                     return ItemTypeSpacer;
             }
             return 0;
@@ -176,7 +176,7 @@ namespace PelraRio
         public void Update(IUIListItem item)
         {
 
-            if (item.UIItemType == "L10N-ITEM-DELETE") {
+            if (item.UIItemType == UIListItemType.LocalizableItemDelete) {
                 title.Text = UXSupport.GetStringResource(ItemView.Context, item.UITitle);
                 
             }  else {

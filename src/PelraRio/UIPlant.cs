@@ -37,7 +37,7 @@ namespace PelraRio {
         public string UIIcon => PlantSettings?.Icon ?? "plant_home";
         public string UIAction => null;
 
-        public string UIItemType => "PLANT";
+        public string UIItemType => UIListItemType.Plant;
         public string UIColor => "primary";
 
         public bool UISelectedState { get; set; }

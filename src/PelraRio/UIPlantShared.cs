@@ -33,7 +33,7 @@ namespace PelraRio
 
         public string UIAction => null;
 
-        public string UIItemType => "PLANT-SHARED";
+        public string UIItemType => UIListItemType.PlantShared;
 
         public string UIColor => null;
 

@@ -24,7 +24,7 @@ namespace PelraRio {
         public string Id => Room.Handle ?? "";
         public string UpdateId => Id;
 
-        public string UIItemType => "ROOM";
+        public string UIItemType => UIListItemType.Room;
 
         public string UITitle => Room.Name;
         public string UIText => null;

@@ -62,7 +62,7 @@ namespace PelraRio
         public bool UIIsBusy1 { get; set; }
         public bool UIIsBusy2 { get; set; }
 
-        public string UIItemType => "VIRTUAL-BUTTON";
+        public string UIItemType => UIListItemType.VirtualButton;
 
         public bool UISelectedState { get; set; }
         
