@@ -57,15 +57,15 @@ namespace GarlaVia
             return new Color(ContextCompat.GetColor(context, resourceId));
         }
 
-        public static string GetFormatedText(this Context context, int resourceId, params object[] args)
+        public static string GetFormattedText(this Context context, int resourceId, params object[] args)
         {
             var format = context.Resources.GetString(resourceId);
             return (args != null && args.Length > 0) ? string.Format(format, args) : format;
         }
 
-        public static string GetFormatedText(this Context context, int resourceId, int count)
+        public static string GetFormattedText(this Context context, int resourceId, int count)
         {
-            return GetFormatedText(context, resourceId, count, count);
+            return GetFormattedText(context, resourceId, count, count);
         }
 
         public static string GetAccessoryName(this Context context, string type)
@@ -83,7 +83,7 @@ namespace GarlaVia
             };
         }
 
-        public static string GetFormatedText(this Context context, int resourceId, int count, params object[] args)
+        public static string GetFormattedText(this Context context, int resourceId, int count, params object[] args)
         {
             var textOptions = (context.Resources.GetResourceTypeName(resourceId) == "plurals" ? context.Resources.GetQuantityString(resourceId, count) : context.Resources.GetString(resourceId)).Split('|');
             string format = textOptions[0];

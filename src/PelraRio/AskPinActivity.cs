@@ -44,7 +44,7 @@ namespace PelraRio
             base.SetupUI();
 
             Toolbar.SetNavigationIcon(Resource.Drawable.ic_close);
-            string title = UXSupport.GetFormatedText(this, Resource.String.ask_pin_title, Intent.GetStringExtra(Constants.ActivityTitle));
+            string title = UXSupport.GetFormattedText(this, Resource.String.ask_pin_title, Intent.GetStringExtra(Constants.ActivityTitle));
             SetTitle(title, true);
 
             button0 = FindViewById<Button>(Resource.Id.n0);

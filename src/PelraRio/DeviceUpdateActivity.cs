@@ -361,7 +361,7 @@ namespace PelraRio
     {
       var activity = Activity as DeviceUpdateActivity;
       if (activity != null)
-        versionNumber.Text = UXSupport.GetFormatedText(activity, Resource.String.device_update_device_version_format_adjustment, activity.DeviceVersion);
+        versionNumber.Text = UXSupport.GetFormattedText(activity, Resource.String.device_update_device_version_format_adjustment, activity.DeviceVersion);
 
       // Set to "Updated!" - For some reason, need to reapply the 'done' icon.
       if(IsUpdated)

@@ -72,7 +72,7 @@ namespace PelraRio
             GatewaySetupActivity activity = Activity as GatewaySetupActivity;
             if (null != activity)
             {
-                title.Text = UXSupport.GetFormatedText(activity, Resource.String.SetupWIFIErrorTitle, activity.WifiSsid);
+                title.Text = UXSupport.GetFormattedText(activity, Resource.String.SetupWIFIErrorTitle, activity.WifiSsid);
             }
             text.SetText(Resource.String.SetupWIFIErrorIntro);
             icon.SetImageResource(Resource.Mipmap.config_error);

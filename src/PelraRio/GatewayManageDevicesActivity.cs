@@ -155,7 +155,7 @@ namespace PelraRio
             }
 
             SetTitle(gatewayViewModel.UIGateway.UITitle);
-            SetHeaderText2(this.GetFormatedText(Resource.String.gateway_num_active_devices_assigned_to_gateway, gatewayViewModel.AssignedDevicesCount));
+            SetHeaderText2(this.GetFormattedText(Resource.String.gateway_num_active_devices_assigned_to_gateway, gatewayViewModel.AssignedDevicesCount));
         }
     }
 }

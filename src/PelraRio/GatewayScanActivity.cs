@@ -134,7 +134,7 @@ namespace PelraRio
 
                 if (gw.IsConfigured)
                 {
-                    description.Text = this.GetFormatedText(Resource.String.gateway_scan_found_new, gw.UITitle);
+                    description.Text = this.GetFormattedText(Resource.String.gateway_scan_found_new, gw.UITitle);
                 }
                 else
                 {

@@ -161,7 +161,7 @@ namespace PelraRio
             SetHeaderBackground(Resource.Drawable.room_add);
             SetHeaderImage(Resource.Drawable.gateway, Resource.Color.box_dark_active_icon);
             SetHeaderText1(gatewayVM.UIGateway.UITitle);
-            string subtitle = UXSupport.GetFormatedText(this, Resource.Plurals.gateways_devices_subtitle, gatewayVM.Items.Count(x => x.Assigned == GatewayRemoteItem.AssignmentState.Assigned));
+            string subtitle = UXSupport.GetFormattedText(this, Resource.Plurals.gateways_devices_subtitle, gatewayVM.Items.Count(x => x.Assigned == GatewayRemoteItem.AssignmentState.Assigned));
             SetHeaderText2(subtitle);
         }
 

@@ -41,7 +41,7 @@ namespace PelraRio
         {
             var activity = this.Activity as GatewayUpdateActivity;
             if (activity != null)
-                this.versionNumber.Text = GarlaVia.UXSupport.GetFormatedText(activity, Resource.String.gateway_update_current_version, activity.GatewayVersion);
+                this.versionNumber.Text = GarlaVia.UXSupport.GetFormattedText(activity, Resource.String.gateway_update_current_version, activity.GatewayVersion);
             
             if (this.IsUpdated)
             {

@@ -107,7 +107,7 @@ namespace PelraRio
 			SetHeaderImage(Resource.Drawable.img_header_gateways, null);
 			SetHeaderText1(Resource.String.accessories_list_manual_header_title);
 
-			var result = UXSupport.GetFormatedText(this, Resource.String.accessories_list_manual_header_text, Gateways.Items.Count);
+			var result = UXSupport.GetFormattedText(this, Resource.String.accessories_list_manual_header_text, Gateways.Items.Count);
 			SetHeaderText2(result);
 		}
 

@@ -79,7 +79,7 @@ namespace PelraRio
             base.UpdateUI(isResume);
 
             int itemCount = viewModel.Items.Count();
-            SetHeaderText2(UXSupport.GetFormatedText(this, Resource.String.list_generic_plants_found, itemCount));
+            SetHeaderText2(UXSupport.GetFormattedText(this, Resource.String.list_generic_plants_found, itemCount));
         }
 
         public void HandleItemClick(IUIListItem listItem)

@@ -463,7 +463,7 @@ namespace PelraRio
 
                         SetHeaderText1(Resource.String.choose_plant_title);
 
-                        var fullString = UXSupport.GetFormatedText(this, Resource.String.fmt_choose_plant_header, Plants.Items.Count);
+                        var fullString = UXSupport.GetFormattedText(this, Resource.String.fmt_choose_plant_header, Plants.Items.Count);
 
                         SetHeaderText2(fullString);
 
@@ -518,7 +518,7 @@ namespace PelraRio
                     {
                         var text1 = ActivePlant.Item?.UITitle;
 
-                        var text2 = UXSupport.GetFormatedText(this, Resource.String.fmt_header_caption, RemotesFactory.GetRemotesCount("")) + ", " + UXSupport.GetFormatedText(this, Resource.String.fmt_header_caption2, RemotesFactory.GetScenarioCount(""));
+                        var text2 = UXSupport.GetFormattedText(this, Resource.String.fmt_header_caption, RemotesFactory.GetRemotesCount("")) + ", " + UXSupport.GetFormattedText(this, Resource.String.fmt_header_caption2, RemotesFactory.GetScenarioCount(""));
 
                         var drawableId = UXSupport.GetDrawableResourceId(this, ActivePlant.Item?.UIIcon + "_medium");
                         if (drawableId > 0)
@@ -562,7 +562,7 @@ namespace PelraRio
                     {
                         var roomHandle = FocusedRoom.Room.Handle;
 
-                        var text2 = UXSupport.GetFormatedText(this, Resource.String.fmt_header_caption, RemotesFactory.GetRemotesCount(roomHandle)) + ", " + UXSupport.GetFormatedText(this, Resource.String.fmt_header_caption2, RemotesFactory.GetScenarioCount(roomHandle));
+                        var text2 = UXSupport.GetFormattedText(this, Resource.String.fmt_header_caption, RemotesFactory.GetRemotesCount(roomHandle)) + ", " + UXSupport.GetFormattedText(this, Resource.String.fmt_header_caption2, RemotesFactory.GetScenarioCount(roomHandle));
 
                         var drawableId = UXSupport.GetDrawableResourceId(this, FocusedRoom.UIIcon + "_medium");
                         if (drawableId > 0)

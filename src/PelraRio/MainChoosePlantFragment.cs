@@ -71,7 +71,7 @@ namespace PelraRio
             }
             if (incomingList.Length > 0)
             {
-                View.FindViewById<TextView>(Resource.Id.shareFoundText).Text = UXSupport.GetFormatedText(Activity, Resource.String.incoming_plant_shared_notification_text_1, incomingList.Length);
+                View.FindViewById<TextView>(Resource.Id.shareFoundText).Text = UXSupport.GetFormattedText(Activity, Resource.String.incoming_plant_shared_notification_text_1, incomingList.Length);
                 UXSupport.SetVisible(shareFound, true, ViewStates.Invisible);
             }
             else

@@ -268,8 +268,8 @@ namespace PelraRio
                 UpdateBackground(ItemView, item.UIColor, true, false);
                 this.title1.Text = item.UITitle;
                 this.title1.SetTextColor(UXSupport.GetColorResource(ItemView.Context, Android.Resource.Color.White));
-                var devices = UXSupport.GetFormatedText(ItemView.Context, Resource.String.__devices, room.DevicesCount);
-                var scenes = UXSupport.GetFormatedText(ItemView.Context,  Resource.String.__scenes, room.ScenariosCount);
+                var devices = UXSupport.GetFormattedText(ItemView.Context, Resource.String.__devices, room.DevicesCount);
+                var scenes = UXSupport.GetFormattedText(ItemView.Context,  Resource.String.__scenes, room.ScenariosCount);
                 this.text1.Text = devices + ", " + scenes;
                 this.text1.SetTextColor(UXSupport.GetColorResource(ItemView.Context, Android.Resource.Color.White));
             }

@@ -48,7 +48,7 @@ namespace PelraRio
             }
         }
 
-        #region IUIListItemsViewModel
+        #region IUIListItemViewModel
 
         public event EventHandler<ModelChangedEventArgs> ModelChanged;
 

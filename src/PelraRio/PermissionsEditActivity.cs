@@ -187,7 +187,7 @@ namespace PelraRio
                     periodPolicy.Visibility = Android.Views.ViewStates.Gone;
                     break;
                 case 2:
-                    policyTypeTitle.Text = this.GetFormatedText(Resource.String.policy_when_arrives_posponed, tech.AccessFrom.Value.ToShortDateString());
+                    policyTypeTitle.Text = this.GetFormattedText(Resource.String.policy_when_arrives_posponed, tech.AccessFrom.Value.ToShortDateString());
                     periodPolicy.Visibility = Android.Views.ViewStates.Gone;
                     break;
                 case 3:

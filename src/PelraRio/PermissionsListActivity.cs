@@ -100,7 +100,7 @@ namespace PelraRio
                 SetTitle(plantName, true);
                 SetHeaderImage(Resource.Drawable.techup_key_small, null);
                 SetHeaderText1(Resource.String.PlantLabelAccess);
-                SetHeaderText2(UXSupport.GetFormatedText(this, Resource.String.PlantLabelAccessCount, Techs.Items.Count));
+                SetHeaderText2(UXSupport.GetFormattedText(this, Resource.String.PlantLabelAccessCount, Techs.Items.Count));
             }
         }
         #endregion
@@ -213,10 +213,10 @@ namespace PelraRio
                         accessPolicyText = context.Resources.GetStringArray(Resource.Array.access_policy_options)[1];
                         break;
                     case "one-day":
-                        accessPolicyText = UXSupport.GetFormatedText(context, Resource.String.PermissionsLableAccessSingle, item.AccessFrom.Value.ToShortDateString());
+                        accessPolicyText = UXSupport.GetFormattedText(context, Resource.String.PermissionsLableAccessSingle, item.AccessFrom.Value.ToShortDateString());
                         break;
                     case "custom":
-                        accessPolicyText = UXSupport.GetFormatedText(context, Resource.String.PermissionsLableAccessMultiple, item.AccessFrom?.ToShortDateString() ?? context.GetString(Resource.String.policy_period_not_set), item.AccessTo?.ToShortDateString() ?? context.GetString(Resource.String.policy_period_not_set));
+                        accessPolicyText = UXSupport.GetFormattedText(context, Resource.String.PermissionsLableAccessMultiple, item.AccessFrom?.ToShortDateString() ?? context.GetString(Resource.String.policy_period_not_set), item.AccessTo?.ToShortDateString() ?? context.GetString(Resource.String.policy_period_not_set));
                         break;
                     default: break;
                 }

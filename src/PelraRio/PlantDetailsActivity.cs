@@ -111,7 +111,7 @@ namespace PelraRio
                 SetHeaderImage(Resource.Drawable.ImageOverviewRooms);
                 SetHeaderText1(Resource.String.app_room_overview_title);
 
-                string numberOfRooms = UXSupport.GetFormatedText(this, Resource.String.number_of_rooms, Plant.Item.RoomCount, Plant.Item.RoomCount);
+                string numberOfRooms = UXSupport.GetFormattedText(this, Resource.String.number_of_rooms, Plant.Item.RoomCount, Plant.Item.RoomCount);
                 SetHeaderText2(numberOfRooms);
             }
         }
@@ -210,7 +210,7 @@ namespace PelraRio
                 UIRoom uiRoom = item as UIRoom;
 
                 title.Text = item.UITitle;
-                text.Text = UXSupport.GetFormatedText(Application.Context, Resource.String.number_of_devices, uiRoom.DevicesCount, uiRoom.DevicesCount);
+                text.Text = UXSupport.GetFormattedText(Application.Context, Resource.String.number_of_devices, uiRoom.DevicesCount, uiRoom.DevicesCount);
                 icon.SetImageResource(UXSupport.GetDrawableResourceId(Application.Context, item.UIIcon + "_small"));
                 icon.SetColorFilter(UXSupport.GetColorResource(Application.Context, item.UIColor, Resource.Color.tint_color_light));
                 UXSupport.SetVisible(icon, true, ViewStates.Gone);

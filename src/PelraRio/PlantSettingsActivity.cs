@@ -76,7 +76,7 @@ namespace PelraRio
 
 			SetHeaderColor(Resource.Color.green);
 			SetHeaderText1(plantViewModel.Item.UITitle);
-			string subtitle = UXSupport.GetFormatedText(this, Resource.Plurals.plant_settings_subtitle, plantViewModel.Item.RoomCount, plantViewModel.Item.RoomCount);
+			string subtitle = UXSupport.GetFormattedText(this, Resource.Plurals.plant_settings_subtitle, plantViewModel.Item.RoomCount, plantViewModel.Item.RoomCount);
 			SetHeaderText2(subtitle);
 			SetHeaderImage(UXSupport.GetDrawableResourceId(this, plantViewModel.Item.UIIcon + "_medium_fill"));
 		}

@@ -103,9 +103,9 @@ namespace PelraRio
             SetTitle(plantName);
 
             var remotesCount = Model.RoomRemotesDeviceCount;
-            var remotesLabel = UXSupport.GetFormatedText(this, Resource.Plurals.remotes, remotesCount, remotesCount);
+            var remotesLabel = UXSupport.GetFormattedText(this, Resource.Plurals.remotes, remotesCount, remotesCount);
             var scenariosCount = Model.RoomRemotesScenariosCount;
-            var scenariosLabel = UXSupport.GetFormatedText(this, Resource.Plurals.scenarios, scenariosCount, scenariosCount);
+            var scenariosLabel = UXSupport.GetFormattedText(this, Resource.Plurals.scenarios, scenariosCount, scenariosCount);
             SetHeaderText2(remotesLabel + ", " + scenariosLabel);
         }
 

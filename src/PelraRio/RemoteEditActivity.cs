@@ -129,12 +129,12 @@ namespace PelraRio
 
         private string GetNameTitle(string param)
         {
-            return UXSupport.GetFormatedText(this, Resource.String.edit_face_name_with_param, new object[1] { param });
+            return UXSupport.GetFormattedText(this, Resource.String.edit_face_name_with_param, new object[1] { param });
         }
 
         private string GetIconTitle(string param)
         {
-            return UXSupport.GetFormatedText(this, Resource.String.edit_face_icon_with_param, new object[1] { param });
+            return UXSupport.GetFormattedText(this, Resource.String.edit_face_icon_with_param, new object[1] { param });
         }
     }
 }

@@ -131,12 +131,12 @@ namespace PelraRio
 
         private string GetNameTitle(string param)
         {
-            return UXSupport.GetFormatedText(this, Resource.String.SetRemoteChannelNameTitle, param);
+            return UXSupport.GetFormattedText(this, Resource.String.SetRemoteChannelNameTitle, param);
         }
 
         private string GetIconTitle(string param)
         {
-            return UXSupport.GetFormatedText(this, Resource.String.SetRemoteChannelIconTitle, param);
+            return UXSupport.GetFormattedText(this, Resource.String.SetRemoteChannelIconTitle, param);
         }
 
         private class IconGridAdapter : BaseRecycleViewAdapter<UIIconItem>

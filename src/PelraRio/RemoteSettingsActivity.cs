@@ -124,7 +124,7 @@ namespace PelraRio
 					StartActivity(intent);
 					break;
 				case "action-delete":
-					var msg = UXSupport.GetFormatedText(this, Resource.String.dialog_remote_remove_from_room_message, room.UIRoom.UITitle);
+					var msg = UXSupport.GetFormattedText(this, Resource.String.dialog_remote_remove_from_room_message, room.UIRoom.UITitle);
 					OkCancelDialogFragment.Create("", msg, GetString(Resource.String.dialog_button_remove), GetString(Resource.String.dialog_button_cancel)).Show(SupportFragmentManager, "DIALOG");
 					return;
 			}

@@ -114,8 +114,8 @@ namespace PelraRio
             SetHeaderImage(Resource.Drawable.ImageRoom);
             SetHeaderText1(Resource.String.header_details_room);
 
-            string devices = UXSupport.GetFormatedText(this, Resource.String.header_devices_count, Model.UIRoom.DevicesCount);
-            string scenarios = UXSupport.GetFormatedText(this, Resource.String.header_scenarios_count, Model.UIRoom.ScenariosCount);
+            string devices = UXSupport.GetFormattedText(this, Resource.String.header_devices_count, Model.UIRoom.DevicesCount);
+            string scenarios = UXSupport.GetFormattedText(this, Resource.String.header_scenarios_count, Model.UIRoom.ScenariosCount);
             SetHeaderText2(devices + ", " + scenarios);
         }
 

@@ -82,8 +82,8 @@ namespace PelraRio
             SetHeaderColor(UXSupport.GetColorResourceId(this, Model.UIRoom.UIColor));
             SetHeaderImage(UXSupport.GetDrawableResourceId(this, Model.UIRoom.UIIcon + "_medium_fill"));
             SetHeaderText1(Model.UIRoom.UITitle);
-            string deviceSubtitle = UXSupport.GetFormatedText(this, Resource.Plurals.room_details_devices_subtitle, Model.UIRoom.DevicesCount);
-            string scenarioSubtitle = UXSupport.GetFormatedText(this, Resource.Plurals.room_details_scenarios_subtitle, Model.UIRoom.ScenariosCount);
+            string deviceSubtitle = UXSupport.GetFormattedText(this, Resource.Plurals.room_details_devices_subtitle, Model.UIRoom.DevicesCount);
+            string scenarioSubtitle = UXSupport.GetFormattedText(this, Resource.Plurals.room_details_scenarios_subtitle, Model.UIRoom.ScenariosCount);
             SetHeaderText2(deviceSubtitle + ", " + scenarioSubtitle);
         }
 
@@ -105,7 +105,7 @@ namespace PelraRio
                     StartActivity(intent);
                     break;
                 case "action-delete":
-                    OkCancelDialogFragment.Create("", UXSupport.GetFormatedText(this, Resource.String.dialog_delete_room_message2, plantName), GetString(Resource.String.dialog_button_delete), GetString(Resource.String.dialog_button_cancel)).Show(SupportFragmentManager, "DIALOG");
+                    OkCancelDialogFragment.Create("", UXSupport.GetFormattedText(this, Resource.String.dialog_delete_room_message2, plantName), GetString(Resource.String.dialog_button_delete), GetString(Resource.String.dialog_button_cancel)).Show(SupportFragmentManager, "DIALOG");
                     return;
             }
         }

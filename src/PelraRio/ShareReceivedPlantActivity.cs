@@ -30,7 +30,7 @@ namespace PelraRio
 
             title.Text = Intent.GetStringExtra("plantName");
             TextView text = FindViewById<TextView>(Resource.Id.text);
-            text.Text = UXSupport.GetFormatedText(this, Resource.String.plant_added_question, Intent.GetStringExtra("senderName"));
+            text.Text = UXSupport.GetFormattedText(this, Resource.String.plant_added_question, Intent.GetStringExtra("senderName"));
 
             buttonAccept = FindViewById<Button>(Resource.Id.button_accept);
             buttonIgnore = FindViewById<Button>(Resource.Id.button_ignore);

@@ -132,15 +132,15 @@ namespace PelraRio
                 {
                     case "PENDING":
                     case "DISABLED":
-                        listText = UXSupport.GetFormatedText(ItemView.Context, Resource.String.list_pending_item_text, lastUpdateDate);
+                        listText = UXSupport.GetFormattedText(ItemView.Context, Resource.String.list_pending_item_text, lastUpdateDate);
                         iconName = "ic_status_new";
                         break;
                     case "ACCEPTED":
-                        listText = UXSupport.GetFormatedText(ItemView.Context, Resource.String.list_accepted_item_text, lastUpdateDate);
+                        listText = UXSupport.GetFormattedText(ItemView.Context, Resource.String.list_accepted_item_text, lastUpdateDate);
                         iconName = "ic_status_check";
                         break;
                     case "REJECTED":
-                        listText = UXSupport.GetFormatedText(ItemView.Context, Resource.String.list_rejected_item_text, lastUpdateDate);
+                        listText = UXSupport.GetFormattedText(ItemView.Context, Resource.String.list_rejected_item_text, lastUpdateDate);
                         iconName = "ic_status_error";
                         break;
                 }

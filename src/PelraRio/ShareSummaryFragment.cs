@@ -39,18 +39,18 @@ namespace PelraRio
         private void Update()
         {
             var info = act.ShareInfo;
-            plant.Text = UXSupport.GetFormatedText(act, Resource.String.share_new_home, info.PlantName);
+            plant.Text = UXSupport.GetFormattedText(act, Resource.String.share_new_home, info.PlantName);
             if (act.isEntirePlant)
             {
                 devices.SetText(Resource.String.share_new_call_all_devices);
             }
             else
-                devices.Text = UXSupport.GetFormatedText(act, Resource.String.share_new_call_devices, act.Model.GetSelectedRemoteItems().Count);
+                devices.Text = UXSupport.GetFormattedText(act, Resource.String.share_new_call_devices, act.Model.GetSelectedRemoteItems().Count);
 
             user.Text = info.RecipientGivenName + " " + info.RecipientLastName + " - " + info.RecipientEmail;
             if (info.HasPin)
             {
-                pin.Text = UXSupport.GetFormatedText(act, Resource.String.share_new_with_pin, info.Pin);
+                pin.Text = UXSupport.GetFormattedText(act, Resource.String.share_new_with_pin, info.Pin);
             }
             else
             {

@@ -219,7 +219,7 @@ namespace PelraRio
                 }
                 if (item.ItemType == UIListItemType.OtherGatewayDevicesHeader)
                 {
-                    this.title.Text = this.ItemView.Context.GetFormatedText(Resource.String.gateway_remote_title_part_of_another_gateway, item.GatewayName);
+                    this.title.Text = this.ItemView.Context.GetFormattedText(Resource.String.gateway_remote_title_part_of_another_gateway, item.GatewayName);
                 }
             }
         }

@@ -70,7 +70,7 @@ namespace PelraRio
             title.Text = item.UITitle;
             string senderName = string.IsNullOrWhiteSpace(plantShared.PlantShared.SenderFullName) ? plantShared.PlantShared.SenderEmail : plantShared.PlantShared.SenderFullName + " <" + plantShared.PlantShared.SenderEmail + ">";
             string lastUpdateDate = plantShared.PlantShared.LastUpdate.Value.ToShortDateString();
-            string listText = UXSupport.GetFormatedText(ItemView.Context, Resource.String.list_receive_item_text, lastUpdateDate, senderName);
+            string listText = UXSupport.GetFormattedText(ItemView.Context, Resource.String.list_receive_item_text, lastUpdateDate, senderName);
             text.Text = listText;
         }
     }

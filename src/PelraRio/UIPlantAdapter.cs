@@ -92,8 +92,8 @@ namespace PelraRio
 			UIPlant plant = item as UIPlant;
 
 			title.Text = item.UITitle;
-			text1.Text = UXSupport.GetFormatedText(this.ItemView.Context, Resource.Plurals.plant_form_stats_room, plant.RoomCount, plant.RoomCount);
-			text2.Text = UXSupport.GetFormatedText(this.ItemView.Context, Resource.Plurals.plant_form_stats_device, plant.DeviceCount, plant.DeviceCount);
+			text1.Text = UXSupport.GetFormattedText(this.ItemView.Context, Resource.Plurals.plant_form_stats_room, plant.RoomCount, plant.RoomCount);
+			text2.Text = UXSupport.GetFormattedText(this.ItemView.Context, Resource.Plurals.plant_form_stats_device, plant.DeviceCount, plant.DeviceCount);
 
 
 			int resourceId = UXSupport.GetDrawableResourceId(this.ItemView.Context, item.UIIcon + "_small");
