@@ -201,7 +201,7 @@ tap buttonSignIn", cloud.Url);
             var plant = cloud.State.Plants[0];
             ((JArray)plant.Data["devices"]).Add(new JObject { ["Handle"] = "7e0d2f4a-5b1c-4c3d-9e8f-0a1b2c3d4e5f", ["PlantHandle"] = plant.Handle, ["Tag"] = "GATEWAY", ["Name"] = "Gateway" });
             var data = PhoneRun.NewDataFolder();
-            var output = PhoneRun.Run(PhoneRun.SignIn + "item list 0", cloud.Url, data);
+            var output = PhoneRun.Run(PhoneRun.SignIn + "item list 0\nwait 3000", cloud.Url, data);
             Assert.Contains("header_text1 TextView \"Home\"", After(output, "item list 0"));
             Assert.DoesNotContain("CRASH", output);
             using var db = new SQLite.SQLiteConnection(Path.Combine(data, "files/finder.db"));
