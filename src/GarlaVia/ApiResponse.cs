@@ -89,49 +89,42 @@ namespace GarlaVia
         public static ApiResult Success()
         {
             var response = ApiResponse.Ok<object>(null);
-            var result = new ApiResult<object>(response, null);
-            return result;
+            return new ApiResult<object>(response, null);
         }
 
         public static ApiResult<TData> Success<TData>(TData data)
         {
             var response = ApiResponse.Ok<TData>(data);
-            var result = new ApiResult<TData>(response, null);
-            return result;
+            return new ApiResult<TData>(response, null);
         }
 
         public static ApiResult Failure()
         {
-            var result = new ApiResult<object>(null, null);
-            return result;
+            return new ApiResult<object>(null, null);
         }
 
         public static ApiResult Failure(string errorCode, Exception error = null)
         {
             var response = ApiResponse.Error<object>(errorCode);
-            var result = new ApiResult<object>(response, error);
-            return result;
+            return new ApiResult<object>(response, error);
         }
 
         public static ApiResult<TData> Failure<TData>(string errorCode, Exception error = null)
         {
             var response = ApiResponse.Error(errorCode, default(TData));
-            var result = new ApiResult<TData>(response, error);
-            return result;
+            return new ApiResult<TData>(response, error);
         }
 
         public static ApiResult Failure<TData>(ApiResponse<TData> response)
         {
             var newResponse = ApiResponse.Error<object>(response?.ResultCode);
-            var result = new ApiResult<object>(newResponse, null);
-            return result;
+            return new ApiResult<object>(newResponse, null);
         }
 
         public static ApiResult<TData> FromResponse<TData>(ApiResponse<TData> response)
         {
             if (response == null) { throw new ArgumentNullException("response"); }
-            var result = new ApiResult<TData>(response, null);
-            return result;
+            return new ApiResult<TData>(response, null);
         }
     }
 

@@ -12,15 +12,13 @@ namespace GarlaVia.Model
 
         public static string SerializeFromHandles(string[] devicesHandles, string[] virtualButtonsHandles)
         {
-            var ad = new AccessData
+            var accessData = new AccessData
             {
                 Devices = devicesHandles,
                 VirtualButtons = virtualButtonsHandles
             };
 
-            var s = JsonConvert.SerializeObject(ad, Formatting.None);
-
-            return s;
+            return JsonConvert.SerializeObject(accessData, Formatting.None);
         }
     }
 }
