@@ -209,13 +209,13 @@ namespace GarlaVia
 
             foreach (var virtualButton in virtualButtons)
             {
-                var newRemoteFromSettings = false;
+                var isNewRemote = false;
                 var fromSettings = settingsRemotes?.SingleOrDefault(x => x.VirtualButtonHandle == virtualButton.Handle);
                 var existing = oldRemotes.SingleOrDefault(x => x.VirtualButtonHandle == virtualButton.Handle);
                 if (existing == null)
                 {
                     existing = await database.CreateRemoteForVirtualButton(virtualButton.Handle, fromSettings?.Handle);
-                    newRemoteFromSettings = true;
+                    isNewRemote = true;
                 }
                 else
                 {
@@ -229,7 +229,7 @@ namespace GarlaVia
                     existing.Name1 = fromSettings.Name1;
                     existing.Icon1 = fromSettings.Icon1;
                 }
-                else if (newRemoteFromSettings)
+                else if (isNewRemote)
                 {
                     existing.Name1 = virtualButton.Name;
                     existing.Icon1 = "device_scenario";
