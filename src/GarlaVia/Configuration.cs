@@ -55,7 +55,7 @@ namespace GarlaVia
         public DateTime? PrivacyPolicyAcceptedOn { get; set; }
 
         [Column("tutorial_finished_on")]
-        public DateTime? TuturialFinishedOn { get; set; }
+        public DateTime? TutorialFinishedOn { get; set; }
 
         [Column("registration_skipped_on")]
         public DateTime? RegistrationSkippedOn { get; set; }

@@ -13,7 +13,7 @@ namespace PelraRio
 
         public Task<bool> ShowTutorial
         {
-            get { return Task.FromResult(App.Configuration != null && App.Configuration.TuturialFinishedOn == null); }
+            get { return Task.FromResult(App.Configuration != null && App.Configuration.TutorialFinishedOn == null); }
         }
 
         public Task<bool> ShowRegistration
@@ -29,7 +29,7 @@ namespace PelraRio
 
         public async Task SetTutorialFinished()
         {
-            App.Configuration.TuturialFinishedOn = DateTime.Now;
+            App.Configuration.TutorialFinishedOn = DateTime.Now;
             await App.Database.UpdateConfiguration(App.Configuration);
         }
 
