@@ -94,15 +94,15 @@ namespace GarlaVia
 
             switch (tag)
             {
-                case "1372":
-                case "1322":
+                case DeviceInfo.Finder1372:
+                case DeviceInfo.Finder1322:
                 {
                     Ch1Function = 162;
                     Ch2Function = 162;
                     break;
                 }
 
-                case "13S2":
+                case DeviceInfo.Finder13S2:
                 {
                     Ch1Function = Device13xxFunction.FnShutter;
                     Ch2Function = Device13xxFunction.FnShutter;
@@ -175,9 +175,9 @@ namespace GarlaVia
             var payload = new byte[27];
             payload[0] = (byte)((function.IsChannel1Only) && channel == 2 ? 0 : function.Code);
             payload[1] = (byte)(function.HasParameterT1 ? GetT(channel, 1) : 0);
-            payload[2] = (byte)(((function.HasParameterT2) || tag == "13S2") ? GetT(channel, 2) : 0);
+            payload[2] = (byte)(((function.HasParameterT2) || tag == DeviceInfo.Finder13S2) ? GetT(channel, 2) : 0);
             Array.Copy(name, 0, payload, 3, name.Length);
-            payload[19] = (byte)(tag == "13S2" ? GetR(channel) : 0);
+            payload[19] = (byte)(tag == DeviceInfo.Finder13S2 ? GetR(channel) : 0);
             return payload;
         }
 
@@ -259,7 +259,7 @@ namespace GarlaVia
                     }
                 }
 
-                if ((function.HasParameterT2) || tag == "13S2")
+                if ((function.HasParameterT2) || tag == DeviceInfo.Finder13S2)
                 {
                     if (Ch1T2 == 0)
                     {
@@ -280,7 +280,7 @@ namespace GarlaVia
                     }
                 }
 
-                if ((function.HasParameterT2) || tag == "13S2")
+                if ((function.HasParameterT2) || tag == DeviceInfo.Finder13S2)
                 {
                     if (Ch2T2 == 0)
                     {

@@ -96,17 +96,17 @@ namespace GarlaVia
             var items = channel == 1 ? byPosition1 : byPosition2;
             switch (tag)
             {
-                case "1372":
+                case DeviceInfo.Finder1372:
                     {
                         return items.Where(x => x.Tag != "RIa").ToArray();
                     }
 
-                case "1322":
+                case DeviceInfo.Finder1322:
                     {
                         return items.Where(x => x.Tag != "TP").ToArray();
                     }
 
-                case "13S2":
+                case DeviceInfo.Finder13S2:
                     {
                         return items.Where(x => x.Tag == "TP").ToArray();
                     }

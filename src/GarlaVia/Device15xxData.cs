@@ -49,7 +49,7 @@ namespace GarlaVia
             Ch1T1DimScene = 0;
             switch (tag)
             {
-                case "1521LED":
+                case DeviceInfo.Finder1521Led:
                     Ch1T2Function = 1;
                     break;
                 
@@ -61,7 +61,7 @@ namespace GarlaVia
             Ch1T2Blackout = 0;
         }
 
-        public static int GetMinDimmingRate(string tag) => tag == "1521LED" ? 1 : 5;
+        public static int GetMinDimmingRate(string tag) => tag == DeviceInfo.Finder1521Led ? 1 : 5;
 
         public void UpdateChannel(string tag, int channel, byte[] data)
         {

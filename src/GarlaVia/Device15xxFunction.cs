@@ -40,11 +40,11 @@ namespace GarlaVia
         {
             switch (tag)
             {
-                case "1571":
-                case "1521":
+                case DeviceInfo.Finder1571:
+                case DeviceInfo.Finder1521:
                     return functions1571.SingleOrDefault(x => x.Code == code);
 
-                case "1521LED":
+                case DeviceInfo.Finder1521Led:
                     return functions1521led.SingleOrDefault(x => x.Code == code);
 
                 default:
@@ -56,11 +56,11 @@ namespace GarlaVia
         {
             switch (tag)
             {
-                case "1571":
-                case "1521":
+                case DeviceInfo.Finder1571:
+                case DeviceInfo.Finder1521:
                     return functions1571;
 
-                case "1521LED":
+                case DeviceInfo.Finder1521Led:
                     return functions1521led;
 
                 default:

@@ -11,15 +11,15 @@ namespace GarlaVia {
                 throw new ArgumentNullException(nameof(device));
             }
             switch (device.Tag) {
-            case "1322":
-            case "13S2":
-            case "1372": {
+            case DeviceInfo.Finder1322:
+            case DeviceInfo.Finder13S2:
+            case DeviceInfo.Finder1372: {
                 Device13xxData data = Device13xxData.Deserialize(device);
                 return device.Name + " - " + data?.GetName(channel);
             }
-            case "1521":
-            case "1571":
-            case "1521LED": {
+            case DeviceInfo.Finder1521:
+            case DeviceInfo.Finder1571:
+            case DeviceInfo.Finder1521Led: {
                 Device15xxData data = Device15xxData.Deserialize(device);
                 return device.Name + " - " + data?.GetName(channel);
             }
@@ -36,17 +36,17 @@ namespace GarlaVia {
                 throw new ArgumentNullException(nameof(name));
             }
             switch (device.Tag) {
-            case "1322":
-            case "13S2":
-            case "1372": {
+            case DeviceInfo.Finder1322:
+            case DeviceInfo.Finder13S2:
+            case DeviceInfo.Finder1372: {
                 Device13xxData data = Device13xxData.Deserialize(device);
                 data.SetName(channel, name);
                 device.Configuration = data.Serialize();
                 break;
             }
-            case "1521":
-            case "1571":
-            case "1521LED": {
+            case DeviceInfo.Finder1521:
+            case DeviceInfo.Finder1571:
+            case DeviceInfo.Finder1521Led: {
                 Device15xxData data = Device15xxData.Deserialize(device);
                 data.SetName(channel, name);
                 device.Configuration = data.Serialize();

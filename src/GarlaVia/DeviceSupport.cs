@@ -28,15 +28,15 @@ namespace GarlaVia
 
             switch (device.Tag)
             {
-                case "1322":
-                case "13S2":
-                case "1372":
+                case DeviceInfo.Finder1322:
+                case DeviceInfo.Finder13S2:
+                case DeviceInfo.Finder1372:
                     deviceInfoTag = "1372";
                     break;
 
-                case "1521":
-                case "1571":
-                case "1521LED":
+                case DeviceInfo.Finder1521:
+                case DeviceInfo.Finder1571:
+                case DeviceInfo.Finder1521Led:
                     deviceInfoTag = "1571";
                     break;
             }
@@ -50,7 +50,7 @@ namespace GarlaVia
 
             switch (device.Tag)
             {
-                case "1322":
+                case DeviceInfo.Finder1322:
                     switch (functionTag)
                     {
                         case "RIa":
@@ -63,11 +63,11 @@ namespace GarlaVia
                     }
                     break;
 
-                case "1372":
+                case DeviceInfo.Finder1372:
                     imageTag = "1372";
                     break;
 
-                case "13S2":
+                case DeviceInfo.Finder13S2:
                     switch (functionTag)
                     {
                         case "TP":
@@ -80,9 +80,9 @@ namespace GarlaVia
                     }
                     break;
 
-                case "1521":
-                case "1571":
-                case "1521LED":
+                case DeviceInfo.Finder1521:
+                case DeviceInfo.Finder1571:
+                case DeviceInfo.Finder1521Led:
                     imageTag = "1571";
                     break;
             }
@@ -105,14 +105,14 @@ namespace GarlaVia
         {
             switch(device.Tag)
             {
-                case "1372":
-                case "1322":
-                case "13S2":
+                case DeviceInfo.Finder1372:
+                case DeviceInfo.Finder1322:
+                case DeviceInfo.Finder13S2:
                     return Device13xxData.ScenarioCount;
 
-                case "1571":
-                case "1521":
-                case "1521LED":
+                case DeviceInfo.Finder1571:
+                case DeviceInfo.Finder1521:
+                case DeviceInfo.Finder1521Led:
                     return Device15xxData.ScenarioCount;
 
                 default:

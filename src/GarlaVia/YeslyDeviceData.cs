@@ -111,21 +111,21 @@ namespace GarlaVia
         {
             switch (device.Tag)
             {
-                case "1372":
-                case "1322":
-                case "13S2":
+                case DeviceInfo.Finder1372:
+                case DeviceInfo.Finder1322:
+                case DeviceInfo.Finder13S2:
                 {
                     return new Device13xxData(device.Tag);
                 }
 
-                case "1571":
-                case "1521":
-                case "1521LED":
+                case DeviceInfo.Finder1571:
+                case DeviceInfo.Finder1521:
+                case DeviceInfo.Finder1521Led:
                 {
                     return new Device15xxData(device.Tag);
                 }
 
-                case "1YP2":
+                case DeviceInfo.Finder1YP2:
                 {
                     return null;
                 }
