@@ -44,7 +44,7 @@ namespace GarlaVia
                 throw new ArgumentNullException(nameof(device));
             }
 
-            var keyMaterial = new byte[16];
+            var keyMaterial = new byte[Model.Key.MasterKeySize];
             using (var random = new RNGCryptoServiceProvider())
             {
                 random.GetBytes(keyMaterial);
