@@ -698,24 +698,24 @@ namespace PelraRio
 
         private byte[] CreatePayload()
         {
-            var b = 0;
+            var offset = 0;
 
             var payload = new byte[commands.Select(x => (x.Data?.Length ?? 0) + (x.DeviceHandle?.Length ?? 0) + 1).Sum()];
 
             foreach (var command in commands)
             {
-                payload[b++] = command.Command;
+                payload[offset++] = command.Command;
 
                 if (command.DeviceHandle != null)
                 {
-                    Array.Copy(command.DeviceHandle, 0, payload, b, command.DeviceHandle.Length);
-                    b += command.DeviceHandle.Length;
+                    Array.Copy(command.DeviceHandle, 0, payload, offset, command.DeviceHandle.Length);
+                    offset += command.DeviceHandle.Length;
                 }
 
                 if (command.Data != null)
                 {
-                    Array.Copy(command.Data, 0, payload, b, command.Data.Length);
-                    b += command.Data.Length;
+                    Array.Copy(command.Data, 0, payload, offset, command.Data.Length);
+                    offset += command.Data.Length;
                 }
             }
 
