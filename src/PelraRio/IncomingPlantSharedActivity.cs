@@ -87,7 +87,7 @@ namespace PelraRio
             if (listItem.UIItemType == UIListItemType.PlantShared)
             {
                 UIPlantShared item = listItem as UIPlantShared;
-                if (item.PlantShared.Status == "PENDING")
+                if (item.PlantShared.Status == PlantSharedStatus.Pending)
                 {
                     receivedPlant = item.PlantShared;
                     Intent intent = new Intent(this, typeof(ShareReceivedPlantActivity));

@@ -19,7 +19,7 @@ namespace PelraRio
             try
             {
                 var plantsShared = await App.ShareStore.GetIncomingPlantsShared();
-                var incomingSharedPlants = plantsShared.Where(y => y.Status == "PENDING").OrderByDescending(y => y.LastUpdate);
+                var incomingSharedPlants = plantsShared.Where(y => y.Status == PlantSharedStatus.Pending).OrderByDescending(y => y.LastUpdate);
 
                 var items = new List<IUIListItem>();
                 foreach (PlantShared p in incomingSharedPlants)

@@ -346,7 +346,7 @@ namespace PelraRio
             if (Plant != null)
             {
                 var deadPlant = await App.PlantStore.GetPlant(Plant.Handle);
-                if ((deadPlant == null) || (deadPlant.Status == "DELETED"))
+                if ((deadPlant == null) || (deadPlant.Status == PlantStatus.Deleted))
                 {
                     Plant = null;
                 }

@@ -64,7 +64,7 @@ namespace PelraRio
             UXSupport.SetVisible(shareProgress, true, ViewStates.Invisible);
 
             await App.Api.CheckIncomingPlantSharedUpdates();
-            PlantShared[] incomingList = (await App.ShareStore.GetIncomingPlantsShared()).Where(x => x.Status == "PENDING").ToArray();
+            PlantShared[] incomingList = (await App.ShareStore.GetIncomingPlantsShared()).Where(x => x.Status == PlantSharedStatus.Pending).ToArray();
             if (View == null)
             {
                 return;
