@@ -272,7 +272,7 @@ namespace PelraRio
       btm.Progress += (object sender, BleTransactionManagerProgressEventArgs e) => 
           {
             if (e.IsStreamWrite)
-              progressUpdate?.Invoke((int)(e.Progress * 100) / e.Total);
+              progressUpdate?.Invoke(e.Progress * 100 / e.Total);
           };
 
       try
