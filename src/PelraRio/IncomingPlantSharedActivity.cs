@@ -153,7 +153,7 @@ namespace PelraRio
             }
             else
             {
-                if (apiResult.ErrorCode == "TOO-MANY-CLIENTS")
+                if (apiResult.ErrorCode == ApiErrors.TooManyClients)
                 {
                     ShowToast(Resource.String.error_too_many_clients);
                 }
