@@ -7,8 +7,8 @@ namespace GarlaVia
     {
         Task<bool> HasMasterKey(string deviceHandle);
         Task<Key> CreateDeviceKey(string deviceHandle, byte[] secret, int? index = null);
-        Task<Key> LoadDeviceMasterKey(string devicehandle);
-        Task<Key> LoadDeviceKey(string devicehandle, int clientSerial = 0);
+        Task<Key> LoadDeviceMasterKey(string deviceHandle);
+        Task<Key> LoadDeviceKey(string deviceHandle, int clientSerial = 0);
         Task<Key> LoadKeyByDevice(string deviceHandle, string type, string keyHandle);
         Task DeleteDeviceKeys(string deviceHandle);
         Task<Key> UpdateKey(Key key);

@@ -17,12 +17,12 @@ namespace PelraRio {
             throw new NotSupportedException("This should not be called in DORRIRIA");
         }
         
-        public Task<Key> LoadDeviceMasterKey(string devicehandle) {
+        public Task<Key> LoadDeviceMasterKey(string deviceHandle) {
             throw new NotSupportedException("This should not be called in DORRIRIA");
         }
 
-        public Task<Key> LoadDeviceKey(string devicehandle, int clientSerial) {
-            return App.Database.LoadKeyByDevice(devicehandle, Key.TypeSlave, clientSerial);
+        public Task<Key> LoadDeviceKey(string deviceHandle, int clientSerial) {
+            return App.Database.LoadKeyByDevice(deviceHandle, Key.TypeSlave, clientSerial);
         }
 
         public Task DeleteDeviceKeys(string deviceHandle) {
