@@ -1,3 +1,4 @@
+using GarlaVia;
 using GarlaVia.Model;
 using System;
 
@@ -9,14 +10,14 @@ namespace PelraRio
         {
             switch (device.Tag)
             {
-                case "1322":
-                case "13S2":
-                case "1372":
+                case DeviceInfo.Finder1322:
+                case DeviceInfo.Finder13S2:
+                case DeviceInfo.Finder1372:
                     return new Device13xxDelegate(device.Tag);
 
-                case "1521":
-                case "1521LED":
-                case "1571":
+                case DeviceInfo.Finder1521:
+                case DeviceInfo.Finder1521Led:
+                case DeviceInfo.Finder1571:
                     return new Device15xxDelegate(device.Tag);
 
                 default:

@@ -182,17 +182,17 @@ namespace PelraRio
                         switch (remote.Device.Tag)
                         {
                             // 13xx
-                            case "1372":
-                            case "1322":
-                            case "13S2":
+                            case DeviceInfo.Finder1372:
+                            case DeviceInfo.Finder1322:
+                            case DeviceInfo.Finder13S2:
                                 if (remote.IsShutter(1)) return ItemType13xxShutter;
                                 if (remote.Remote.ChannelsCount != 2) return ItemType13xxSingle;
                                 return ItemType13xxDouble;
 
                             // 15xx
-                            case "1571":
-                            case "1521":
-                            case "1521LED":
+                            case DeviceInfo.Finder1571:
+                            case DeviceInfo.Finder1521:
+                            case DeviceInfo.Finder1521Led:
                                 return ItemType15xx;
                         }
 
