@@ -42,7 +42,7 @@ namespace PelraRio
             shareEmpty = view.FindViewById<ViewGroup>(Resource.Id.shareEmptyLayout);
 
             shareCheck.Click += HandleShareCheckClick;
-            shareFound.Click += handleShareFoundClick;
+            shareFound.Click += HandleShareFoundClick;
             shareEmpty.Click += HandleShareEmptyClick;
 
             View emptyStateLayout = view.FindViewById<View>(Resource.Id.emptyStateLayout);
@@ -81,7 +81,7 @@ namespace PelraRio
             UXSupport.SetVisible(shareProgress, false, ViewStates.Gone);
         }
 
-        private void handleShareFoundClick(object sender, EventArgs e)
+        private void HandleShareFoundClick(object sender, EventArgs e)
         {
             StartActivity(new Intent(Activity, typeof(IncomingPlantSharedActivity)));
             UXSupport.SetVisible(shareCheck, true, ViewStates.Invisible);
