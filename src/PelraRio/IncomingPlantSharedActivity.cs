@@ -87,7 +87,7 @@ namespace PelraRio
             if (listItem.UIItemType == UIListItemType.PlantShared)
             {
                 UIPlantShared item = listItem as UIPlantShared;
-                if (item.PlantShared.Status == "PENDING")
+                if (item.PlantShared.Status == PlantSharedStatus.Pending)
                 {
                     receivedPlant = item.PlantShared;
                     Intent intent = new Intent(this, typeof(ShareReceivedPlantActivity));
@@ -153,7 +153,7 @@ namespace PelraRio
             }
             else
             {
-                if (apiResult.ErrorCode == "TOO-MANY-CLIENTS")
+                if (apiResult.ErrorCode == ApiErrors.TooManyClients)
                 {
                     ShowToast(Resource.String.error_too_many_clients);
                 }
