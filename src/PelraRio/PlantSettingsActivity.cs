@@ -125,11 +125,11 @@ namespace PelraRio
 
 		public async void Ok()
 		{
-			GarlaVia.Model.Plant p = await App.PlantStore.GetPlant(plantViewModel.Item.Id);
-			p.Status = "DELETED";
-			if ((await App.Api.UpdatePlant(PlantUpdateInfo.CreateForYesly(p, p.Status))).IsOk)
+			GarlaVia.Model.Plant plant = await App.PlantStore.GetPlant(plantViewModel.Item.Id);
+			plant.Status = "DELETED";
+			if ((await App.Api.UpdatePlant(PlantUpdateInfo.CreateForYesly(plant, plant.Status))).IsOk)
 			{
-				await App.PlantStore.DeletePlant(p.Handle);
+				await App.PlantStore.DeletePlant(plant.Handle);
 			}
 			Finish();
 		}
