@@ -142,8 +142,7 @@ namespace PelraRio
             {
                 var itemView = LayoutInflater.From(parent.Context).
                     Inflate(Resource.Layout.HomeIconItem, parent, false);
-                var holder = new IconViewHolder(itemView, OnClick);
-                return holder;
+                return new IconViewHolder(itemView, OnClick);
             }
 
             public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)

@@ -30,8 +30,7 @@ namespace PelraRio
             List<Plant> plants = await App.Database.ListPlants(App.Api.LoggedUserProfile.Id);
             List<Plant> orderedPlants = plants.OrderByDescending(x => x.ServerLastSave).ToList();
 
-            Plant plant = orderedPlants.Where(x => x.IsActive).SingleOrDefault();
-            return plant;
+            return orderedPlants.Where(x => x.IsActive).SingleOrDefault();
         }
 
         public async Task SetActivePlant(string plantHandle)
@@ -50,8 +49,8 @@ namespace PelraRio
 
             if (remote.IsLinkedToVirtualButton)
             {
-                VirtualButton vb = await App.Database.LoadVirtualButton(remote.VirtualButtonHandle);
-                return new UIVirtualButton(vb, remote, null);
+                VirtualButton virtualButton = await App.Database.LoadVirtualButton(remote.VirtualButtonHandle);
+                return new UIVirtualButton(virtualButton, remote, null);
             }
 
             return null;
@@ -208,8 +207,8 @@ namespace PelraRio
 
         public async Task<List<Remote>> GetRemotesByRoom(string roomHandle)
         {
-            Room r = await App.Database.LoadRoom(roomHandle);
-            return await App.Database.ListRemotesByRoom(r.PlantHandle, roomHandle);
+            Room room = await App.Database.LoadRoom(roomHandle);
+            return await App.Database.ListRemotesByRoom(room.PlantHandle, roomHandle);
         }
         
         public async Task UpdateRemote(Remote remote)
@@ -254,23 +253,23 @@ namespace PelraRio
 
         public async Task UpdatePlantSettings(string plantHandle, string name = null, string icon = null)
         {
-            PlantSettings ps = await App.Database.LoadPlantSettings(plantHandle);
-            if (ps == null)
+            PlantSettings settings = await App.Database.LoadPlantSettings(plantHandle);
+            if (settings == null)
             {
-                ps = await App.Database.CreatePlantSettings(plantHandle);
+                settings = await App.Database.CreatePlantSettings(plantHandle);
             }
 
             if (name != null)
             {
-                ps.Name = name;
+                settings.Name = name;
             }
 
             if (icon != null)
             {
-                ps.Icon = icon;
+                settings.Icon = icon;
             }
 
-            await App.Database.UpdatePlantSettings(ps);
+            await App.Database.UpdatePlantSettings(settings);
 
             Plant plant = await App.Database.LoadPlant(plantHandle);
             if (name != null)

@@ -139,8 +139,7 @@ namespace PelraRio
             {
                 var itemView = LayoutInflater.From(parent.Context).
                     Inflate(Resource.Layout.CircleRecyclerItem, parent, false);
-                var holder = new ColorViewHolder(itemView, OnClick);
-                return holder;
+                return new ColorViewHolder(itemView, OnClick);
             }
 
             public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
