@@ -38,7 +38,7 @@ namespace PelraRio
             OnModelChanged();
         }
 
-        public UIColorItem getActiveColor() {
+        public UIColorItem GetActiveColor() {
             return this.Items.SingleOrDefault(_ => _.IsActive);
         }
     }

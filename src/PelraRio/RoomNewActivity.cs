@@ -121,7 +121,7 @@ namespace PelraRio
             base.UpdateUI(isResume);
 
             // Defaults on the first resume only: a later one keeps the user's choices
-            if (ColorViewModel.getActiveColor() == null)
+            if (ColorViewModel.GetActiveColor() == null)
             {
                 // Name
                 roomName.EditText.SetText(Resource.String.YourRoom, TextView.BufferType.Normal);
@@ -149,7 +149,7 @@ namespace PelraRio
                 RoomHandle = roomHandle,
                 Name = roomName.EditText.Text,
                 Icon = IconViewModel.GetActiveIcon().Icon,
-                Color = ColorViewModel.getActiveColor().Color
+                Color = ColorViewModel.GetActiveColor().Color
             };
 
             await Room.UpdateRoomData.Execute(roomUpdateData);
