@@ -55,11 +55,11 @@ namespace PelraRio {
         }
         
         public void ToggleSelected(IUIListItem item) {
-            var _active = Items.SingleOrDefault(_ => _.Id == item.Id);
+            var matchingItem = Items.SingleOrDefault(_ => _.Id == item.Id);
             
             //Toggle Selected state for item if exists
-            if (_active != null) {
-                _active.UISelectedState = !_active.UISelectedState;
+            if (matchingItem != null) {
+                matchingItem.UISelectedState = !matchingItem.UISelectedState;
             }
             
             OnModelChanged();

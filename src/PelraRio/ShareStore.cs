@@ -17,14 +17,14 @@ namespace PelraRio
                 return sharedPlants;
 
             var plantsShared = await App.Database.ListPlantsShared(App.Api.LoggedUserProfile.Id, null);
-            var q =
+            var latestPerPlant =
                 plantsShared
                 .Where(IsIncomingPlantShared)
                 .GroupBy(x => x.PlantHandle)
                 .Select(x => x.OrderByDescending(p => p.LastUpdate))
                 .Select(x => x.First())
                 .OrderByDescending(x => x.LastUpdate);
-            return q.ToList();
+            return latestPerPlant.ToList();
         }
 
         public async Task<List<PlantShared>> GetOutgoingPlantsShared()
