@@ -126,7 +126,7 @@ namespace PelraRio
 		public async void Ok()
 		{
 			GarlaVia.Model.Plant plant = await App.PlantStore.GetPlant(plantViewModel.Item.Id);
-			plant.Status = "DELETED";
+			plant.Status = GarlaVia.Model.PlantStatus.Deleted;
 			if ((await App.Api.UpdatePlant(PlantUpdateInfo.CreateForYesly(plant, plant.Status))).IsOk)
 			{
 				await App.PlantStore.DeletePlant(plant.Handle);

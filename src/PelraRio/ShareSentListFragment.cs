@@ -4,6 +4,7 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using GarlaVia;
+using GarlaVia.Model;
 
 namespace PelraRio
 {
@@ -130,16 +131,16 @@ namespace PelraRio
                 string iconName = null;
                 switch (plantShared.PlantShared.Status)
                 {
-                    case "PENDING":
-                    case "DISABLED":
+                    case PlantSharedStatus.Pending:
+                    case PlantSharedStatus.Disabled:
                         listText = UXSupport.GetFormattedText(ItemView.Context, Resource.String.list_pending_item_text, lastUpdateDate);
                         iconName = "ic_status_new";
                         break;
-                    case "ACCEPTED":
+                    case PlantSharedStatus.Accepted:
                         listText = UXSupport.GetFormattedText(ItemView.Context, Resource.String.list_accepted_item_text, lastUpdateDate);
                         iconName = "ic_status_check";
                         break;
-                    case "REJECTED":
+                    case PlantSharedStatus.Rejected:
                         listText = UXSupport.GetFormattedText(ItemView.Context, Resource.String.list_rejected_item_text, lastUpdateDate);
                         iconName = "ic_status_error";
                         break;

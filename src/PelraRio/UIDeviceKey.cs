@@ -227,9 +227,9 @@ namespace PelraRio
 
             switch (Device.Tag)
             {
-                case "1372":
-                case "1322":
-                case "13S2":
+                case DeviceInfo.Finder1372:
+                case DeviceInfo.Finder1322:
+                case DeviceInfo.Finder13S2:
 
                     if (uiRemoteMode == UIRemoteMode.Le)
                     {
@@ -247,9 +247,9 @@ namespace PelraRio
                     UIIsBusy1 = false;
                     break;
 
-                case "1571":
-                case "1521":
-                case "1521LED":
+                case DeviceInfo.Finder1571:
+                case DeviceInfo.Finder1521:
+                case DeviceInfo.Finder1521Led:
                     int dimmerValue = data[4];
                     UIValue1 = dimmerValue.ToString();
                     UIIsBusy1 = false;
@@ -273,9 +273,9 @@ namespace PelraRio
 
                 switch (Device.Tag)
                 {
-                    case "1372":
-                    case "1322":
-                    case "13S2":
+                    case DeviceInfo.Finder1372:
+                    case DeviceInfo.Finder1322:
+                    case DeviceInfo.Finder13S2:
                        
                         if (uiRemoteMode == UIRemoteMode.Le)
                         {
@@ -305,15 +305,15 @@ namespace PelraRio
         {
             switch (Device.Tag)
             {
-                case "1372":
-                case "1322":
-                case "13S2":
+                case DeviceInfo.Finder1372:
+                case DeviceInfo.Finder1322:
+                case DeviceInfo.Finder13S2:
 
                     return Update1372(isLongClick, isRightClick && UIChannelsCount == 2 ? 2 : 1);
 
-                case "1571":
-                case "1521":
-                case "1521LED":
+                case DeviceInfo.Finder1571:
+                case DeviceInfo.Finder1521:
+                case DeviceInfo.Finder1521Led:
                     return Update1571(isLongClick);
 
                 default:

@@ -69,7 +69,7 @@ namespace PelraRio
                 {
                     return UIRemoteMode.Dimmer;
                 }
-                else if ((remote.Device?.Tag == "1372") || (remote.Device?.Tag == "1322") || (remote.Device?.Tag == "13S2"))
+                else if ((remote.Device?.Tag == DeviceInfo.Finder1372) || (remote.Device?.Tag == DeviceInfo.Finder1322) || (remote.Device?.Tag == DeviceInfo.Finder13S2))
                 {
                     if (remote.DeviceConfiguration != null)
                     {
@@ -120,7 +120,7 @@ namespace PelraRio
                 {
                     return null; // no tap message is shown for dimmers for now
                 }
-                else if ((remote.Device?.Tag == "1372") || (remote.Device?.Tag == "1322") || (remote.Device?.Tag == "13S2"))
+                else if ((remote.Device?.Tag == DeviceInfo.Finder1372) || (remote.Device?.Tag == DeviceInfo.Finder1322) || (remote.Device?.Tag == DeviceInfo.Finder13S2))
                 {
                     if (remote.DeviceConfiguration != null)
                     {
